@@ -1,0 +1,10 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    public struct CastingStamp
+    {
+        public double lifetimeToNextCasting;
+    }
+
+}

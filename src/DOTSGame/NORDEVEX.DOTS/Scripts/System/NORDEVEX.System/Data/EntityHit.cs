@@ -1,0 +1,10 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    public struct EntityHit
+    {
+        public Entity entity;
+        public double timestamp;
+    }
+}

@@ -1,0 +1,23 @@
+using Unity.Entities;
+using Unity.Mathematics;
+using UnityEngine;
+
+namespace NORDEVEX
+{
+    [DisallowMultipleComponent]
+    public class AlbedoColorComponentAuthoring : MonoBehaviour, IConvertGameObjectToEntity
+    {
+        [RegisterBinding(typeof(AlbedoColorComponent), "Value.y", true)]
+        [RegisterBinding(typeof(AlbedoColorComponent), "Value.x", true)]
+        [RegisterBinding(typeof(AlbedoColorComponent), "Value.z", true)]
+        [RegisterBinding(typeof(AlbedoColorComponent), "Value.w", true)] public float4 Value;
+
+        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        {
+            var itemData = new AlbedoColorComponent();
+            itemData.Value = Value;
+
+            __dstManager.AddComponentData(__entity, itemData);
+        }
+    }
+}

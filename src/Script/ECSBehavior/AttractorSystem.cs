@@ -1,0 +1,469 @@
+using System.Runtime.CompilerServices;
+using Unity.Entities;
+using Unity.Physics;
+using Unity.Collections;
+using Unity.Mathematics;
+using Unity.Transforms;
+using Unity.Rendering;
+using Unity.Burst;
+using UnityEngine;
+using NORDEVEX.Shared;
+using VContainer;
+using Assert = UnityEngine.Assertions.Assert;
+
+namespace NORDEVEX
+{
+    public partial class AttractorSystem : SystemBase, IDynamicResolveSystem
+    {
+        EndSimulationEntityCommandBufferSystem _endSimCmdBufferSystem;
+        TaskMasterSystem _taskMasterSystem;
+
+        NativeList<AttractedData> _attractorCollector;
+        BlobAssetStore blobAssetStore;
+        NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> _streamHashMap ;
+
+        NativeList<BlobAssetReference<NativeAnimationStream3Desc>> _stream3List;
+        [ReadOnly]
+        NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStream3Desc>> _stream3HashMap ;
+
+        // 의존성 서비스들
+        IHeroPositionProvider?          _positionProvider;
+        IHeroSystemStat?                _statProvider;
+        IGameStateProvider?             _gameStateProvider;
+        ICharacterStatProvider?         _charStatProvider;
+        ISoundPlayer?               _soundPlayer;
+        ICharacterActor?           _characterActor;
+        IDamageNumberProvider?         _damageNumberProvider;
+        GameConfig?                     _gameConfig;
+
+        bool _resolved = false;
+
+        public void UnResolve() { _resolved = false; }
+
+        public void Resolve()
+        {
+            _positionProvider      = CoreLifetimeScope.SharedContainer.Resolve<IHeroPositionProvider>();
+            _statProvider          = CoreLifetimeScope.SharedContainer.Resolve<IHeroSystemStat>();
+            _gameStateProvider     = CoreLifetimeScope.SharedContainer.Resolve<IGameStateProvider>();
+            _soundPlayer       = CoreLifetimeScope.SharedContainer.Resolve<ISoundPlayer>();
+            _characterActor      = CoreLifetimeScope.SharedContainer.Resolve<ICharacterActor>();
+            _charStatProvider      = CoreLifetimeScope.SharedContainer.Resolve<ICharacterStatProvider>();
+            _damageNumberProvider          = CoreLifetimeScope.SharedContainer.Resolve<IDamageNumberProvider>();
+            _gameConfig            = _gameStateProvider.GameConfig;
+            _resolved = true;
+        }
+
+        protected override void OnDestroy()
+        {
+            _attractorCollector.Dispose();
+            foreach (var stream in _streamHashMap)
+            {
+                stream.Value.Dispose();
+            }
+            foreach (var stream3 in _stream3HashMap)
+            {
+                stream3.Value.Dispose();
+            }
+            _streamHashMap.Dispose();
+            foreach (var stream in _stream3List)
+            {
+                stream.Dispose();
+            }
+            _stream3HashMap.Dispose();
+            _stream3List.Dispose();
+            blobAssetStore.Dispose();
+        }
+
+        static void InspectStream3(ref NativeList<BlobAssetReference<NativeAnimationStream3Desc>> streamList)
+        {
+            ref var stream = ref streamList[0].Value;
+            for (int i = 0; i < stream.frameCount; ++i)
+            {
+                Debug.Log("Stream3 " + i + " -> " + stream.stream3[i]);
+            }
+        }
+
+        static void InspectStream(ref NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap, StreamAnimationType animType)
+        {
+            ref var stream = ref streamHashMap[(int)animType].Value;
+            var t = (float)0;
+            for (int i = 0; i < stream.frameCount; ++i)
+            {
+                t += 1;
+                var df = math.clamp(t, 0, stream.frameCount - 1);
+                int prevDf = math.max(0, (int)math.floor(df));
+                int nextDf = math.min(stream.frameCount - 1, prevDf + 1);
+                var td = prevDf == nextDf ? 0 : math.unlerp(prevDf, nextDf, df);
+                var v1 = stream.scaleStream[prevDf];
+                var v2 = stream.scaleStream[nextDf];
+                UnityEngine.Debug.Log($"Inspect Stream idx {i} df {df} prevDf {prevDf} nextDf {nextDf} t {td} v1 {v1} v2 {v2}");
+            }
+        }
+
+        static bool PlayVelocityAnimationStream3(ref NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStream3Desc>> stream3HashMap, 
+            ref AttractorComponent ae, ref Translation trans, ref CompositeScale scale, float delta,
+            float3 targetPos)
+        {
+            ref var stream = ref stream3HashMap[3].Value;
+            var frame = delta * stream.speed * ae.animationParams.z;
+            ae.displayFrame += frame;
+            if(ae.displayFrame > stream.frameCount-1)
+            {
+                ae.attractAnimation = false;                
+            }
+            var progress = ae.displayFrame / (stream.frameCount-1);
+            const float startShrinkAt = 0.5f;
+            if (progress >= startShrinkAt)
+            {
+                var s = (progress - startShrinkAt) / (1-startShrinkAt);
+                scale.Value = float4x4.Scale(math.lerp(ae.targetScale, ae.targetScale/2, s));
+            }
+
+            ae.speed += 5 * delta;
+            var df = math.clamp(ae.displayFrame, 0, stream.frameCount - 1);
+            int prevDf = math.max(0, (int)math.floor(df));
+            int nextDf = math.min(stream.frameCount - 1, prevDf + 1);
+            var t = prevDf == nextDf ? 0 : math.unlerp(prevDf, nextDf, df);
+            var _x = math.lerp(stream.stream3[prevDf], stream.stream3[nextDf], t) * new float3(1, ae.animationParams.x, ae.animationParams.z);
+            var scaleFactor = _x.x;
+            _x.x = 0;
+            var _pos = math.rotate(ae.rotation, _x);
+            targetPos.y = 0.75f; //hero's center
+            var d = math.distance(trans.Value, targetPos);
+            var animStep = math.lerp(math.normalize(targetPos - trans.Value)*(ae.speed * delta), _pos * ae.speed * delta, scaleFactor);
+            if (math.length(animStep) > d)
+            {
+                trans.Value = targetPos;
+                ae.attractAnimation = false;
+                return true;
+            }
+            trans.Value += animStep;
+            d = math.distance(trans.Value, targetPos);
+            if (d < 0.3)
+            {
+                trans.Value = targetPos;
+                ae.attractAnimation = false;
+                return true;
+            }
+            return false;
+        }
+
+        static void PlayAnimationStream3(ref NativeList<BlobAssetReference<NativeAnimationStream3Desc>> stream3List, 
+            ref AttractorComponent ae, ref Translation trans, float delta)
+        {
+            if(stream3List.Length == 0)
+            {
+                ae.appearAnimationType = StreamAnimationType.None;
+                return;
+            }
+            if(ae.attracted)
+            {
+                ae.appearAnimationType = StreamAnimationType.None;
+                return;
+            }
+            if(ae.streamId == -1)
+            {
+                var random = VectorKit.GetRandom(ae.animationParams.GetHashCode(), trans.Value);
+                ae.streamId = (short) random.NextInt(0, stream3List.Length);
+            }
+            ref var stream = ref stream3List[ae.streamId].Value;
+            var frame = delta * stream.speed * ae.animationParams.z;
+            ae.displayFrame += frame;
+            if (ae.displayFrame > stream.frameCount - 1)
+            {
+                ae.appearAnimationType = StreamAnimationType.None;
+            }
+            var df = math.clamp(ae.displayFrame, 0, stream.frameCount - 1);
+            int prevDf = math.max(0, (int)math.floor(df));
+            int nextDf = math.min(stream.frameCount - 1, prevDf + 1);
+            var t = prevDf == nextDf ? 0 : math.unlerp(prevDf, nextDf, df);
+            var _x = math.lerp(stream.stream3[prevDf], stream.stream3[nextDf], t) * new float3(1, ae.animationParams.x, ae.animationParams.y);
+            trans.Value = ae.origin + math.rotate(ae.rotation, _x);
+        }
+
+        static void PlayAnimationStream(ref NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap, 
+            ref AttractorComponent ae, ref CompositeScale scale, float delta)
+        {
+            if(!streamHashMap.ContainsKey((int)ae.appearAnimationType))
+            {
+                ae.appearAnimationType = StreamAnimationType.None;
+                return;
+            }
+            ref var stream = ref streamHashMap[(int)ae.appearAnimationType].Value;
+            ae.displayFrame += delta * stream.speed;
+            if (ae.displayFrame > stream.frameCount - 1)
+            {
+                ae.appearAnimationType = StreamAnimationType.None;
+            }
+            scale.Value = float4x4.Scale(stream.Sample(ae.displayFrame) * ae.targetScale);
+        }
+
+        static void PlayVelocityAnimationStream(ref NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap, 
+            ref AttractorComponent ae, ref Translation trans, float currentY, float delta)
+        {
+            if(!streamHashMap.ContainsKey((int)ae.idleAnimationType))
+            {
+                ae.idleAnimationType = StreamAnimationType.None;
+                return;
+            }
+            ref var stream = ref streamHashMap[(int)ae.idleAnimationType].Value;
+            ae.displayFrame += delta * stream.speed;
+            if (ae.displayFrame > stream.frameCount - 1)
+            {
+                ae.displayFrame = 0;
+            }
+            trans.Value = new float3(trans.Value.x, currentY + stream.Sample(ae.displayFrame), trans.Value.z);
+        }
+
+        void HandleJobCompletion()
+        {
+            //Convert all the Exp to the one Actor consumes.
+            if (_attractorCollector.Length>0)
+            {
+                var expTargetPos = _positionProvider!.TargetPosition3;
+                float expAmount = 0;
+                float restoreHPAmount = 0;
+                int goldAmount = 0;
+                int goldAttractCount = 0;
+                int healthpointAttractCount = 0;
+
+                foreach (var attractedData  in _attractorCollector)
+                {
+                    switch (attractedData.type)
+                    {
+                        case AttractorType.Experience:
+                            expAmount += attractedData.value;
+                            break;
+                        case AttractorType.Healthpoint:
+                            var healthpoint =  attractedData.value * (float)_charStatProvider!.MaxHealth;
+                            restoreHPAmount += healthpoint;
+                            goldAttractCount++;
+                            healthpointAttractCount++;
+                            break;
+                        case AttractorType.Gold:
+                            goldAttractCount ++;
+                            goldAmount += (int)math.round(attractedData.value);
+                            break;
+                        case AttractorType.Invulnerable:
+                            _characterActor!.SetInvulnerability(attractedData.value, true, true);
+                            break;
+                        case AttractorType.ExpandInventory:
+                            _characterActor!.IncreaseInventoryPoints();
+                            break;
+                        case AttractorType.MetaCurrency1:
+                            _characterActor!.AddMetaCurrency((int)math.round(attractedData.value), false);
+                            break;
+                        case AttractorType.PotionIncreaseMeleePower:
+                            _characterActor!.AddPermanentPowerUp(new Powerup(){  powerupStatID = PowerUpStatID.MeleeAttack,  value = attractedData.value});
+                            _characterActor!.RebuildStat();
+                            _damageNumberProvider!.SpawnPowerUpText(attractedData.value,  PowerUpStatID.MeleeAttack);
+                            break;
+                    }
+                }
+                if (expAmount>0)
+                {
+                    _characterActor!.AddExperience(expAmount);
+                    _soundPlayer!.PlayThrottledSFXSound(GameSoundID.ATTRACT_EXP);
+                }
+                if (restoreHPAmount>0)
+                {
+                    _characterActor!.RestoreHealthpoint(restoreHPAmount, true, true, HealthRestorationSource.MagnetAttraction, true);
+                }
+                if (goldAmount>0)
+                {
+                    _characterActor!.AddGold(goldAmount, false);
+                    _soundPlayer!.PlayThrottledSFXSound(GameSoundID.ATTRACT_GOLD);
+                }
+            }
+        }
+
+        protected override void OnCreateForCompiler()
+        {
+            base.OnCreateForCompiler();
+            _attractorCollector = new NativeList<AttractedData>(100, Allocator.Persistent); //may be middle of loop, or next frame's beginning.
+            _endSimCmdBufferSystem = World.GetOrCreateSystem<EndSimulationEntityCommandBufferSystem>();
+            _taskMasterSystem = World.GetOrCreateSystem<TaskMasterSystem>();
+            AttractorSystem_LambdaJob_0_Query = GetEntityQuery(new EntityQueryDesc{
+                All = new ComponentType[]{
+                    ComponentType.ReadWrite<AttractorComponent>(),
+                    ComponentType.ReadWrite<PhysicsMass>(),
+                    ComponentType.ReadWrite<PhysicsVelocity>()}});
+            AttractorSystem_LambdaJob_1_Query = GetEntityQuery(new EntityQueryDesc{
+                All = new ComponentType[]{
+                    ComponentType.ReadWrite<AttractorComponent>(),
+                    ComponentType.ReadWrite<Translation>(),
+                    ComponentType.ReadWrite<CompositeScale>(),
+                    ComponentType.ReadWrite<PhysicsMass>(),
+                    ComponentType.ReadWrite<PhysicsVelocity>()}});
+            this.__NORDEVEX_AttractorComponent_RW_ComponentTypeHandle = this.GetComponentTypeHandle<AttractorComponent>(false);
+            this.__Unity_Physics_PhysicsMass_RW_ComponentTypeHandle = this.GetComponentTypeHandle<PhysicsMass>(false);
+            this.__Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle = this.GetComponentTypeHandle<PhysicsVelocity>(false);
+            this.__Unity_Transforms_Translation_RW_ComponentTypeHandle = this.GetComponentTypeHandle<Translation>(false);
+            this.__Unity_Transforms_CompositeScale_RW_ComponentTypeHandle = this.GetComponentTypeHandle<CompositeScale>(false);
+        }
+
+        static readonly SharedStatic<int> MagnetField = SharedStatic<int>.GetOrCreateUnsafe(0, 2940484078285371859L, -8855960261167295402L);
+        class IntFieldKey {}
+        [NoAlias]
+        [BurstCompile(FloatMode = FloatMode.Default, FloatPrecision = FloatPrecision.Standard, CompileSynchronously = false)]
+        private struct AttractorSystem_LambdaJob_0_Job : IJobEntityBatchWithIndex
+        {
+            public EntityCommandBuffer.ParallelWriter ecb;
+            [ReadOnly] public EntityTypeHandle __enTypeHandle;
+            public ComponentTypeHandle<AttractorComponent> __aeTypeHandle;
+            public ComponentTypeHandle<PhysicsMass> __physicMassTypeHandle;
+            public ComponentTypeHandle<PhysicsVelocity> __velTypeHandle;
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            private void OriginalLambdaBody(Entity en, int entityInQueryIndex, [NoAlias] ref AttractorComponent ae, [NoAlias] ref PhysicsMass physicMass, [NoAlias] ref PhysicsVelocity vel)
+            {
+                if (!ae.attracted)
+                {
+                    if(ae.attractorType == AttractorType.Experience ||  ae.attractorType == AttractorType.Gold || 
+                        ae.attractorType == AttractorType.Healthpoint || ae.attractorType == AttractorType.ExpandInventory || 
+                        ae.attractorType == AttractorType.MetaCurrency1 || ae.attractorType == AttractorType.MetaCurrency2 ||
+                        ae.attractorType == AttractorType.PotionIncreaseMeleePower)
+                    {
+                        ae.attracted = true;
+                        physicMass.InverseMass = 0;
+                        physicMass.InverseInertia = (float3)0;
+                        vel.Linear = (float3)0;
+                    }
+                    else if(ae.attractorType == AttractorType.Invulnerable)
+                    {
+                        ecb.AddComponent<NonUniformScale>(entityInQueryIndex, en, new NonUniformScale
+                        {
+                            Value = (float3)ae.targetScale
+                        });
+                        ecb.AddComponent<EnemyCleanControlComponent>(entityInQueryIndex, en, new EnemyCleanControlComponent
+                        {
+                            delayedActive = true
+                        });
+                        ecb.AddComponent<FrameControlComponent>(entityInQueryIndex, en, new FrameControlComponent
+                        {
+                            speed = 1,
+                            fps = 30,
+                            trackCount = 2,
+                            targetTrack = 0,
+                            currentTrackId = 0,
+                            tracks = new int3(90,91,0),
+                            trackPolicies = new int3(-90,0,0),
+                            trackSpeeds = new float3(45,45,0)
+                        });
+                        
+                        int _invisibleFootstep = 0;
+                        ecb.AddComponent<DisplayFrame>(entityInQueryIndex, en, new DisplayFrame
+                        {
+                            Value = _invisibleFootstep
+                        });
+                    }
+                }
+            }
+
+            public void Execute(ArchetypeChunk chunk, int batchIndex, int indexOfFirstEntityInQuery)
+            {
+                var __en_ptr = InternalCompilerInterface.UnsafeGetChunkEntityArrayIntPtr(chunk, __enTypeHandle);
+                var __ae_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<AttractorComponent>(chunk, __aeTypeHandle);
+                var __physicMass_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsMass>(chunk, __physicMassTypeHandle);
+                var __vel_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsVelocity>(chunk, __velTypeHandle);
+                int count = chunk.Count;
+                for (int i = 0; i != count; ++i)
+                {
+                    int entityInQueryIndex = indexOfFirstEntityInQuery + i;
+                    OriginalLambdaBody(InternalCompilerInterface.UnsafeGetCopyOfNativeArrayPtrElement<Entity>(__en_ptr, i), entityInQueryIndex, ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<AttractorComponent>(__ae_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsMass>(__physicMass_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsVelocity>(__vel_ptr, i));
+                }
+            }
+        }
+        [NoAlias]
+        [BurstCompile(FloatMode = FloatMode.Default, FloatPrecision = FloatPrecision.Standard, CompileSynchronously = false)]
+        private partial struct AttractorSystem_LambdaJob_1_Job : IJobEntityBatchWithIndex
+        {
+            public float3 targetPos;
+            public float3 targetPosMiddle;
+            public float deltatime;
+            public float attractDist;
+            public float bonusAttractDist;
+            
+            public NativeList<AttractedData>.ParallelWriter expCollector;
+            public bool canAttract;
+
+            [ReadOnly] public NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap;
+            [ReadOnly] public NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStream3Desc>> stream3HashMap;
+            public EntityCommandBuffer.ParallelWriter ecb;
+            public float currentSpeedIncrease;
+            public float maxSpeed;
+            
+            [ReadOnly] public EntityTypeHandle __enTypeHandle;
+            public ComponentTypeHandle<AttractorComponent> __aeTypeHandle;
+            public ComponentTypeHandle<Translation> __transTypeHandle;
+            public ComponentTypeHandle<CompositeScale> __compScaleTypeHandle;
+            public ComponentTypeHandle<PhysicsMass> __physicMassTypeHandle;
+            public ComponentTypeHandle<PhysicsVelocity> __velTypeHandle;
+
+            public void Execute(ArchetypeChunk chunk, int batchIndex, int indexOfFirstEntityInQuery)
+            {
+                var __en_ptr = InternalCompilerInterface.UnsafeGetChunkEntityArrayIntPtr(chunk, __enTypeHandle);
+                var __ae_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<AttractorComponent>(chunk, __aeTypeHandle);
+                var __trans_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Translation>(chunk, __transTypeHandle);
+                var __compScale_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<CompositeScale>(chunk, __compScaleTypeHandle);
+                var __physicMass_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsMass>(chunk, __physicMassTypeHandle);
+                var __vel_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsVelocity>(chunk, __velTypeHandle);
+                int count = chunk.Count;
+                for (int i = 0; i != count; ++i)
+                {
+                    int entityInQueryIndex = indexOfFirstEntityInQuery + i;
+                    OriginalLambdaBody(InternalCompilerInterface.UnsafeGetCopyOfNativeArrayPtrElement<Entity>(__en_ptr, i), entityInQueryIndex, ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<AttractorComponent>(__ae_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Translation>(__trans_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<CompositeScale>(__compScale_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsMass>(__physicMass_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsVelocity>(__vel_ptr, i));
+                }
+            }
+        }
+        private EntityQuery AttractorSystem_LambdaJob_0_Query;
+        private EntityQuery AttractorSystem_LambdaJob_1_Query;
+        private ComponentTypeHandle<AttractorComponent> __NORDEVEX_AttractorComponent_RW_ComponentTypeHandle;
+        private ComponentTypeHandle<PhysicsMass> __Unity_Physics_PhysicsMass_RW_ComponentTypeHandle;
+        private ComponentTypeHandle<PhysicsVelocity> __Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle;
+        private ComponentTypeHandle<Translation> __Unity_Transforms_Translation_RW_ComponentTypeHandle;
+        private ComponentTypeHandle<CompositeScale> __Unity_Transforms_CompositeScale_RW_ComponentTypeHandle;
+        
+        void AttractorSystem_LambdaJob_0_Execute(EntityCommandBuffer.ParallelWriter ecb)
+        {
+            this.__NORDEVEX_AttractorComponent_RW_ComponentTypeHandle.Update(this);
+            this.__Unity_Physics_PhysicsMass_RW_ComponentTypeHandle.Update(this);
+            this.__Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle.Update(this);
+            AttractorSystem_LambdaJob_0_Job processJob = new AttractorSystem_LambdaJob_0_Job();
+            processJob.ecb = ecb;
+            processJob.__enTypeHandle = this.GetEntityTypeHandle();
+            processJob.__aeTypeHandle = __NORDEVEX_AttractorComponent_RW_ComponentTypeHandle;
+            processJob.__physicMassTypeHandle = __Unity_Physics_PhysicsMass_RW_ComponentTypeHandle;
+            processJob.__velTypeHandle = __Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle;
+            this.Dependency = processJob.ScheduleParallel(AttractorSystem_LambdaJob_0_Query, this.Dependency);
+        }
+        
+        void AttractorSystem_LambdaJob_1_Execute(float3 targetPos, float3 targetPosMiddle, float deltatime, float attractDist, float bonusAttractDist, NativeList<AttractedData>.ParallelWriter expCollector, bool canAttract, NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap, NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStream3Desc>> stream3HashMap, EntityCommandBuffer.ParallelWriter ecb, float currentSpeedIncrease, float maxSpeed)
+        {
+            this.__NORDEVEX_AttractorComponent_RW_ComponentTypeHandle.Update(this);
+            this.__Unity_Transforms_Translation_RW_ComponentTypeHandle.Update(this);
+            this.__Unity_Transforms_CompositeScale_RW_ComponentTypeHandle.Update(this);
+            this.__Unity_Physics_PhysicsMass_RW_ComponentTypeHandle.Update(this);
+            this.__Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle.Update(this);
+            AttractorSystem_LambdaJob_1_Job job = new AttractorSystem_LambdaJob_1_Job();
+			job.targetPos = targetPos;
+			job.targetPosMiddle = targetPosMiddle;
+			job.deltatime = deltatime;
+			job.attractDist = attractDist;
+			job.bonusAttractDist = bonusAttractDist;
+			job.expCollector = expCollector;
+			job.canAttract = canAttract;
+			job.streamHashMap = streamHashMap;
+			job.stream3HashMap = stream3HashMap;
+			job.ecb = ecb;
+            job.currentSpeedIncrease = currentSpeedIncrease;
+            job.maxSpeed = maxSpeed;
+            job.__enTypeHandle = this.GetEntityTypeHandle();
+            job.__aeTypeHandle = __NORDEVEX_AttractorComponent_RW_ComponentTypeHandle;
+            job.__transTypeHandle = __Unity_Transforms_Translation_RW_ComponentTypeHandle;
+            job.__compScaleTypeHandle = __Unity_Transforms_CompositeScale_RW_ComponentTypeHandle;
+            job.__physicMassTypeHandle = __Unity_Physics_PhysicsMass_RW_ComponentTypeHandle;
+            job.__velTypeHandle = __Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle;
+            this.Dependency = job.ScheduleParallel(AttractorSystem_LambdaJob_1_Query, this.Dependency);
+        }
+    }
+}

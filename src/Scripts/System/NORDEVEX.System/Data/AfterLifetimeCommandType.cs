@@ -1,0 +1,11 @@
+namespace NORDEVEX
+{
+    public enum AfterLifetimeCommandType : byte
+    {
+        None,
+        SpawnUnit,
+        SpawnUnitAndCleanAbility,
+        ItemBombExplo,
+        ItemBombPulsating,
+    }
+}

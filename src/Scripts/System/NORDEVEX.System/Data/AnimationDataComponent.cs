@@ -1,0 +1,10 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    [GenerateAuthoringComponent]
+    public struct AnimationDataComponent : IComponentData
+    {
+        public BlobAssetReference<AnimationDataDesc> animationDataRef;
+    }
+}

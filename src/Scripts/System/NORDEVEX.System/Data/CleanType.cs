@@ -1,0 +1,8 @@
+namespace NORDEVEX
+{
+    public enum CleanType : byte
+    {
+        None,
+        CleanParticleSystem,
+    }
+}

@@ -1,0 +1,8 @@
+namespace NORDEVEX
+{
+    public struct CollectedDamage
+    {
+        public float damage;
+        public bool ignoreArmor;
+    }
+}

@@ -1,0 +1,8 @@
+namespace NORDEVEX
+{
+    public struct EnemyAbilityInfo
+    {
+        public KeepDistanceBehavior keepDistanceBehavior;
+        public float keepDistance;
+    }
+}

@@ -1,0 +1,10 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    struct EntityInfo
+    {
+        public Entity entity;
+        public bool hasNonUniformScale;
+    }
+}

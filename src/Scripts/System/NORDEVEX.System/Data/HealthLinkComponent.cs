@@ -1,0 +1,11 @@
+using Unity.Entities;
+namespace NORDEVEX
+{
+    [GenerateAuthoringComponent]
+    public struct HealthLinkComponent : IComponentData
+    {
+        public int linkID;
+        public float health;
+        public float totalHealth;
+    }
+}

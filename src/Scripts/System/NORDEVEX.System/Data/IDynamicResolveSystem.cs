@@ -1,0 +1,8 @@
+namespace NORDEVEX
+{
+    public interface IDynamicResolveSystem
+    {
+        void UnResolve();
+        void Resolve();
+    }
+}

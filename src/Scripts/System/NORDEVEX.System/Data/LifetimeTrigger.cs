@@ -1,0 +1,10 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    public struct LifetimeTrigger
+    {
+        public Entity entity;
+        public CleanType cleanType;
+    }
+}

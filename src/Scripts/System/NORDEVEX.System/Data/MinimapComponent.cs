@@ -1,0 +1,10 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    [GenerateAuthoringComponent]
+    public struct MinimapComponent : IComponentData
+    {
+        public int itemID;
+    }
+}

@@ -1,0 +1,9 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    public struct SharedLinkComponent : ISharedComponentData
+    {
+        public int linkID;
+    }
+}

@@ -1,0 +1,35 @@
+using Unity.Entities;
+using UnityEngine;
+using Unity.Mathematics;
+using Unity.Rendering;
+
+namespace NORDEVEX
+{
+    [DisallowMultipleComponent]
+    public class BoomerangProjectileComponentAuthoring : MonoBehaviour, IConvertGameObjectToEntity
+    {
+        [RegisterBinding(typeof(BoomerangProjectileComponent), "direction.x", true)]
+        [RegisterBinding(typeof(BoomerangProjectileComponent), "direction.y", true)]
+        [RegisterBinding(typeof(BoomerangProjectileComponent), "direction.z", true)]
+        public float3 direction;
+        [RegisterBinding(typeof(BoomerangProjectileComponent), "speed")]
+        public float speed;
+        [RegisterBinding(typeof(BoomerangProjectileComponent), "backwardPhrase")]
+        public bool backwardPhrase;
+        [RegisterBinding(typeof(BoomerangProjectileComponent), "forwardDuration")]
+        public float forwardDuration;
+        [RegisterBinding(typeof(BoomerangProjectileComponent), "time")]
+        public float time;
+
+        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        {
+            var temp = default(BoomerangProjectileComponent);
+            temp.direction = direction;
+            temp.speed = speed;
+            temp.backwardPhrase = backwardPhrase;
+            temp.forwardDuration = forwardDuration;
+            temp.time = time;
+            __dstManager.AddComponentData(__entity, temp);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Unity.Entities;
+using UnityEngine;
+
+namespace NORDEVEX
+{
+    [DisallowMultipleComponent]
+    public class BuffDomainComponentAuthoring : MonoBehaviour, IConvertGameObjectToEntity
+    {
+        [RegisterBinding(typeof(BuffDomainComponent), "buffType")]
+		public BuffDomainType buffType;
+        [RegisterBinding(typeof(BuffDomainComponent), "radius")]
+        public float radius;
+
+        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        {
+            var temp = default(BuffDomainComponent);
+            temp.buffType = buffType;
+            temp.radius = radius;
+            __dstManager.AddComponentData(__entity, temp);
+        }
+    }
+}

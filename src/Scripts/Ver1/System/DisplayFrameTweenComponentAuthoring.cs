@@ -1,0 +1,32 @@
+using Unity.Entities;
+using UnityEngine;
+using Unity.Rendering;
+
+namespace NORDEVEX
+{
+    [DisallowMultipleComponent]
+    public class DisplayFrameTweenComponentAuthoring : MonoBehaviour, IConvertGameObjectToEntity
+    {
+        [RegisterBinding(typeof(DisplayFrameTweenComponent), "from")]
+        public float from;
+        [RegisterBinding(typeof(DisplayFrameTweenComponent), "to")]
+        public float to;
+        [RegisterBinding(typeof(DisplayFrameTweenComponent), "duration")]
+        public float duration;
+        [RegisterBinding(typeof(DisplayFrameTweenComponent), "time")]
+        public float time;
+        [RegisterBinding(typeof(DisplayFrameTweenComponent), "isDisplayFrame")]
+        public bool isDisplayFrame;
+
+        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        {
+            var temp = default(DisplayFrameTweenComponent);
+            temp.from = from;
+            temp.to = to;
+            temp.duration = duration;
+            temp.time = time;
+            temp.isDisplayFrame = isDisplayFrame;
+            __dstManager.AddComponentData(__entity, temp);
+        }
+    }
+}

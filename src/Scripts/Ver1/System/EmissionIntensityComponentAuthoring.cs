@@ -1,0 +1,20 @@
+using Unity.Entities;
+using UnityEngine;
+using Unity.Rendering;
+
+namespace NORDEVEX
+{
+    [DisallowMultipleComponent]
+    public class EmissionIntensityComponentAuthoring : MonoBehaviour, IConvertGameObjectToEntity
+    {
+        [RegisterBinding(typeof(EmissionIntensityComponent), "Value")]
+        public float Value;
+
+        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        {
+            var temp = default(EmissionIntensityComponent);
+            temp.Value = Value;
+            __dstManager.AddComponentData(__entity, temp);
+        }
+    }
+}

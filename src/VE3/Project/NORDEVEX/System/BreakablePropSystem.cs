@@ -1,0 +1,344 @@
+using Unity.Entities;
+using Unity.Physics;
+using Unity.Collections;
+using Unity.Burst;
+using Unity.Transforms;
+using DG.Tweening;
+using Unity.Mathematics;
+using UnityEngine;
+using System.Collections.Generic;
+
+namespace NORDEVEX
+{
+    public partial class BreakablePropSystem : SystemBase
+    {
+        protected override void OnDestroy()
+        {
+            _blobAssetStore.Dispose();
+            pickupPrefabs.Dispose();
+            pickupPrefabScales.Dispose();
+            _internalPropBuffer.Dispose();
+            _brokenPropBuffer.Dispose();
+        }
+
+        protected override void OnCreateForCompiler()
+        {
+            base.OnCreateForCompiler();
+            BreakablePropSystem_LambdaJob_0_Query = GetEntityQuery(new EntityQueryDesc
+            {
+                All = new ComponentType[]
+                {
+                    ComponentType.ReadWrite<BreakablePropComponent>(),
+                    ComponentType.ReadWrite<Flash>(),
+                    ComponentType.ReadWrite<Translation>(),
+                    ComponentType.ReadWrite<Rotation>(),
+                    ComponentType.ReadWrite<LocalToWorld>()
+                },
+                Any = new ComponentType[0],
+                None = new ComponentType[0],
+                Options = EntityQueryOptions.Default
+            });
+            __NORDEVEX_BreakablePropComponent_RW_ComponentTypeHandle = GetComponentTypeHandle<BreakablePropComponent>(false);
+            __NORDEVEX_Flash_RW_ComponentTypeHandle = GetComponentTypeHandle<Flash>(false);
+            __Unity_Transforms_Translation_RW_ComponentTypeHandle = GetComponentTypeHandle<Translation>(false);
+            __Unity_Transforms_Rotation_RW_ComponentTypeHandle = GetComponentTypeHandle<Rotation>(false);
+            __Unity_Transforms_LocalToWorld_RW_ComponentTypeHandle = GetComponentTypeHandle<LocalToWorld>(false);
+        }
+
+        private static readonly SharedStatic<int> IntField = SharedStatic<int>.GetOrCreate<IntFieldKey>();
+
+        [BurstCompile(FloatPrecision.Standard, FloatMode.Default, CompileSynchronously = false)]
+        [NoAlias]
+        private partial struct BreakablePropSystem_LambdaJob_0_Job : IJobEntityBatchWithIndex
+        {
+            public float delta;
+            public NativeList<SpawnPropInfo>.ParallelWriter propBuffer;
+            public NativeList<Unity.Entities.Entity>.ParallelWriter brokenPropBuffer;
+            public EntityCommandBuffer.ParallelWriter ecb;
+            public bool isStageClearing;
+            [ReadOnly]
+            public EntityTypeHandle __enTypeHandle;
+            public ComponentTypeHandle<BreakablePropComponent> __bpTypeHandle;
+            public ComponentTypeHandle<Flash> __flashTypeHandle;
+            public ComponentTypeHandle<Translation> __transTypeHandle;
+            public ComponentTypeHandle<Rotation> __rotTypeHandle;
+            public ComponentTypeHandle<LocalToWorld> __ltwTypeHandle;
+
+            public void Execute(ArchetypeChunk chunk, int batchIndex, int indexOfFirstEntityInQuery)
+            {
+                var __chunkEntityArray = InternalCompilerInterface.UnsafeGetChunkEntityArrayIntPtr(chunk, __enTypeHandle);
+                var __chunkNativeArray = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<BreakablePropComponent>(chunk, __bpTypeHandle);
+                var __chunkNativeArray2 = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Flash>(chunk, __flashTypeHandle);
+                var __chunkNativeArray3 = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Translation>(chunk, __transTypeHandle);
+                var __chunkNativeArray4 = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Rotation>(chunk, __rotTypeHandle);
+                var __chunkNativeArray5 = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<LocalToWorld>(chunk, __ltwTypeHandle);
+                int __unfilteredChunkCount = chunk.Count;
+                for(int __j=0; __j != (__unfilteredChunkCount); ++__j)
+                {
+                    int __unfilteredEntityIndexInQuery = indexOfFirstEntityInQuery + __j;
+                    Unity.Entities.Entity entity = InternalCompilerInterface.UnsafeGetCopyOfNativeArrayPtrElement<Unity.Entities.Entity>(__chunkEntityArray, __j);
+                    ref BreakablePropComponent breakableProp = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<BreakablePropComponent>(__chunkNativeArray, __j);
+                    ref Flash flash = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Flash>(__chunkNativeArray2, __j);
+                    ref Translation translation = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Translation>(__chunkNativeArray3, __j);
+                    ref Rotation rotation = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Rotation>(__chunkNativeArray4, __j);
+                    ref LocalToWorld ltw = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<LocalToWorld>(__chunkNativeArray5, __j);
+
+                    {
+                        OriginalLambdaBody(entity, __unfilteredEntityIndexInQuery, ref breakableProp, ref flash, ref translation, ref rotation, ref ltw);
+                    }
+                }
+            }
+        }
+
+        Unity.Entities.EntityQuery BreakablePropSystem_LambdaJob_0_Query;
+        private ComponentTypeHandle<BreakablePropComponent> __NORDEVEX_BreakablePropComponent_RW_ComponentTypeHandle;
+        private ComponentTypeHandle<Flash> __NORDEVEX_Flash_RW_ComponentTypeHandle;
+        private ComponentTypeHandle<Translation> __Unity_Transforms_Translation_RW_ComponentTypeHandle;
+        private ComponentTypeHandle<Rotation> __Unity_Transforms_Rotation_RW_ComponentTypeHandle;
+        private ComponentTypeHandle<LocalToWorld> __Unity_Transforms_LocalToWorld_RW_ComponentTypeHandle;
+
+        private void BreakablePropSystem_LambdaJob_0_Execute(float delta, NativeList<SpawnPropInfo>.ParallelWriter propBuffer,
+            NativeList<Unity.Entities.Entity>.ParallelWriter brokenPropBuffer, EntityCommandBuffer.ParallelWriter ecb, bool isStageClearing)
+        {
+            __NORDEVEX_BreakablePropComponent_RW_ComponentTypeHandle.Update(this);
+            __NORDEVEX_Flash_RW_ComponentTypeHandle.Update(this);
+            __Unity_Transforms_Translation_RW_ComponentTypeHandle.Update(this);
+            __Unity_Transforms_Rotation_RW_ComponentTypeHandle.Update(this);
+            __Unity_Transforms_LocalToWorld_RW_ComponentTypeHandle.Update(this);
+
+            var job = new BreakablePropSystem_LambdaJob_0_Job
+            {
+                delta = delta,
+                propBuffer = propBuffer,
+                brokenPropBuffer = brokenPropBuffer,
+                ecb = ecb,
+                isStageClearing = isStageClearing,
+                __enTypeHandle = GetEntityTypeHandle(),
+                __bpTypeHandle = __NORDEVEX_BreakablePropComponent_RW_ComponentTypeHandle,
+                __flashTypeHandle = __NORDEVEX_Flash_RW_ComponentTypeHandle,
+                __transTypeHandle = __Unity_Transforms_Translation_RW_ComponentTypeHandle,
+                __rotTypeHandle = __Unity_Transforms_Rotation_RW_ComponentTypeHandle,
+                __ltwTypeHandle = __Unity_Transforms_LocalToWorld_RW_ComponentTypeHandle
+            };
+            Dependency = job.ScheduleParallel(BreakablePropSystem_LambdaJob_0_Query, Dependency);
+        }
+
+        private void HandleJobComplete()
+        {
+            SpawnProps();
+        }
+
+        private void SpawnBreakableEntity(in SpawnPropInfo spawnInfo)
+        {
+            _breakablePropManager.ProcessQuestBreakBarrel(1);
+            var breakableEntityType = spawnInfo.breakableEntityType;
+
+            if (breakableEntityType == BreakableEntityType.RANDOM)
+                breakableEntityType = _breakableEntityProvider.GetRandomType();
+
+
+            var entityMgr = EntityManager;
+            float attractDistance = 0;
+            
+            attractDistance = _breakableEntityProvider.GetAttractDistance(breakableEntityType);
+            
+            var yPos = .75f;
+            
+            if (breakableEntityType == BreakableEntityType.GOLD ||
+                breakableEntityType == BreakableEntityType.CRYSTAL ||
+                breakableEntityType == BreakableEntityType.BERRY)
+            {
+                var entity1 = entityMgr.Instantiate(pickupPrefabs[(int)breakableEntityType]);
+                yPos = .1f;
+                var random = VectorKit.GetRandom(entity1, spawnInfo.position);
+                entityMgr.SetComponentData(entity1, new Rotation
+                {
+                    Value = quaternion.Euler(0, random.NextFloat(-math.PI, math.PI), 0, math.RotationOrder.ZXY)
+                });
+                entityMgr.SetComponentData(entity1,
+                    new Translation { Value = spawnInfo.position + new float3(0f, yPos, 0f) });
+                
+                entityMgr.SetComponentData(entity1, new LocalToWorld
+                {
+                    Value = float4x4.TRS(spawnInfo.position, spawnInfo.rotation, pickupPrefabScales[(int)breakableEntityType])
+                });
+                
+                if (attractDistance > 0)
+                {
+                    if (entityMgr.HasComponent<AttractorComponent>(entity1))
+                    {
+                        var attractorComponent = entityMgr.GetComponentData<AttractorComponent>(entity1);
+                        attractorComponent.attractDistance = attractDistance;
+                        entityMgr.SetComponentData(entity1, attractorComponent);
+                    }
+                }
+
+                return;
+            }
+
+
+            if (breakableEntityType == BreakableEntityType.MULTI_GOLD)
+            {
+                var numb = _breakablePropManager.GetNumberGold;
+                for (var i = 0; i < numb; i++)
+                {
+                    yPos = .1f * i;
+                    var entity2 = entityMgr.Instantiate(pickupPrefabs[(int)breakableEntityType]);
+                    var random = VectorKit.GetRandom(entity2, spawnInfo.position);
+                    entityMgr.SetComponentData(entity2, new Rotation
+                    {
+                        Value = quaternion.Euler(0, random.NextFloat(-math.PI, math.PI), 0, math.RotationOrder.ZXY)
+                    });
+                    entityMgr.SetComponentData(entity2,
+                        new Translation { Value = spawnInfo.position + new float3(0, yPos, 0) });
+                    
+                    entityMgr.SetComponentData(entity2, new LocalToWorld
+                    {
+                        Value = float4x4.TRS(spawnInfo.position, spawnInfo.rotation, pickupPrefabScales[(int)breakableEntityType])
+                    });
+                    
+                    if (attractDistance > 0)
+                    {
+                        if (entityMgr.HasComponent<AttractorComponent>(entity2))
+                        {
+                            var attractorComponent = entityMgr.GetComponentData<AttractorComponent>(entity2);
+                            attractorComponent.attractDistance = attractDistance;
+                            entityMgr.SetComponentData(entity2, attractorComponent);
+                        }
+                    }
+                }
+
+                return;
+            }
+
+            if (breakableEntityType == BreakableEntityType.RING)
+            {
+                var entity3 = entityMgr.Instantiate(pickupPrefabs[(int)breakableEntityType]);
+                yPos = 1f;
+                var random = VectorKit.GetRandom(entity3, spawnInfo.position);
+                entityMgr.SetComponentData(entity3, new Rotation
+                {
+                    Value = quaternion.Euler(0, random.NextFloat(-math.PI, math.PI), 0, math.RotationOrder.ZXY)
+                });
+                entityMgr.SetComponentData(entity3,
+                    new Translation { Value = spawnInfo.position + new float3(0, yPos, 0) });
+                entityMgr.AddComponentData(entity3, new NonUniformScale
+                {
+                    Value = pickupPrefabScales[(int)breakableEntityType]
+                });
+                
+                entityMgr.SetComponentData(entity3, new LocalToWorld
+                {
+                    Value = float4x4.TRS(spawnInfo.position, spawnInfo.rotation, pickupPrefabScales[(int)breakableEntityType])
+                });
+                
+                _breakablePropManager.SpawnLootRay(entity3, spawnInfo.position, breakableEntityType);
+                return;
+            }
+
+            var entity = entityMgr.Instantiate(pickupPrefabs[(int)breakableEntityType]);
+
+            entityMgr.SetComponentData(entity,
+                new Translation { Value = spawnInfo.position + new float3(0f, yPos, 0f) });
+            
+            var rot = (quaternion)_breakableEntityProvider.
+                GetBreakableEntityTypeData(breakableEntityType).rotation;
+
+            if (_breakableEntityProvider.
+                GetBreakableEntityTypeData(breakableEntityType).permanentRotation)
+            {
+                entityMgr.SetComponentData(entity, new Rotation { Value = rot });
+            }
+
+            entityMgr.SetComponentData(entity, new LocalToWorld
+            {
+                Value = float4x4.TRS(spawnInfo.position, spawnInfo.rotation, pickupPrefabScales[(int)breakableEntityType])
+            });
+            
+            if (entityMgr.HasComponent<SpinningComponent>(entity))
+            {
+                var spinner = entityMgr.GetComponentData<SpinningComponent>(entity);
+                spinner.startRots = entityMgr.GetComponentData<Rotation>(entity).Value;
+
+                entityMgr.SetComponentData(entity, spinner);
+            }
+
+            if (entityMgr.HasComponent<AttractorComponent>(entity))
+            {
+                var attractorComponent = entityMgr.GetComponentData<AttractorComponent>(entity);
+                if (attractDistance > 0)
+                {
+                    attractorComponent.attractDistance = attractDistance;
+                }
+
+                attractorComponent.additionParameters.y = yPos;
+
+                entityMgr.SetComponentData(entity, attractorComponent);
+            }
+            _breakablePropManager.SpawnLootRay(entity, spawnInfo.position, breakableEntityType);
+        }
+        
+        private void SpawnProps()
+        {
+            var entityMgr = EntityManager;
+
+            var types = new ComponentTypes(typeof(PhysicsCollider));
+
+            foreach (var entity in _brokenPropBuffer)
+            {
+                entityMgr.RemoveComponent(entity, types);
+                _breakablePropManager.SpawnBreakProp(entity);
+            }
+
+            foreach (var spawnInfo in _internalPropBuffer)
+            {
+                if (!spawnInfo.isBreakableEntity)
+                    continue;
+
+                SpawnBreakableEntity(spawnInfo);
+            }
+
+            _brokenPropBuffer.Clear();
+            _internalPropBuffer.Clear();
+        }
+        
+        Unity.Entities.EndSimulationEntityCommandBufferSystem _endSimCmdBufferSystem;
+
+        UCCleanSystem _ucCleanSystem;
+        
+        TaskMasterSystem _taskMasterSystem;
+        
+        Unity.Entities.BlobAssetStore _blobAssetStore;
+
+        Unity.Entities.Entity brokenEntityPrefab;
+
+        NativeParallelHashMap<int, Unity.Entities.Entity> pickupPrefabs;
+
+        NativeParallelHashMap<int, float3> pickupPrefabScales;
+
+        float3 _itemScale;
+        
+        EntityPropManifest entityPropManifest;
+
+        NativeList<SpawnPropInfo> _internalPropBuffer;
+        
+        NativeList<Entity> _brokenPropBuffer;
+            
+        private ISoundPlayer _soundPlayer;
+        
+        private IGameStateProvider _gameStateProvider;
+        
+        private IBreakablePlotter _breakablePlotter;
+        
+        private IBreakableEntityProvider _breakableEntityProvider;
+
+        private IBreakablePropManager _breakablePropManager;
+
+        private bool randomBreakableRotation;
+
+        private Queue<Sequence> _shakeQueue;
+        
+        private class IntFieldKey { }
+
+    }
+}

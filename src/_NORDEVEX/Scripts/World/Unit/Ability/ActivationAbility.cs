@@ -1,0 +1,12 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    public enum UnitActivationAbilityType
+    {
+        None,
+        Dash,
+        AttackCharge,
+        RepeatRotate
+    }
+}

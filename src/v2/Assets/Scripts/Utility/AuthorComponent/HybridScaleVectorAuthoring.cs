@@ -1,0 +1,23 @@
+using Unity.Entities;
+using UnityEngine;
+
+namespace NORDEVEX
+{
+    [DisallowMultipleComponent]
+    public class HybridScaleVectorAuthoring : MonoBehaviour, IConvertGameObjectToEntity
+    {
+		[Unity.Entities.RegisterBindingAttribute(typeof(NORDEVEX.HybridScaleVector), "Value.y", true)]
+		[Unity.Entities.RegisterBindingAttribute(typeof(NORDEVEX.HybridScaleVector), "Value.x", true)]
+		[Unity.Entities.RegisterBindingAttribute(typeof(NORDEVEX.HybridScaleVector), "Value.w", true)]
+		[Unity.Entities.RegisterBindingAttribute(typeof(NORDEVEX.HybridScaleVector), "Value.z", true)]
+		public Unity.Mathematics.float4 Value;
+
+		public void Convert(Unity.Entities.Entity __entity, Unity.Entities.EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		{
+			NORDEVEX.HybridScaleVector componentData = default(NORDEVEX.HybridScaleVector);
+			componentData.Value = Value;
+
+			__dstManager.AddComponentData(__entity, componentData);
+		}
+    }
+}
