@@ -4,11 +4,6 @@ using UnityEngine;
 using Unity.Mathematics;
 using Unity.Collections;
 
-public struct AfterImageEmitterGradientComponent : IComponentData
-{
-    public float4 Value;
-}
-
 [DisallowMultipleComponent]
 public class AfterImageEmitterGradientComponentAuthoring : MonoBehaviour, IConvertGameObjectToEntity
 {

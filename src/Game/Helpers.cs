@@ -1,0 +1,84 @@
+// The game's static helpers and extension methods that the first commit calls but does not define (GAPS §5).
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Unity.Collections;
+using Unity.Mathematics;
+using UnityEngine;
+
+namespace NORDEVEX
+{
+    public static class VectorExtensions
+    {
+        public static float3 toPinnedY(this float3 v)
+        {
+            return new float3(v.x, 0f, v.z);
+        }
+    }
+
+    public static class TargetExtensions
+    {
+        static Unity.Mathematics.Random s_random = new Unity.Mathematics.Random(0x6E624EB7u);
+
+        public static Target Pick(this NativeList<Target> list)
+        {
+            return list[s_random.NextInt(0, list.Length)];
+        }
+    }
+
+    // The stand-in draws no particles: the colours set here are kept per particle system.
+    public static class ParticleSystemExtensions
+    {
+        public class ColorState
+        {
+            public float trailOneMinusAlpha;
+            public float alphaOverLifetime = 1f;
+        }
+
+        static readonly ConditionalWeakTable<ParticleSystem, ColorState> s_states =
+            new ConditionalWeakTable<ParticleSystem, ColorState>();
+
+        public static ColorState GetColorState(this ParticleSystem ps) => s_states.GetOrCreateValue(ps);
+
+        public static void SetTrailColor(this ParticleSystem ps, float oneMinusAlpha)
+        {
+            ps.GetColorState().trailOneMinusAlpha = oneMinusAlpha;
+        }
+
+        public static void SetAlphaColorOverLifetime(this ParticleSystem ps, float alpha)
+        {
+            ps.GetColorState().alphaOverLifetime = alpha;
+        }
+    }
+
+    public class URandom
+    {
+        Unity.Mathematics.Random _random;
+
+        public URandom(uint seed)
+        {
+            _random = new Unity.Mathematics.Random(seed);
+        }
+
+        public int Next(int min, int max)
+        {
+            return _random.NextInt(min, max);
+        }
+    }
+
+    public static class RGUtility
+    {
+        // count distinct elements in random order (all of them when the list holds fewer).
+        public static List<T> RandomPick<T>(URandom random, List<T> list, int count)
+        {
+            var pool = new List<T>(list);
+            int n = math.min(count, pool.Count);
+            for (int i = 0; i < n; i++)
+            {
+                int j = random.Next(i, pool.Count);
+                (pool[i], pool[j]) = (pool[j], pool[i]);
+            }
+            pool.RemoveRange(n, pool.Count - n);
+            return pool;
+        }
+    }
+}

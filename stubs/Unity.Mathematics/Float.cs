@@ -1,0 +1,100 @@
+// Stand-in for Unity.Mathematics: float2, float3, float4 (stubs/, see README).
+using System;
+
+namespace Unity.Mathematics
+{
+    [Serializable]
+    public partial struct float2 : IEquatable<float2>
+    {
+        public float x, y;
+        public static readonly float2 zero;
+
+        public float2(float x, float y) { this.x = x; this.y = y; }
+        public float2(float v) { x = y = v; }
+
+        public static implicit operator float2(float v) => new float2(v);
+        public static explicit operator float2(int2 v) => new float2(v.x, v.y);
+        public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
+        public static float2 operator -(float2 a, float2 b) => new float2(a.x - b.x, a.y - b.y);
+        public static float2 operator *(float2 a, float2 b) => new float2(a.x * b.x, a.y * b.y);
+        public static float2 operator /(float2 a, float2 b) => new float2(a.x / b.x, a.y / b.y);
+        public static float2 operator -(float2 a) => new float2(-a.x, -a.y);
+        public static bool2 operator ==(float2 a, float2 b) => new bool2(a.x == b.x, a.y == b.y);
+        public static bool2 operator !=(float2 a, float2 b) => new bool2(a.x != b.x, a.y != b.y);
+        public static bool2 operator <(float2 a, float2 b) => new bool2(a.x < b.x, a.y < b.y);
+        public static bool2 operator >(float2 a, float2 b) => new bool2(a.x > b.x, a.y > b.y);
+
+        public bool Equals(float2 o) => x.Equals(o.x) && y.Equals(o.y);
+        public override bool Equals(object o) => o is float2 v && Equals(v);
+        public override int GetHashCode() => HashCode.Combine(x, y);
+        public override string ToString() => $"float2({x}f, {y}f)";
+    }
+
+    [Serializable]
+    public partial struct float3 : IEquatable<float3>
+    {
+        public float x, y, z;
+        public static readonly float3 zero;
+
+        public float3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+        public float3(float v) { x = y = z = v; }
+        public float3(float2 xy, float z) { x = xy.x; y = xy.y; this.z = z; }
+
+        public float2 xy => new float2(x, y);
+        public float2 xz => new float2(x, z);
+
+        public float this[int i]
+        {
+            get => i switch { 0 => x, 1 => y, 2 => z, _ => throw new ArgumentOutOfRangeException(nameof(i)) };
+        }
+
+        public static implicit operator float3(float v) => new float3(v);
+        public static explicit operator float3(int3 v) => new float3(v.x, v.y, v.z);
+        public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
+        public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
+        public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
+        public static float3 operator /(float3 a, float3 b) => new float3(a.x / b.x, a.y / b.y, a.z / b.z);
+        public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
+        public static bool3 operator ==(float3 a, float3 b) => new bool3(a.x == b.x, a.y == b.y, a.z == b.z);
+        public static bool3 operator !=(float3 a, float3 b) => new bool3(a.x != b.x, a.y != b.y, a.z != b.z);
+        public static bool3 operator <(float3 a, float3 b) => new bool3(a.x < b.x, a.y < b.y, a.z < b.z);
+        public static bool3 operator >(float3 a, float3 b) => new bool3(a.x > b.x, a.y > b.y, a.z > b.z);
+        public static bool3 operator <=(float3 a, float3 b) => new bool3(a.x <= b.x, a.y <= b.y, a.z <= b.z);
+        public static bool3 operator >=(float3 a, float3 b) => new bool3(a.x >= b.x, a.y >= b.y, a.z >= b.z);
+
+        public bool Equals(float3 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z);
+        public override bool Equals(object o) => o is float3 v && Equals(v);
+        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        public override string ToString() => $"float3({x}f, {y}f, {z}f)";
+    }
+
+    [Serializable]
+    public partial struct float4 : IEquatable<float4>
+    {
+        public float x, y, z, w;
+        public static readonly float4 zero;
+
+        public float4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public float4(float v) { x = y = z = w = v; }
+        public float4(float3 xyz, float w) { x = xyz.x; y = xyz.y; z = xyz.z; this.w = w; }
+        public float4(float x, float3 yzw) { this.x = x; y = yzw.x; z = yzw.y; w = yzw.z; }
+
+        public float2 xy => new float2(x, y);
+        public float2 zw => new float2(z, w);
+        public float3 xyz => new float3(x, y, z);
+
+        public static implicit operator float4(float v) => new float4(v);
+        public static float4 operator +(float4 a, float4 b) => new float4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
+        public static float4 operator -(float4 a, float4 b) => new float4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
+        public static float4 operator *(float4 a, float4 b) => new float4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
+        public static float4 operator /(float4 a, float4 b) => new float4(a.x / b.x, a.y / b.y, a.z / b.z, a.w / b.w);
+        public static float4 operator -(float4 a) => new float4(-a.x, -a.y, -a.z, -a.w);
+        public static bool4 operator ==(float4 a, float4 b) => new bool4(a.x == b.x, a.y == b.y, a.z == b.z, a.w == b.w);
+        public static bool4 operator !=(float4 a, float4 b) => new bool4(a.x != b.x, a.y != b.y, a.z != b.z, a.w != b.w);
+
+        public bool Equals(float4 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
+        public override bool Equals(object o) => o is float4 v && Equals(v);
+        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+        public override string ToString() => $"float4({x}f, {y}f, {z}f, {w}f)";
+    }
+}
