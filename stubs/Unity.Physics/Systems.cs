@@ -7,9 +7,10 @@ using Unity.Transforms;
 
 namespace Unity.Physics.Systems
 {
-    // Unity runs these in FixedStepSimulationSystemGroup; here they sit in SimulationSystemGroup, once per frame,
-    // ordered Build -> Step -> Export -> EndFrame, before the transform systems.
+    // As in Unity they run in FixedStepSimulationSystemGroup (here once per frame, first in the simulation group),
+    // ordered Build -> Step -> Export -> EndFrame.
     [AlwaysUpdateSystem]
+    [UpdateInGroup(typeof(FixedStepSimulationSystemGroup))]
     [UpdateBefore(typeof(StepPhysicsWorld))]
     public class BuildPhysicsWorld : SystemBase
     {
@@ -66,6 +67,7 @@ namespace Unity.Physics.Systems
     }
 
     [AlwaysUpdateSystem]
+    [UpdateInGroup(typeof(FixedStepSimulationSystemGroup))]
     [UpdateBefore(typeof(ExportPhysicsWorld))]
     public class StepPhysicsWorld : SystemBase
     {
@@ -110,6 +112,7 @@ namespace Unity.Physics.Systems
     }
 
     [AlwaysUpdateSystem]
+    [UpdateInGroup(typeof(FixedStepSimulationSystemGroup))]
     [UpdateBefore(typeof(EndFramePhysicsSystem))]
     public class ExportPhysicsWorld : SystemBase
     {
@@ -126,7 +129,7 @@ namespace Unity.Physics.Systems
     }
 
     [AlwaysUpdateSystem]
-    [UpdateBefore(typeof(TransformSystemGroup))]
+    [UpdateInGroup(typeof(FixedStepSimulationSystemGroup), OrderLast = true)]
     public class EndFramePhysicsSystem : SystemBase
     {
         protected override void OnUpdate()
