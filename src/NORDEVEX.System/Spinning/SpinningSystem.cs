@@ -39,7 +39,7 @@ namespace NORDEVEX
             {
                 if (spin.speed != 0f)
                 {
-                    if (spin.spinPattern == SpinPattern.Normal)
+                    if (spin.spinPattern == SpinPattern.None)
                     {
                         if (dt != 0f)
                         {

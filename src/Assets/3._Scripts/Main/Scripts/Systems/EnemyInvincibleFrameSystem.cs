@@ -16,7 +16,7 @@ namespace NORDEVEX
                     ref AnimatorComponent animator,
                     ref UnitMoveComponent unitMove) =>
                 {
-                    if (iFrameControl.triggerState == EnemyState.None || iFrameControl.startFrame >= iFrameControl.endFrame) return;
+                    if (iFrameControl.triggerState == AnimStateID.None || iFrameControl.startFrame >= iFrameControl.endFrame) return;
 
                     if (animator.currentState == iFrameControl.triggerState)
                     {

@@ -15,7 +15,7 @@ namespace NORDEVEX {
                           ref DisplayFrame displayFrame,
                           ref FrameControlComponent frameControl) => {
                               if (displayFrame.Value >= emissionControl.startFrame && displayFrame.Value <= emissionControl.endFrame) {
-                                  float duration = (emissionControl.endFrame - emissionControl.startFrame) * frameControl.fps * frameControl.speed * deltaTime;
+                                  float duration = emissionControl.endFrame - emissionControl.startFrame;
                                   emissionControl.currentTime += deltaTime * frameControl.fps * frameControl.speed;
                                   float sampleT = math.clamp(emissionControl.currentTime / duration, 0f, 1f);
 

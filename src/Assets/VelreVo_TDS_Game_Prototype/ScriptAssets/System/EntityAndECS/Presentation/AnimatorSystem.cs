@@ -79,12 +79,14 @@ namespace NORDEVEX
         protected override void OnUpdate(){
 
             NativeQueue<AbilityCommand>.ParallelWriter commandQueue = _commandQueue.AsParallelWriter();
+            var animationDataHashMap = _animationDataHashMap;
 
-            Entities.
+            Entities.WithReadOnly(animationDataHashMap).
                 WithAll<AnimatorComponent, AnimationDataComponent,FrameControlComponent, DisplayFrame, UnitMoveComponent>().
                 ForEach(
                     (ref AnimatorComponent ac, ref AnimationDataComponent adc, ref FrameControlComponent fcc, ref DisplayFrame df, ref UnitMoveComponent uc) =>{
                         if(ac.discard) return;
+                        if(!adc.animationDataRef.IsCreated && !animationDataHashMap.TryGetValue((int)uc.enemyID, out adc.animationDataRef)) return;
 
 
                         if(uc.die && !uc.keepAlive)
