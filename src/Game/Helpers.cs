@@ -1,6 +1,5 @@
 // The game's static helpers and extension methods that the first commit calls but does not define (GAPS §5).
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Unity.Collections;
 using Unity.Mathematics;
 using UnityEngine;
@@ -25,28 +24,22 @@ namespace NORDEVEX
         }
     }
 
-    // The stand-in draws no particles: the colours set here are kept per particle system.
     public static class ParticleSystemExtensions
     {
-        public class ColorState
-        {
-            public float trailOneMinusAlpha;
-            public float alphaOverLifetime = 1f;
-        }
-
-        static readonly ConditionalWeakTable<ParticleSystem, ColorState> s_states =
-            new ConditionalWeakTable<ParticleSystem, ColorState>();
-
-        public static ColorState GetColorState(this ParticleSystem ps) => s_states.GetOrCreateValue(ps);
-
         public static void SetTrailColor(this ParticleSystem ps, float oneMinusAlpha)
         {
-            ps.GetColorState().trailOneMinusAlpha = oneMinusAlpha;
+            var trails = ps.trails;
+            var color = trails.colorOverTrail.color;
+            color.a = 1f - oneMinusAlpha;
+            trails.colorOverTrail = color;
         }
 
         public static void SetAlphaColorOverLifetime(this ParticleSystem ps, float alpha)
         {
-            ps.GetColorState().alphaOverLifetime = alpha;
+            var colorOverLifetime = ps.colorOverLifetime;
+            var color = colorOverLifetime.color.color;
+            color.a = alpha;
+            colorOverLifetime.color = color;
         }
     }
 
