@@ -39,10 +39,23 @@ namespace Unity.Entities
 
         public ComponentSystemBase CreateSystem(Type type)
         {
+            var system = AllocateSystem(type);
+            CreateAllocatedSystem(system);
+            return system;
+        }
+
+        // As in Entities, a batch of systems is allocated first and created after, so that OnCreate finds the others.
+        internal ComponentSystemBase AllocateSystem(Type type)
+        {
             var system = (ComponentSystemBase)Activator.CreateInstance(type, true);
             system.World = this;
             m_Systems.Add(system);
             m_ByType[type] = system;
+            return system;
+        }
+
+        internal void CreateAllocatedSystem(ComponentSystemBase system)
+        {
             try
             {
                 system.CreateInstance();
@@ -50,10 +63,9 @@ namespace Unity.Entities
             catch
             {
                 m_Systems.Remove(system);
-                m_ByType.Remove(type);
+                m_ByType.Remove(system.GetType());
                 throw;
             }
-            return system;
         }
 
         public T GetExistingSystem<T>() where T : ComponentSystemBase => (T)GetExistingSystem(typeof(T));
@@ -464,13 +476,25 @@ namespace Unity.Entities
         {
             foreach (var g in s_RootGroups)
                 world.GetOrCreateSystem(g);
+            var allocated = systemTypes.Where(t => world.GetExistingSystem(t) == null).Select(world.AllocateSystem).ToList();
+            foreach (var system in allocated)
+            {
+                try
+                {
+                    world.CreateAllocatedSystem(system);
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
+            }
             foreach (var type in systemTypes)
             {
-                if (s_RootGroups.Contains(type))
+                if (s_RootGroups.Contains(type) || world.GetExistingSystem(type) == null)
                     continue;
                 try
                 {
-                    var system = world.GetOrCreateSystem(type);
+                    var system = world.GetExistingSystem(type);
                     var groupType = type.GetCustomAttributes<UpdateInGroupAttribute>(true).FirstOrDefault()?.GroupType ?? typeof(SimulationSystemGroup);
                     ((ComponentSystemGroup)world.GetOrCreateSystem(groupType)).AddSystemToUpdateList(system);
                 }

@@ -9,7 +9,6 @@ namespace Unity.Physics
     public enum ColliderType : byte
     {
         Sphere = 0,
-        Capsule = 1,
         Box = 4,
         Cylinder = 5,
         Compound = 8

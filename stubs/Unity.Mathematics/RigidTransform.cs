@@ -1,4 +1,4 @@
-// Stand-in for Unity.Mathematics.RigidTransform, kept with physics (its only user; see README).
+// Stand-in for Unity.Mathematics.RigidTransform (stubs/, see README).
 namespace Unity.Mathematics
 {
     public struct RigidTransform
@@ -11,7 +11,5 @@ namespace Unity.Mathematics
             rot = rotation;
             pos = translation;
         }
-
-        public static readonly RigidTransform identity = new RigidTransform(quaternion.identity, float3.zero);
     }
 }
