@@ -69,6 +69,7 @@ namespace NORDEVEX
         public List<EntityPropInfo> breakProps = new List<EntityPropInfo>();
         public List<EntityPropCurrencyInfo> currenciesProps = new List<EntityPropCurrencyInfo>();
         public List<EntityPropID> lifetimeBirthProps = new List<EntityPropID>();
+        public List<StatusIndicatorInfo> statusIndicators = new List<StatusIndicatorInfo>();
 
         public GameObject GetPrefab(EntityPropID propID)
         {
@@ -95,6 +96,15 @@ namespace NORDEVEX
     {
         public EntityPropID propID;
         public GameObject prefab;
+    }
+
+    [Serializable]
+    public class StatusIndicatorInfo
+    {
+        public StatusEffectID statusID;
+        public GameObject prefab;
+        public GameObject prefabLowQuality;
+        public GameObject additionalPrefab;
     }
 
     [Serializable]

@@ -1,0 +1,7 @@
+// No member of ISharedLinkManager is called in this part.
+namespace NORDEVEX
+{
+    public class SharedLinkManager : ISharedLinkManager
+    {
+    }
+}
