@@ -3,6 +3,7 @@ using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Physics;
 using Unity.Transforms;
+using VContainer;
 using UnityEngine;
 using Xunit;
 
@@ -44,6 +45,10 @@ namespace NORDEVEX.Tests
             return Em(w).Instantiate(Game.Convert(w, go));
         }
 
+        static SoundPlayer Sounds => CoreLifetimeScope.SharedContainer.Resolve<SoundPlayer>();
+
+        static int Played(GameSoundID id) => Sounds.PlayCounts.TryGetValue(id, out var n) ? n : 0;
+
         static void Trigger(World w, Entity e, AnimStateID state)
         {
             var ac = Get<AnimatorComponent>(w, e);
@@ -62,11 +67,13 @@ namespace NORDEVEX.Tests
             Assert.Equal(2f, Get<DisplayFrame>(w, e).Value, 3);
             Frames(w, 24);
             Assert.Equal(7f, Get<DisplayFrame>(w, e).Value, 2); // loops in [1, 20]
+            Assert.Empty(Sounds.PlayCounts);
 
             Trigger(w, e, AnimStateID.Hit);
             Game.Frame(w);
             Assert.Equal(AnimStateID.Hit, Get<AnimatorComponent>(w, e).currentState);
             Assert.Equal(22f, Get<DisplayFrame>(w, e).Value, 3);
+            Assert.Equal(1, Played(GameSoundID.ATTRACT_EXP));
             var uc = Get<UnitMoveComponent>(w, e);
             Assert.True(uc.isStationary && uc.lockRotation);
             Frames(w, 8);
@@ -94,7 +101,10 @@ namespace NORDEVEX.Tests
             Em(w).SetComponentData(discarded, ac);
             var unknown = Enemy(w, (EnemyID)999);
             var missingState = Enemy(w);
+            var dying = Enemy(w);
+            Em(w).SetComponentData(dying, new UnitMoveComponent { enemyID = EnemyID.Boss_10001, die = true });
             Game.Frame(w);
+            Assert.Equal(2, Played(GameSoundID.ATTRACT_GOLD)); // the Dead state's sound: entered, and dying
             Trigger(w, missingState, AnimStateID.Victory);
             Game.Frame(w);
 
@@ -232,6 +242,8 @@ namespace NORDEVEX.Tests
             var w = Game.Start();
             Spinning(w, new SpinningComponent { spinPattern = SpinPattern.None, axis = new float3(0f, 1f, 0f), angle = math.PI / 2f, speed = 3f }, out var normal);
             Spinning(w, new SpinningComponent { spinPattern = SpinPattern.SpinFollowHero }, out var still);
+            Spinning(w, new SpinningComponent { spinPattern = SpinPattern.SpinFollowHero, speed = 3f }, out var follow);
+            CoreLifetimeScope.SharedContainer.Resolve<HeroPositionProvider>().TargetPosition3 = new float3(0f, 0f, 10f);
             Spinning(w, new SpinningComponent { spinPattern = SpinPattern.SpinAroundAngle, angle = 45f, speed = 3f, spinLeft = true, startRots = quaternion.identity }, out var swing);
             var y = Make(w, new SpinningYComponent { speed = 2f }, new Rotation { Value = quaternion.identity });
             Frames(w, 3);
@@ -247,6 +259,7 @@ namespace NORDEVEX.Tests
             Frames(w, 90); // past 3 s, it swings to the other side
             var sw = Get<SpinningComponent>(w, swing);
             Assert.True(sw.spinRight && !sw.spinLeft);
+            Assert.Equal(333.43f, YawDegrees(Get<Rotation>(w, follow).Value), 0); // faces the hero at (0, 0, 10)
         }
 
         static void Spinning(World w, SpinningComponent spin, out Entity e) =>
