@@ -70,6 +70,7 @@ namespace NORDEVEX
         public List<EntityPropCurrencyInfo> currenciesProps = new List<EntityPropCurrencyInfo>();
         public List<EntityPropID> lifetimeBirthProps = new List<EntityPropID>();
         public List<StatusIndicatorInfo> statusIndicators = new List<StatusIndicatorInfo>();
+        public List<BreakableEntityPropInfo> breakableEntityProps = new List<BreakableEntityPropInfo>();
 
         public GameObject GetPrefab(EntityPropID propID)
         {
@@ -108,6 +109,13 @@ namespace NORDEVEX
     }
 
     [Serializable]
+    public class BreakableEntityPropInfo
+    {
+        public BreakableEntityType breakableEntityType;
+        public GameObject prefab;
+    }
+
+    [Serializable]
     public class EntityPropCurrencyInfo
     {
         public int min;
@@ -136,6 +144,15 @@ namespace NORDEVEX
     {
         public List<AnimationStreamDataDescription> streamDescriptions = new List<AnimationStreamDataDescription>();
         public List<AnimationStreamDataDescription> v3trapStreamDescriptions = new List<AnimationStreamDataDescription>();
+        public List<AnimationStream3DataDescription> stream3Descriptions = new List<AnimationStream3DataDescription>();
+    }
+
+    [Serializable]
+    public class AnimationStream3DataDescription
+    {
+        public StreamAnimationType animationType;
+        public float speed;
+        public VectorStream3 stream3 = new VectorStream3();
     }
 
     [Serializable]

@@ -53,6 +53,54 @@ namespace NORDEVEX
             _resolved = true;
         }
 
+        protected override void OnCreate()
+        {
+            var streamManifest = Resources.Load<AnimationStreamManifest>("Manifests/AnimationStreamManifest");
+            blobAssetStore = new BlobAssetStore();
+            _streamHashMap = new NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>>(streamManifest.streamDescriptions.Count, Allocator.Persistent);
+            foreach (var stream in streamManifest.streamDescriptions)
+            {
+                _streamHashMap[(int)stream.animationType] = AnimationStreamBuilder.Build(stream);
+            }
+            _stream3List = new NativeList<BlobAssetReference<NativeAnimationStream3Desc>>(0, Allocator.Persistent);
+            _stream3HashMap = new NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStream3Desc>>(streamManifest.stream3Descriptions.Count, Allocator.Persistent);
+            foreach (var stream3 in streamManifest.stream3Descriptions)
+            {
+                var builder = new BlobBuilder(Allocator.Temp);
+                ref var desc = ref builder.ConstructRoot<NativeAnimationStream3Desc>();
+                desc.speed = stream3.speed;
+                desc.frameCount = stream3.stream3.stream.Length;
+                var array = builder.Allocate(ref desc.stream3, desc.frameCount);
+                for (int i = 0; i < desc.frameCount; ++i)
+                {
+                    array[i] = stream3.stream3.stream[i];
+                }
+                _stream3HashMap[(int)stream3.animationType] = builder.CreateBlobAssetReference<NativeAnimationStream3Desc>(Allocator.Persistent);
+                builder.Dispose();
+            }
+        }
+
+        protected override void OnUpdate()
+        {
+            if (!_resolved)
+            {
+                return;
+            }
+            var count = AttractorSystem_LambdaJob_1_Query.CalculateEntityCount();
+            if (_attractorCollector.Capacity < count)
+            {
+                _attractorCollector.Capacity = count;
+            }
+            _attractorCollector.Clear();
+            var targetPos = _positionProvider!.TargetPosition3;
+            var ecb = _endSimCmdBufferSystem.CreateCommandBuffer().AsParallelWriter();
+            AttractorSystem_LambdaJob_0_Execute(ecb);
+            AttractorSystem_LambdaJob_1_Execute(targetPos, targetPos + new float3(0, 0.75f, 0), Time.DeltaTime, 1.5f, 0, _attractorCollector.AsParallelWriter(),
+                !_statProvider!.IsHeroDead, _streamHashMap, _stream3HashMap, ecb, 5, 30);
+            _endSimCmdBufferSystem.AddJobHandleForProducer(Dependency);
+            _taskMasterSystem.AddJobHandleForProducer(Dependency, HandleJobCompletion);
+        }
+
         protected override void OnDestroy()
         {
             _attractorCollector.Dispose();
@@ -398,6 +446,41 @@ namespace NORDEVEX
             public ComponentTypeHandle<CompositeScale> __compScaleTypeHandle;
             public ComponentTypeHandle<PhysicsMass> __physicMassTypeHandle;
             public ComponentTypeHandle<PhysicsVelocity> __velTypeHandle;
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            private void OriginalLambdaBody(Entity en, int entityInQueryIndex, [NoAlias] ref AttractorComponent ae, [NoAlias] ref Translation trans, [NoAlias] ref CompositeScale scale, [NoAlias] ref PhysicsMass physicMass, [NoAlias] ref PhysicsVelocity vel)
+            {
+                if (ae.appearAnimationType != StreamAnimationType.None)
+                {
+                    PlayAnimationStream(ref streamHashMap, ref ae, ref scale, deltatime);
+                    if (ae.appearAnimationType == StreamAnimationType.None)
+                    {
+                        ae.displayFrame = 0;
+                    }
+                    return;
+                }
+                if (!ae.attractAnimation)
+                {
+                    var dist = ae.useComponentDistance ? ae.attractDistance : math.max(ae.attractDistance, attractDist) + bonusAttractDist;
+                    if (!canAttract || math.distance(trans.Value, targetPosMiddle) > dist)
+                    {
+                        if (ae.idleAnimationType != StreamAnimationType.None)
+                        {
+                            PlayVelocityAnimationStream(ref streamHashMap, ref ae, ref trans, ae.additionParameters.y, deltatime);
+                        }
+                        return;
+                    }
+                    ae.attractAnimation = true;
+                    ae.displayFrame = 0;
+                    vel.Linear = float3.zero;
+                }
+                ae.speed = math.min(ae.speed + currentSpeedIncrease * deltatime, maxSpeed);
+                if (PlayVelocityAnimationStream3(ref stream3HashMap, ref ae, ref trans, ref scale, deltatime, targetPos))
+                {
+                    expCollector.AddNoResize(new AttractedData { type = ae.attractorType, value = ae.bonus, subID = ae.subID });
+                    ecb.DestroyEntity(entityInQueryIndex, en);
+                }
+            }
 
             public void Execute(ArchetypeChunk chunk, int batchIndex, int indexOfFirstEntityInQuery)
             {

@@ -139,6 +139,11 @@ namespace NORDEVEX
             var eventActiveTrap = activeTrapQueue.AsParallelWriter();
             var streamHashMap = _streamHashMap;
             var heroDead = _gameStateProvider.IsHeroDead;
+            var trapCount = GetEntityQuery(typeof(TrapComponent)).CalculateEntityCount();
+            if (itemEntityBuffer.Capacity < trapCount)
+            {
+                itemEntityBuffer.Capacity = trapCount;
+            }
             var itemEnBuffer = itemEntityBuffer.AsParallelWriter();
             var jobHandle = Entities
                 .WithReadOnly(streamHashMap)

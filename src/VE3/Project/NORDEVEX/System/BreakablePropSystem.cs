@@ -12,6 +12,44 @@ namespace NORDEVEX
 {
     public partial class BreakablePropSystem : SystemBase
     {
+        protected override void OnCreate()
+        {
+            _endSimCmdBufferSystem = World.GetOrCreateSystem<EndSimulationEntityCommandBufferSystem>();
+            _taskMasterSystem = World.GetOrCreateSystem<TaskMasterSystem>();
+            _gameStateProvider = VContainer.IObjectResolverExtensions.Resolve<IGameStateProvider>(CoreLifetimeScope.SharedContainer);
+            _breakableEntityProvider = VContainer.IObjectResolverExtensions.Resolve<IBreakableEntityProvider>(CoreLifetimeScope.SharedContainer);
+            _breakablePropManager = VContainer.IObjectResolverExtensions.Resolve<IBreakablePropManager>(CoreLifetimeScope.SharedContainer);
+            _internalPropBuffer = new NativeList<SpawnPropInfo>(32, Allocator.Persistent);
+            _brokenPropBuffer = new NativeList<Entity>(32, Allocator.Persistent);
+            _blobAssetStore = new BlobAssetStore();
+            entityPropManifest = Resources.Load<EntityPropManifest>("Manifests/EntityPropManifest");
+            pickupPrefabs = new NativeParallelHashMap<int, Entity>(entityPropManifest.breakableEntityProps.Count, Allocator.Persistent);
+            pickupPrefabScales = new NativeParallelHashMap<int, float3>(entityPropManifest.breakableEntityProps.Count, Allocator.Persistent);
+            var settings = GameObjectConversionSettings.FromWorld(World, _blobAssetStore);
+            foreach (var prop in entityPropManifest.breakableEntityProps)
+            {
+                pickupPrefabs[(int)prop.breakableEntityType] = GameObjectConversionUtility.ConvertGameObjectHierarchy(prop.prefab, settings);
+                pickupPrefabScales[(int)prop.breakableEntityType] = prop.prefab.transform.localScale;
+            }
+        }
+
+        protected override void OnUpdate()
+        {
+            var count = BreakablePropSystem_LambdaJob_0_Query.CalculateEntityCount();
+            if (_internalPropBuffer.Capacity < count)
+            {
+                _internalPropBuffer.Capacity = count;
+            }
+            if (_brokenPropBuffer.Capacity < count)
+            {
+                _brokenPropBuffer.Capacity = count;
+            }
+            var ecb = _endSimCmdBufferSystem.CreateCommandBuffer().AsParallelWriter();
+            BreakablePropSystem_LambdaJob_0_Execute(Time.DeltaTime, _internalPropBuffer.AsParallelWriter(), _brokenPropBuffer.AsParallelWriter(), ecb, _gameStateProvider.IsStageClearing);
+            _endSimCmdBufferSystem.AddJobHandleForProducer(Dependency);
+            _taskMasterSystem.AddJobHandleForProducer(Dependency, HandleJobComplete);
+        }
+
         protected override void OnDestroy()
         {
             _blobAssetStore.Dispose();
@@ -63,6 +101,37 @@ namespace NORDEVEX
             public ComponentTypeHandle<Translation> __transTypeHandle;
             public ComponentTypeHandle<Rotation> __rotTypeHandle;
             public ComponentTypeHandle<LocalToWorld> __ltwTypeHandle;
+
+            private void OriginalLambdaBody(Entity entity, int entityInQueryIndex, ref BreakablePropComponent breakableProp, ref Flash flash, ref Translation translation, ref Rotation rotation, ref LocalToWorld ltw)
+            {
+                if (breakableProp.flashTime > 0)
+                {
+                    breakableProp.flashTime -= delta;
+                }
+                flash.Value = breakableProp.flashTime > 0 ? 1 : 0;
+                if (breakableProp.invulnerableTimer > 0)
+                {
+                    breakableProp.invulnerableTimer -= delta;
+                }
+                if (breakableProp.isBroken || breakableProp.isBreakProp || breakableProp.isGround || breakableProp.hp > 0)
+                {
+                    return;
+                }
+                breakableProp.isBroken = true;
+                brokenPropBuffer.AddNoResize(entity);
+                if (isStageClearing)
+                {
+                    return;
+                }
+                propBuffer.AddNoResize(new SpawnPropInfo
+                {
+                    isBreakableEntity = breakableProp.isBreakableEntity,
+                    breakableEntityType = breakableProp.type,
+                    propID = breakableProp.breakPropID,
+                    position = translation.Value,
+                    rotation = rotation.Value
+                });
+            }
 
             public void Execute(ArchetypeChunk chunk, int batchIndex, int indexOfFirstEntityInQuery)
             {

@@ -1,0 +1,276 @@
+using System.Linq;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.Physics;
+using Unity.Transforms;
+using VContainer;
+using Xunit;
+
+namespace NORDEVEX.Tests
+{
+    // Jobs 10, 20, 21, 22: enemy deaths and loot, pickups, breakable props, spike traps.
+    public class PropsAndLootTests
+    {
+        static T Get<TI, T>() where T : class => CoreLifetimeScope.SharedContainer.Resolve<TI>() as T;
+        static CharacterActor Actor => Get<ICharacterActor, CharacterActor>();
+        static GameStateProvider State => Get<IGameStateProvider, GameStateProvider>();
+        static HeroSystemStat Hero => Get<IHeroSystemStat, HeroSystemStat>();
+
+        static Entity Make(EntityManager em, float3 pos, params ComponentType[] types)
+        {
+            var e = em.CreateEntity(types.Concat(new ComponentType[] { typeof(Translation), typeof(Rotation), typeof(LocalToWorld) }).ToArray());
+            em.SetComponentData(e, new Translation { Value = pos });
+            em.SetComponentData(e, new Rotation { Value = quaternion.identity });
+            return e;
+        }
+
+        static Entity[] All<T>(EntityManager em) => em.CreateEntityQuery(typeof(T)).ToEntityArray(Allocator.Temp).ToArray();
+
+        static AttractorComponent[] Pickups(EntityManager em, AttractorType type) =>
+            All<AttractorComponent>(em).Select(em.GetComponentData<AttractorComponent>).Where(a => a.attractorType == type).ToArray();
+
+        static Entity Enemy(EntityManager em, UnitStatComponent usc, UnitMoveComponent uc, bool turnInto = false)
+        {
+            var e = Make(em, new float3(2, 0, 3), typeof(UnitStatComponent), typeof(UnitMoveComponent), typeof(SeekTarget), typeof(AbilityComponent));
+            usc.enemyID = uc.enemyID = EnemyID.Boss_10001;
+            em.SetComponentData(e, usc);
+            em.SetComponentData(e, uc);
+            em.SetComponentData(e, new AbilityComponent { useAnimTurnIntoOtherUnit = turnInto });
+            return e;
+        }
+
+        static Entity Variant(EntityManager em, params ComponentType[] types) =>
+            Make(em, float3.zero, types.Append(typeof(Prefab)).ToArray());
+
+        [Fact]
+        public void DeadEnemyBecomesItsCorpseDropsGoldAndPaysExperienceAndKill()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            world.GetExistingSystem<UCCleanSystem>().AddDeathPrefab(EnemyID.Boss_10001, Variant(em, typeof(EnemyDeathComponent)), false);
+            var enemy = Enemy(em, new UnitStatComponent { gold = 5, experience = 7 }, new UnitMoveComponent { die = true });
+
+            Game.Frame(world);
+
+            Assert.False(em.Exists(enemy));
+            Assert.Equal(new float3(2, 0, 3), em.GetComponentData<Translation>(All<EnemyDeathComponent>(em).Single()).Value);
+            var gold = Pickups(em, AttractorType.Gold).Single();
+            Assert.Equal(5f, gold.bonus);
+            Assert.Equal(0.5f, gold.targetScale);
+            Assert.Equal(7f, Actor.Experience);
+            Assert.Equal(1, State.KillCount);
+        }
+
+        [Fact]
+        public void TurnIntoAndStageCleanVariantsReplaceTheEnemyWithoutLoot()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            var clean = world.GetExistingSystem<UCCleanSystem>();
+            clean.AddTurnIntoPrefab(EnemyID.Boss_10001, Variant(em, typeof(EnemyDeathComponent)));
+            clean.AddStageCleanPrefab(EnemyID.Boss_10001, Variant(em, typeof(EnemyCleanControlComponent)));
+            Enemy(em, new UnitStatComponent { gold = 5 }, new UnitMoveComponent { die = true }, turnInto: true);
+            Game.Frame(world);
+            Assert.Single(All<EnemyDeathComponent>(em));
+            Assert.Empty(All<AttractorComponent>(em));
+
+            State.IsStageClearing = true;
+            var alive = Enemy(em, new UnitStatComponent { gold = 5 }, new UnitMoveComponent());
+            Game.Frame(world);
+            Assert.False(em.Exists(alive));
+            Assert.Single(All<EnemyCleanControlComponent>(em));
+            Assert.Equal(1, State.KillCount);
+        }
+
+        [Fact]
+        public void BossesElitesMarkedAndExpiredEnemiesDropTheirLoot()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            Enemy(em, new UnitStatComponent { gold = 5 }, new UnitMoveComponent { die = true, isBoss = true });
+            Enemy(em, new UnitStatComponent { gold = 5 }, new UnitMoveComponent { die = true, isElite = true });
+            Enemy(em, new UnitStatComponent { gold = 12 }, new UnitMoveComponent { die = true, isMarked = true });
+            Enemy(em, new UnitStatComponent(), new UnitMoveComponent { hasLifetime = true, lifetime = 0.01f });
+
+            Game.Frame(world);
+
+            Assert.InRange(Pickups(em, AttractorType.MetaCurrency1).Length, 1 + 5, 1 + 10);
+            var gold = Pickups(em, AttractorType.Gold);
+            Assert.Equal(new[] { 5f, 5f, 5f, 12f }, gold.Select(g => g.bonus).OrderBy(b => b));
+            Assert.Equal(0.75f, gold.Single(g => g.bonus == 12f).targetScale);
+            Assert.Single(Pickups(em, AttractorType.PotionIncreaseMeleePower));
+            Assert.Equal(4, State.KillCount);
+        }
+
+        static Entity Pickup(EntityManager em, float3 pos, AttractorType type, float value, StreamAnimationType appear = StreamAnimationType.None)
+        {
+            var e = Make(em, pos, typeof(AttractorComponent), typeof(CompositeScale), typeof(PhysicsMass), typeof(PhysicsVelocity));
+            em.SetComponentData(e, new AttractorComponent { attractorType = type, bonus = value, appearAnimationType = appear, attractDistance = 1.5f, speed = 5, targetScale = 1 });
+            em.SetComponentData(e, new PhysicsMass { InverseMass = 1 });
+            return e;
+        }
+
+        [Fact]
+        public void PickupAppearsThenFliesToTheHeroAndPaysOut()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            var gold = Pickup(em, new float3(1, 0, 0), AttractorType.Gold, 3, StreamAnimationType.Emerge);
+
+            Game.Frame(world);
+            Assert.Equal(1.2f, em.GetComponentData<CompositeScale>(gold).Value.c0.x, 3);
+            Assert.Equal(0f, em.GetComponentData<PhysicsMass>(gold).InverseMass);
+            for (int i = 0; i < 30 && em.Exists(gold); i++)
+            {
+                Game.Frame(world);
+            }
+
+            Assert.False(em.Exists(gold));
+            Assert.Equal(3, Actor.Gold);
+        }
+
+        [Fact]
+        public void PickupsWaitOutOfReachOrForADeadHeroAndPayByType()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            var far = Pickup(em, new float3(10, 0, 0), AttractorType.Gold, 1);
+            Pickup(em, new float3(0.5f, 0, 0), AttractorType.Experience, 2);
+            Pickup(em, new float3(0, 0, 0.5f), AttractorType.Healthpoint, 0.5f);
+            Pickup(em, new float3(-0.5f, 0, 0), AttractorType.MetaCurrency1, 1);
+            Pickup(em, new float3(0, 0, -0.5f), AttractorType.ExpandInventory, 1);
+            Pickup(em, new float3(0.5f, 0, 0.5f), AttractorType.PotionIncreaseMeleePower, 2);
+            Hero.Health = 0;
+            for (int i = 0; i < 5; i++)
+            {
+                Game.Frame(world);
+            }
+            Assert.Equal(6, All<AttractorComponent>(em).Length);
+
+            Hero.Health = 20;
+            for (int i = 0; i < 30; i++)
+            {
+                Game.Frame(world);
+            }
+
+            Assert.Equal(new[] { far }, All<AttractorComponent>(em));
+            Assert.Equal(new float3(10, 0, 0), em.GetComponentData<Translation>(far).Value);
+            Assert.Equal(2f, Actor.Experience);
+            Assert.Equal(70f, Hero.Health);
+            Assert.Equal(1, Actor.MetaCurrency);
+            Assert.Equal(1, Actor.InventoryPoints);
+            Assert.Equal(2f, Actor.PermanentPowerUps.Single().value);
+            Assert.Equal(0, Actor.Gold);
+        }
+
+        static Entity Prop(EntityManager em, float3 pos, BreakableEntityType type, float hp = 0, EntityPropID breakProp = EntityPropID.None)
+        {
+            var e = Make(em, pos, typeof(BreakablePropComponent), typeof(Flash), typeof(PhysicsCollider));
+            em.SetComponentData(e, new BreakablePropComponent { hp = hp, isBreakableEntity = true, type = type, breakPropID = breakProp });
+            em.SetComponentData(e, new PhysicsCollider { Value = BoxCollider.Create(new BoxGeometry { Size = 1, Orientation = quaternion.identity }, CollisionFilter.Default, default) });
+            return e;
+        }
+
+        [Fact]
+        public void BrokenPropLosesItsColliderSpawnsItsBrokenPropAndDropsItsPickup()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            var prop = Prop(em, new float3(4, 0, 4), BreakableEntityType.GOLD, breakProp: EntityPropID.MetaCurrency2);
+
+            Game.Frame(world);
+
+            Assert.False(em.HasComponent<PhysicsCollider>(prop));
+            Assert.True(em.GetComponentData<BreakablePropComponent>(prop).isBroken);
+            var gold = All<AttractorComponent>(em).Single(e => em.GetComponentData<AttractorComponent>(e).attractorType == AttractorType.Gold);
+            Assert.Equal(new float3(4, 0.1f, 4), em.GetComponentData<Translation>(gold).Value);
+            Assert.Single(Pickups(em, AttractorType.MetaCurrency2));
+            Assert.Equal(1, Get<IBreakablePropManager, BreakablePropManager>().BrokenBarrelCount);
+        }
+
+        [Fact]
+        public void PropsFlashWhileStandingBreakOnceAndDropByType()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            Get<IBreakableEntityProvider, BreakableEntityProvider>().AttractDistances[BreakableEntityType.MULTI_GOLD] = 4;
+            var standing = Prop(em, float3.zero, BreakableEntityType.GOLD, hp: 10);
+            var data = em.GetComponentData<BreakablePropComponent>(standing);
+            data.flashTime = 0.05f;
+            em.SetComponentData(standing, data);
+            Prop(em, new float3(1, 0, 0), BreakableEntityType.MULTI_GOLD);
+            Game.Frame(world);
+            Assert.Equal(1f, em.GetComponentData<Flash>(standing).Value);
+            Assert.Equal(new[] { 4f, 4f, 4f, 4f, 4f }, Pickups(em, AttractorType.Gold).Select(g => g.attractDistance));
+            Game.Frame(world);
+            Assert.Equal(0f, em.GetComponentData<Flash>(standing).Value);
+            Assert.True(em.HasComponent<PhysicsCollider>(standing));
+            Assert.Equal(5, Pickups(em, AttractorType.Gold).Length);
+
+            State.IsStageClearing = true;
+            var cleared = Prop(em, new float3(2, 0, 0), BreakableEntityType.GOLD);
+            Game.Frame(world);
+            Assert.False(em.HasComponent<PhysicsCollider>(cleared));
+            Assert.Equal(5, Pickups(em, AttractorType.Gold).Length);
+        }
+
+        static Entity Trap(EntityManager em, TrapComponent tc)
+        {
+            var e = Make(em, new float3(5, -1, 5), typeof(TrapComponent));
+            tc.appearAnimationType = StreamAnimationType.SpikesUp;
+            tc.durationAct = 0.2f;
+            tc.cooldown = 0.5f;
+            em.SetComponentData(e, tc);
+            return e;
+        }
+
+        [Fact]
+        public void SpikeTrapRisesCastsLowersAndWaitsItsCooldown()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            var casts = Get<ITrapManager, TrapManager>().SpikesCastings;
+            var trap = Trap(em, new TrapComponent());
+            Trap(em, new TrapComponent());
+            for (int i = 0; i < 3; i++)
+            {
+                Game.Frame(world);
+            }
+            Assert.Equal(0f, em.GetComponentData<Translation>(trap).Value.y);
+            Assert.Equal(new[] { new float3(7, 0, 7), new float3(7, 0, 7) }, casts.Select(c => c.position));
+
+            for (int i = 0; i < 12; i++)
+            {
+                Game.Frame(world);
+            }
+            Assert.Equal(-1f, em.GetComponentData<Translation>(trap).Value.y);
+            Assert.Equal(2, casts.Count);
+            for (int i = 0; i < 20; i++)
+            {
+                Game.Frame(world);
+            }
+            Assert.Equal(4, casts.Count);
+        }
+
+        [Fact]
+        public void TrapsRestForADeadHeroAndStartAtARandomTimeWhenSpawned()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            var casts = Get<ITrapManager, TrapManager>().SpikesCastings;
+            var trap = Trap(em, new TrapComponent { randActiveWhenSpawn = true, posYOffsetWhenSpawn = -2, randomTimeStart = 1 });
+            Hero.Health = 0;
+            Game.Frame(world);
+            Assert.Equal(-1f, em.GetComponentData<Translation>(trap).Value.y);
+
+            Hero.Health = 100;
+            Game.Frame(world);
+            var tc = em.GetComponentData<TrapComponent>(trap);
+            Assert.Equal(-2f, em.GetComponentData<Translation>(trap).Value.y);
+            Assert.InRange(tc.timer, 0.15f - 1f / 30f, 1f);
+            Assert.False(tc.randActiveWhenSpawn);
+            Assert.Empty(casts);
+        }
+    }
+}
