@@ -51,7 +51,7 @@ namespace NORDEVEX
             {
                 if (!scaleData.canScale) return;
 
-                if (scaleData.scalePattern == ScalePattern.ScaleUpDown)
+                if (scaleData.scalePattern == ScalePattern.Distortion)
                 {
                     scaleData.currentTime += deltaTime;
                     var t = scaleData.currentTime / scaleData.duration;
