@@ -432,7 +432,7 @@ namespace NORDEVEX
             }
         }
 
-        public static NativeList<Target> GetRandomTargets(uint seed, float3 fromLocation, float minRadius, float radius, int targetCount, bool onePerKey)
+        public static NativeList<Target> GetRandomTargets(uint seed, float3 fromLocation, float minRadius, float radius, int targetCount = 1, bool onePerKey = true)
         {
             // get required tiles count to cover dist
             var res = coordResolution;

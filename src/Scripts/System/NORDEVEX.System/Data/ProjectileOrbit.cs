@@ -5,7 +5,8 @@ namespace NORDEVEX
         Straight,
         Curve,
         Return, // boomerang
-        Circlic
+        Circlic,
+        Linear = Straight
     }
 
     public enum ProjectileParticleKeepTrail
@@ -13,7 +14,8 @@ namespace NORDEVEX
         Normal, // default
         CrossbowTornado,
         Throwing,
-        IceCrossbow
+        IceCrossbow,
+        None = Normal
     }
 
     public enum ProjectileCleanMode : byte
@@ -22,5 +24,6 @@ namespace NORDEVEX
         ParticleSystem,
         InvokeEvent,
         ParticleSystemKeepTrail,
+        DestroyEntity = Immediately,
     }
 }

@@ -106,7 +106,7 @@ namespace NORDEVEX
             return false;
         }
 
-        public static uint GetUSeed(float3 positionSeed)
+        public static uint GetUSeed(this float3 positionSeed)
         {
             var uSeed = (uint) positionSeed.GetHashCode();
             if (uSeed == 0)
@@ -250,7 +250,7 @@ namespace NORDEVEX
             return math.degrees(radian);
         }
 
-        public static bool IsOutOfSight(float3 heroPos, float3 heroForward, float3 unitPos, float viewAngleRad)
+        public static bool IsOutOfSight(this float3 heroPos, float3 heroForward, float3 unitPos, float viewAngleRad = 0.785398f)
         {
             if (math.distance(unitPos, heroPos) < 0.01f) // overlap position
             {

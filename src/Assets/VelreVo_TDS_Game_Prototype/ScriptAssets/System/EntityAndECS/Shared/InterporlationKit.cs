@@ -9,7 +9,7 @@ namespace NORDEVEX
         private const float backCap = 1.70158f;
         private const float c4 = (2 * Mathf.PI) / 3;
 
-        public static float Ease(InterporlationEases ease, float time)
+        public static float Ease(this InterporlationEases ease, float time)
         {
 
             if (time <= 0)
