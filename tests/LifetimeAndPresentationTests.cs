@@ -100,7 +100,7 @@ namespace NORDEVEX.Tests
         {
             var (world, em) = Start();
             var e = WithLifetime(em, new LifeTimeComponent { lifetime = 0.05f, cleanType = CleanType.CleanParticleSystem });
-            em.AddComponentData(e, new AttackComponent());
+            em.AddComponentData(e, new AttackComponent { alwayPassthrough = true });
             var ps = new GameObject("ps").AddComponent<ParticleSystem>();
             var main = ps.main;
             main.simulationSpeed = 3f;
