@@ -10,12 +10,16 @@ namespace NORDEVEX
         public enum AbilityCommandID
         {
             None = 0,
-            AgentTeleport, ApplyExtentDashAttackRadius, ApplyHitboxRange, ApplyMovement, ApplyRotationSpeed,
+            AgentTeleport, ApplyHitboxRange, ApplyMovement,
             CountCycle, DisappearBeforePerform, FacingHero, indicatorCommand, indicatorCommandEnemy, MovePattern,
-            Muzzle, NestSpawn, OneshotSoundFX, PlaySoundFx, PlaySoundfx, ResetEnemyHitDistance, ResetFrame,
+            NestSpawn, PlaySoundFx, ResetEnemyHitDistance, ResetFrame,
             ResetLinearSpeed, ResetRotationDamping, RestoreMovement, SelfRevive, SetEnemyHitDistance, SetHasLoot,
             SetHeroInputState, SetLinearSpeed, SetRotationDamping, ShrinkFrame, SpawnMuzzleEffect, SpawnProjectile,
-            SpawnProp, SpawnUnit, StopMovement, SyncProjectilePositionWithHost, UpdateBoard, UpdateSpeed
+            SpawnProp, SyncProjectilePositionWithHost, UpdateBoard,
+            // one payload, sent under the producer's name and handled under the consumer's
+            OneshotSoundFX = PlaySoundFx, PlaySoundfx = PlaySoundFx, Muzzle = SpawnMuzzleEffect, SpawnUnit = NestSpawn,
+            UpdateSpeed = SetLinearSpeed, StopMovement = SetLinearSpeed, ApplyRotationSpeed = SetRotationDamping,
+            ApplyExtentDashAttackRadius = SetEnemyHitDistance
         }
 
         public AbilityCommandID commandType;

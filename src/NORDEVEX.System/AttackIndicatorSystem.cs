@@ -28,6 +28,52 @@ namespace NORDEVEX
             _resolved = true;
         }
 
+        protected override void OnCreate()
+        {
+            _endSimCmdBufferSystem = World.GetOrCreateSystem<EndSimulationEntityCommandBufferSystem>();
+            _taskMasterSystem = World.GetOrCreateSystem<TaskMasterSystem>();
+            _commandQueue = new NativeQueue<AbilityCommand>(Allocator.Persistent);
+        }
+
+        protected override void OnUpdate()
+        {
+            if (!_resolved) return;
+
+            var deltaTime = Time.DeltaTime;
+            var heroPos = _positionProvider.TargetPosition3;
+            var commandQueue = _commandQueue.AsParallelWriter();
+            var ecb = _endSimCmdBufferSystem.CreateCommandBuffer().AsParallelWriter();
+
+            Entities.ForEach((Entity en, int entityInQueryIndex, ref AttackIndicatorComponent indicator) =>
+            {
+                indicator.timer += deltaTime;
+
+                // line and path indicators track the hero from their host, the others follow their host
+                if (indicator.useTrackingEntity && indicator.indicatorType != AttackIndicatorComponent.IndicatorType.Circle &&
+                    HasComponent<Translation>(indicator.trackingEntity))
+                {
+                    var track = indicator.indicatorType != AttackIndicatorComponent.IndicatorType.Flash;
+                    commandQueue.Enqueue(new AbilityCommand
+                    {
+                        commandType = track ? AbilityCommand.AbilityCommandID.indicatorCommand : AbilityCommand.AbilityCommandID.indicatorCommandEnemy,
+                        entity = en,
+                        additionalEntity = indicator.trackingEntity,
+                        value = new float4(indicator.timer, indicator.targetLockDuration, indicator.targetTrackDuration,
+                            math.distance(GetComponent<Translation>(indicator.trackingEntity).Value, heroPos) / 2f)
+                    });
+                }
+
+                if (indicator.timer < indicator.targetTrackDuration) return;
+
+                indicator.fadeTimer += deltaTime;
+                indicator.clean = indicator.fadeTimer >= indicator.fadeOutDuration;
+                if (indicator.clean) ecb.DestroyEntity(entityInQueryIndex, en);
+            }).ScheduleParallel();
+
+            _endSimCmdBufferSystem.AddJobHandleForProducer(Dependency);
+            _taskMasterSystem.AddJobHandleForProducer(Dependency, HandleJobComplete);
+        }
+
         protected override void OnDestroy()
         {
             _commandQueue.Dispose();

@@ -444,6 +444,16 @@ namespace NORDEVEX
                         _impactSpawner.SpawnMuzzle((MuzzleID)command.entityID, command.position, command.rotation);
                     }
                         break;
+                    case AbilityCommand.AbilityCommandID.FacingHero:
+                    {
+                        if (EntityManager.Exists(command.entity))
+                        {
+                            var position = EntityManager.GetComponentData<Translation>(command.entity).Value;
+                            EntityManager.SetComponentData(command.entity, new Rotation
+                                {Value = quaternion.LookRotationSafe((_positionProvider.TargetPosition3 - position).toPinnedY(), math.up())});
+                        }
+                    }
+                        break;
                     case AbilityCommand.AbilityCommandID.PlaySoundFx:
                     {
                         _soundPlayer.PlaySFXSound((GameSoundID)command.soundfxID);
@@ -896,6 +906,90 @@ namespace NORDEVEX
                 commandType = AbilityCommand.AbilityCommandID.SetEnemyHitDistance,
                 entity = en,
                 value = float4.zero
+            });
+        }
+
+        internal static void ActionAbilityHandler(int ebIdx, Entity en, EntityCommandBuffer.ParallelWriter ecb,
+            ref AbilityComponent ability, ref UnitMoveComponent unitMove, ref UnitStatComponent unitStat,
+            ref FrameControlComponent frameControl, ref NativeQueue<AbilityCommand>.ParallelWriter commandQueue,
+            float deltaTime, ref DisplayFrame df, ref AnimationDataComponent animationData, ref AnimatorComponent animator,
+            float3 heroPos, float3 heroForward, float4 levelLayoutRect, float3 trans, quaternion rots,
+            NativeParallelHashMap<int, BlobAssetReference<ComboAttackInfo>> comboAttackInfoHashMap,
+            NativeParallelHashMap<int, SpawnAbilityItemInfo> itemHashMap,
+            NativeParallelHashMap<int, EnemyProjectileComponent> projectileHashMap)
+        {
+            // combo between two hits: aim at the next hit's frame and hand back to the activation
+            if (ability.isComboAttacking)
+            {
+                if (!ability.isActivating && comboAttackInfoHashMap.ContainsKey((int)ability.spawnID))
+                {
+                    ref var comboAttackInfo = ref comboAttackInfoHashMap[(int)ability.spawnID].Value;
+                    for (var i = 0; i < comboAttackInfo.count - 1; i++)
+                    {
+                        if (comboAttackInfo.comboAttackProjectileInfo[i].frame != ability.targetFrame) continue;
+                        ability.targetFrame = comboAttackInfo.comboAttackProjectileInfo[i + 1].frame;
+                        break;
+                    }
+                }
+
+                ability.isActivating = true;
+                ability.isOperating = false;
+                return;
+            }
+
+            // wind-up: the activation takes over once the animation reaches the ability's frame
+            if (ability.isActivating || (ability.removalOnActivation && ability.abilityType == UnitAbilityType.SpawnEntity))
+            {
+                if (animator.isTriggering || df.Value < ability.targetFrame) return;
+                ability.isOperating = false;
+                ability.isActivating = true;
+                return;
+            }
+
+            switch (ability.actionID)
+            {
+                case AbilityActionID.Respawn:
+                    if (frameControl.currentTrackId != 0) return;
+                    unitMove.invulnerable = false;
+                    unitMove.isStationary = false;
+                    commandQueue.Enqueue(new AbilityCommand { commandType = AbilityCommand.AbilityCommandID.SelfRevive, entity = en });
+                    break;
+                case AbilityActionID.HoundCharge:
+                case AbilityActionID.ErraticMovement:
+                    ability.timer -= deltaTime;
+                    if (ability.timer > 0) return;
+                    unitMove.charging = false;
+                    unitMove.chargingNoise = false;
+                    unitMove.vectorFieldClamping = false;
+                    unitMove.isErraticMovement = false;
+                    break;
+                case AbilityActionID.JumpAttack:
+                case AbilityActionID.GroundSlamJump:
+                case AbilityActionID.SuicideCharge:
+                case AbilityActionID.Spring:
+                    if (unitMove.charging || unitMove.chargeSystem) return;
+                    unitMove.vectorFieldClamping = false;
+                    if (ability.actionID == AbilityActionID.SuicideCharge)
+                    {
+                        unitMove.die = true;
+                        ability.isActivating = true;
+                    }
+                    break;
+                default:
+                    if (animator.isTriggering || animator.currentState == ability.targetAnimStateID ||
+                        animator.currentState == ability.additionalTargetAnimStateID) return;
+                    break;
+            }
+
+            ability.isOperating = false;
+            ability.timer = ability.cooldownTime;
+            unitMove.lockRotation = false;
+            unitMove.isKnockbackResist = false;
+            commandQueue.Enqueue(new AbilityCommand { commandType = AbilityCommand.AbilityCommandID.ResetLinearSpeed, entity = en });
+            commandQueue.Enqueue(new AbilityCommand { commandType = AbilityCommand.AbilityCommandID.ResetRotationDamping, entity = en });
+            commandQueue.Enqueue(new AbilityCommand
+            {
+                commandType = AbilityCommand.AbilityCommandID.ResetEnemyHitDistance, entity = en, entityID = (int)unitMove.enemyID
             });
         }
 

@@ -23,7 +23,8 @@ namespace NORDEVEX
         OneTime,
         StateBased,
         AnimStateBased,
-        None
+        None,
+        Routine = Cooldown
     }
 
     public enum UnitAbilityMovementType : byte
