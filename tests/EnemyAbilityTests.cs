@@ -29,7 +29,7 @@ namespace NORDEVEX.Tests
             em.AddComponentData(e, new AnimatorComponent { currentState = AnimStateID.Running });
             em.AddComponentData(e, new FrameControlComponent { fps = 30, speed = 1, trackCount = 2, tracks = new int3(20, 21, 0), trackSpeeds = 1 });
             em.AddComponentData(e, new DisplayFrame());
-            em.AddComponentData(e, new UnitMoveComponent { enemyID = EnemyID.Boss_10001, levelSpeedMod = 1f, hitDistance = 1f });
+            em.AddComponentData(e, new UnitMoveComponent { enemyID = EnemyID.Boss_10001, speedMod = 1f, levelSpeedMod = 1f, hitDistance = 1f });
             em.AddComponentData(e, new UnitStatComponent { enemyID = EnemyID.Boss_10001, health = 50, maxHealth = 50, damageProjectile = 7f, attackSkillChance = 1f });
             em.AddComponentData(e, new AnimationDataComponent
             {
@@ -67,6 +67,231 @@ namespace NORDEVEX.Tests
             Assert.True(math.dot(projectile.direction, new float3(0, 0, 1)) > 0.99f);
             Assert.Equal(1, Service<ImpactSpawner>().MuzzleCount);
             Assert.Equal(1, Service<SoundPlayer>().PlayCounts[GameSoundID.ATTRACT_EXP]);
+        }
+
+        static T Get<T>(World world, Entity e) where T : struct, IComponentData => world.EntityManager.GetComponentData<T>(e);
+
+        static void Set<T>(World world, Entity e, System.Func<T, T> change) where T : struct, IComponentData =>
+            world.EntityManager.SetComponentData(e, change(Get<T>(world, e)));
+
+        [Fact]
+        public void AbilityFiresOnlyInRangeAndOncePerCooldown()
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 20));
+            Enemy(world, Routine((AbilitySpawnID)1));
+            Frames(world, 10);
+            Assert.Empty(Projectiles(world));
+
+            Service<HeroPositionProvider>().TargetPosition3 = new float3(0, 0, 5);
+            Frames(world, 10);
+            Assert.Single(Projectiles(world));
+            Frames(world, 40);
+            Assert.Equal(2, Projectiles(world).Length);
+        }
+
+        [Fact]
+        public void SummonAndIndicatorAbilitiesSpawnUnitsAndAnIndicatorThatGoesAway()
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 5));
+            Enemy(world, Routine((AbilitySpawnID)2), new float3(1, 0, 0));
+            Enemy(world, Routine((AbilitySpawnID)5));
+            Frames(world, 3);
+
+            var units = Service<SpawnerManager>().SummonedUnits;
+            Assert.Equal(2, units.Count);
+            Assert.All(units, u => Assert.True(math.distance(new float3(1, 0, 0), Get<Translation>(world, u).Value) < 0.2f));
+            var indicators = world.EntityManager.CreateEntityQuery(typeof(AttackIndicatorComponent));
+            var indicator = Assert.Single(indicators.ToEntityArray(Unity.Collections.Allocator.Temp).ToArray());
+            Assert.Equal(new float3(0, 0, 5), Get<Translation>(world, indicator).Value);
+
+            Frames(world, 40);
+            Assert.False(world.EntityManager.Exists(indicator));
+        }
+
+        [Fact]
+        public void ComboAttackFiresOneHitOnEachComboFrameThenEnds()
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 5));
+            var enemy = Enemy(world, new AbilityComponent
+            {
+                activationType = UnitAbilityActivationType.AnimStateBased, activationCondition = UnitAbilityActivationCondition.None,
+                abilityType = UnitAbilityType.SpawnEntity, spawnID = (AbilitySpawnID)3, withinRadius = 10f, cooldownTime = 10f,
+                sourceAnimStateID = AnimStateID.Running, targetAnimStateID = AnimStateID.ComboAttack
+            });
+            Frames(world, 3);
+            Assert.True(Get<AbilityComponent>(world, enemy).isComboAttacking);
+            Assert.Empty(Projectiles(world));
+
+            Frames(world, 20);
+            Assert.Equal(2, Projectiles(world).Length);
+            var ability = Get<AbilityComponent>(world, enemy);
+            Assert.False(ability.isComboAttacking || ability.isOperating || ability.isActivating);
+        }
+
+        [Fact]
+        public void OperatingHoundChargeRunsItsDurationThenEndsAndRestoresSpeed()
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 5));
+            var ability = Routine(AbilitySpawnID.None);
+            ability.abilityType = UnitAbilityType.PerformAction;
+            ability.actionID = AbilityActionID.HoundCharge;
+            ability.abilityDuration = 0.5f;
+            ability.abilityParameter = new float4(5, 0, 0, 0);
+            var enemy = Enemy(world, ability);
+            Frames(world, 3);
+
+            Assert.True(Get<AbilityComponent>(world, enemy).isOperating);
+            Assert.True(Get<UnitMoveComponent>(world, enemy).charging);
+            Assert.Equal(5f, Get<SeekTarget>(world, enemy).speed);
+
+            Frames(world, 16);
+            Assert.False(Get<AbilityComponent>(world, enemy).isOperating);
+            Assert.False(Get<UnitMoveComponent>(world, enemy).charging);
+            Assert.Equal(2f, Get<SeekTarget>(world, enemy).speed);
+        }
+
+        [Fact]
+        public void RespawnAbilityRevivesADeadEnemyWithFullHealth()
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 5));
+            var enemy = Enemy(world, new AbilityComponent
+            {
+                activationType = UnitAbilityActivationType.OneTime, activationCondition = UnitAbilityActivationCondition.UponDeath,
+                abilityType = UnitAbilityType.PerformAction, actionID = AbilityActionID.Respawn
+            });
+            Frames(world, 2);
+            Set<UnitMoveComponent>(world, enemy, u => { u.die = true; return u; });
+            Set<UnitStatComponent>(world, enemy, u => { u.health = 0; return u; });
+            Frames(world, 8);
+            var move = Get<UnitMoveComponent>(world, enemy);
+            Assert.False(move.die || move.invulnerable || Get<AbilityComponent>(world, enemy).isOperating);
+            Assert.Equal(50f, Get<UnitStatComponent>(world, enemy).health);
+            Assert.Equal(1, Get<AbilityComponent>(world, enemy).activationCount);
+        }
+
+        [Fact]
+        public void EliteDashesTowardTheHeroWithItsOwnSpeedAndHitboxAndLaysItsTrail()
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 5));
+            var ability = Routine(AbilitySpawnID.None);
+            ability.hasEliteMovement = true;
+            ability.additionalSpawnID = (AbilitySpawnID)4;
+            ability.abilityParameter = new float4(6, 0, 180, 0);
+            var elite = Enemy(world, ability);
+            Set<UnitMoveComponent>(world, elite, u => { u.isElite = true; return u; });
+            world.EntityManager.AddComponentData(elite, new EliteMovementComponent
+            {
+                movementType = UnitAbilityMovementType.DashAndSpawnProjectile, movementRadiusCondition = 10f, cooldown = 3f,
+                timer = -1f, targetAnimState = AnimStateID.TURRET_TEMPORARY_DURATION, additionalAnimState = AnimStateID.KAMIKAZE_ATTACK,
+                parameter = new float4(0, 1, 0, 0), jitter = new float2(3, 3)
+            });
+            Frames(world, 2);
+            Assert.True(Get<UnitMoveComponent>(world, elite).eliteMoveSystem);
+            Assert.Equal(6f, Get<SeekTarget>(world, elite).speed);
+            Assert.Equal(0f, Get<UnitMoveComponent>(world, elite).hitDistance);
+
+            var frames = 0;
+            while (Get<UnitMoveComponent>(world, elite).eliteMoveSystem && frames++ < 100) Game.Frame(world);
+            Assert.InRange(Get<Translation>(world, elite).Value.z, 2.5f, 3.5f);
+            var trail = Assert.Single(Projectiles(world));
+            Assert.Equal(elite, trail.hostEntity);
+
+            Game.Frame(world);
+            Assert.Equal(2f, Get<SeekTarget>(world, elite).speed);
+            Assert.Equal(1f, Get<UnitMoveComponent>(world, elite).hitDistance);
+        }
+
+        [Fact]
+        public void JumpAttackLeapsAlongItsChargeLineDuringItsAnimationAndEnds()
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 6));
+            var enemy = Enemy(world, new AbilityComponent
+            {
+                activationType = UnitAbilityActivationType.AnimStateBased, activationCondition = UnitAbilityActivationCondition.None,
+                abilityType = UnitAbilityType.PerformAction, actionID = AbilityActionID.JumpAttack, withinRadius = 10f, cooldownTime = 10f,
+                sourceAnimStateID = AnimStateID.Running, targetAnimStateID = AnimStateID.WeaponRifle,
+                additionalTargetAnimStateID = AnimStateID.WeaponRifle, targetFrame = 61, abilityDuration = 0.3f,
+                abilityParameter = new float4(8, 10, 60, 0)
+            });
+            world.EntityManager.AddComponentData(enemy, new ChargeComponent());
+            var highest = 0f;
+            for (var i = 0; i < 60 && !(Get<AnimatorComponent>(world, enemy).currentState == AnimStateID.Running && i > 5); i++)
+            {
+                Game.Frame(world);
+                highest = math.max(highest, Get<Translation>(world, enemy).Value.y);
+            }
+
+            Assert.InRange(Get<Translation>(world, enemy).Value.z, 4f, 7f);
+            Assert.True(highest > 0.5f);
+            var move = Get<UnitMoveComponent>(world, enemy);
+            Assert.False(move.charging || move.chargeSystem || Get<AbilityComponent>(world, enemy).isOperating);
+            Assert.Equal(2f, Get<SeekTarget>(world, enemy).speed);
+        }
+
+        static Entity Indicator(World world, Entity host, AttackIndicatorComponent.IndicatorType type)
+        {
+            var em = world.EntityManager;
+            var e = em.CreateEntity();
+            em.AddComponentData(e, new Translation());
+            em.AddComponentData(e, new Rotation { Value = quaternion.identity });
+            em.AddComponentData(e, new AttackIndicatorComponent
+            {
+                useTrackingEntity = true, trackingEntity = host, indicatorType = type,
+                targetTrackDuration = 1f, targetLockDuration = 0.3f, fadeOutDuration = 0.1f
+            });
+            return e;
+        }
+
+        static Entity Host(World world, float3 pos)
+        {
+            var em = world.EntityManager;
+            var e = em.CreateEntity();
+            em.AddComponentData(e, new Translation { Value = pos });
+            em.AddComponentData(e, new Rotation { Value = quaternion.RotateY(math.PI / 2) });
+            em.AddComponentData(e, new UnitMoveComponent { isStationary = true });
+            em.AddComponentData(e, new SeekTarget());
+            em.AddComponentData(e, new AbilityComponent());
+            return e;
+        }
+
+        [Fact]
+        public void DashIndicatorFollowsItsHostTowardTheHeroAndLocksTheHostThroughItsWarningWindow()
+        {
+            var world = StartWithHeroAt(new float3(6, 0, 0));
+            var host = Host(world, float3.zero);
+            var indicator = Indicator(world, host, AttackIndicatorComponent.IndicatorType.Path);
+            Game.Frame(world);
+
+            var position = Get<Translation>(world, indicator).Value;
+            Assert.True(math.distance(new float3(3, 0.15f, 0), position) < 1e-3f);
+            Assert.Equal(3f, Get<AttackIndicatorComponent>(world, indicator).radius, 3);
+            Assert.False(Get<UnitMoveComponent>(world, host).lockRotation);
+
+            Frames(world, 23);
+            var move = Get<UnitMoveComponent>(world, host);
+            Assert.True(move.lockRotation && move.isKnockbackResist);
+
+            Frames(world, 8);
+            move = Get<UnitMoveComponent>(world, host);
+            Assert.False(move.lockRotation || move.isKnockbackResist);
+            Frames(world, 4);
+            Assert.False(world.EntityManager.Exists(indicator));
+        }
+
+        [Fact]
+        public void FlashIndicatorFollowsItsHostAndADeadHostEndsItsTracking()
+        {
+            var world = StartWithHeroAt(new float3(6, 0, 0));
+            var host = Host(world, new float3(2, 0, 2));
+            var flash = Indicator(world, host, AttackIndicatorComponent.IndicatorType.Flash);
+            var path = Indicator(world, host, AttackIndicatorComponent.IndicatorType.Path);
+            Game.Frame(world);
+            Assert.Equal(new float3(2, 0, 2), Get<Translation>(world, flash).Value);
+            Assert.Equal(Get<Rotation>(world, host).Value, Get<Rotation>(world, flash).Value);
+
+            Set<UnitMoveComponent>(world, host, u => { u.die = true; return u; });
+            Game.Frame(world);
+            Assert.Equal(1f, Get<AttackIndicatorComponent>(world, path).timer, 3);
         }
     }
 }
