@@ -131,6 +131,7 @@ namespace NORDEVEX
             distanceMap.Clear();
             coordHashSet.Clear();
             coordHashMap.Clear();
+            nearestTargetCache.Clear();
         }
 
         protected override void OnUpdate()
@@ -221,6 +222,12 @@ namespace NORDEVEX
                         coordHashMapLocal.Add(searchKey, new Target {position = trans.Value, entity = en});
                     }
                 }).Schedule();
+
+            Dependency.Complete();
+            nearestTargetCache.Clear();
+            var nearest = NearestTargets(0, 60, maxTargetCount);
+            nearestTargetCache.AddRange(nearest.AsArray());
+            nearest.Dispose();
         }
         
         public static float HashMapResolution()
@@ -253,7 +260,7 @@ namespace NORDEVEX
             foreach (var distance in set)
             {
                 var key = distance;
-                if (key > withinR)
+                if (key * distanceResolution > withinR)
                 {
                     continue;
                 }
@@ -311,7 +318,7 @@ namespace NORDEVEX
             foreach (var distance in set)
             {
                 var key = distance;
-                if (key > withinR)
+                if (key * distanceResolution > withinR)
                 {
                     continue;
                 }
