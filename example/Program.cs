@@ -1,37 +1,41 @@
 using System;
+using System.Linq;
 using DG.Tweening;
-using NORDEVEX;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Transforms;
 using UnityEngine;
+using VContainer;
 
 namespace NORDEVEX.Example
 {
     // The host's part, as Unity would do it: the scene's objects, then the frame loop.
     public static class Program
     {
-        private const int Frames = 90;
+        private const int Frames = 150;
         private const float FrameTime = 1f / 30f;
 
         public static void Main()
         {
             new GameObject("CoreLifetimeScope").AddComponent<CoreLifetimeScope>();
+            var container = CoreLifetimeScope.SharedContainer;
             var world = World.DefaultGameObjectInjectionWorld;
             var em = world.EntityManager;
 
-            // Scene objects: enemy prefabs converted as Unity converts scene objects, placed around the origin.
-            var blobAssetStore = new BlobAssetStore();
-            var settings = GameObjectConversionSettings.FromWorld(world, blobAssetStore);
-            var enemyPrefab = GameObjectConversionUtility.ConvertGameObjectHierarchy(
-                Resources.Load<GameObject>("Prefabs/Enemies/" + EnemyID.Boss_10001), settings);
+            // The scene: a few enemies from the prefabs WorldContainer converted, placed around the hero at the
+            // origin, and the hero's aura attack, converted as Unity converts scene objects.
+            var enemyPrefab = container.Resolve<WorldContainer>().enemiesEntityDict[EnemyID.Boss_10001];
             for (int i = 0; i < 3; i++)
             {
                 var enemy = em.Instantiate(enemyPrefab);
                 var angle = i * 2f * math.PI / 3f;
-                em.SetComponentData(enemy, new Translation { Value = new float3(math.cos(angle), 0f, math.sin(angle)) * 8f });
+                em.SetComponentData(enemy, new Translation { Value = new float3(math.cos(angle), 0f, math.sin(angle)) * (6f + 2f * i) });
             }
+
+            var blobAssetStore = new BlobAssetStore();
+            var settings = GameObjectConversionSettings.FromWorld(world, blobAssetStore);
+            em.Instantiate(GameObjectConversionUtility.ConvertGameObjectHierarchy(Resources.Load<GameObject>("Prefabs/HeroAura"), settings));
 
             for (int frame = 1; frame <= Frames; frame++)
             {
@@ -40,7 +44,7 @@ namespace NORDEVEX.Example
                 DOTween.ManualUpdate(FrameTime, FrameTime);
                 if (frame % 30 == 0)
                 {
-                    Print(em, frame);
+                    Print(container, em, frame);
                 }
             }
 
@@ -48,28 +52,23 @@ namespace NORDEVEX.Example
             blobAssetStore.Dispose();
         }
 
-        private static void Print(EntityManager em, int frame)
+        private static void Print(IObjectResolver container, EntityManager em, int frame)
         {
-            var entities = em.GetAllEntities(Allocator.Temp);
-            Console.WriteLine($"frame {frame}: {entities.Length} entities");
-            foreach (var entity in entities)
+            var hero = container.Resolve<HeroSystemStat>();
+            var actor = container.Resolve<CharacterActor>();
+            Console.WriteLine($"frame {frame}: hero health {hero.Health}/{hero.MaxHealth}, experience {actor.Experience}, " +
+                $"gold {actor.Gold}, kills {container.Resolve<GameStateProvider>().KillCount}");
+            var enemies = em.CreateEntityQuery(typeof(UnitStatComponent), typeof(Translation)).ToEntityArray(Allocator.Temp);
+            foreach (var enemy in enemies.ToArray().OrderBy(e => e.Index))
             {
-                if (!em.HasComponent<Translation>(entity) || em.HasComponent<Prefab>(entity))
-                {
-                    continue;
-                }
-
-                var line = $"  {entity} at {em.GetComponentData<Translation>(entity).Value}";
-                if (em.HasComponent<UnitStatComponent>(entity))
-                {
-                    var stat = em.GetComponentData<UnitStatComponent>(entity);
-                    line += $" {stat.enemyID} health {stat.health}/{stat.maxHealth}";
-                }
-
-                Console.WriteLine(line);
+                var stat = em.GetComponentData<UnitStatComponent>(enemy);
+                Console.WriteLine($"  {stat.enemyID} {enemy} at {em.GetComponentData<Translation>(enemy).Value} health {stat.health}/{stat.maxHealth}");
             }
 
-            entities.Dispose();
+            var corpses = em.CreateEntityQuery(typeof(EnemyDeathComponent)).CalculateEntityCount();
+            var pickups = em.CreateEntityQuery(typeof(AttractorComponent)).CalculateEntityCount();
+            Console.WriteLine($"  corpses {corpses}, pickups {pickups}");
+            enemies.Dispose();
         }
     }
 }

@@ -1,13 +1,11 @@
-using Unity.Entities;
 using UnityEngine;
 using VContainer;
 using VContainer.Unity;
 
 namespace NORDEVEX
 {
-    // The program's start: builds the container that the systems resolve their services from, then creates the
-    // default world with every system and resolves their services (as WorldContainer's
-    // CreateECSWorld and EnableSystems do).
+    // The program's start: builds the container that the systems resolve their services from, then sets the world
+    // going through WorldContainer, as the game does when the level starts.
     public class CoreLifetimeScope : LifetimeScope
     {
         public static IObjectResolver SharedContainer;
@@ -16,7 +14,9 @@ namespace NORDEVEX
         protected override void Configure(IContainerBuilder builder)
         {
             builder.RegisterInstance(Resources.Load<GameConfig>("GameConfig"));
+            builder.RegisterInstance(Resources.Load<EnemyManifest>("Manifests/EnemyDataManifest"));
             builder.Register<AssetService>(Lifetime.Singleton);
+            builder.Register<WorldContainer>(Lifetime.Singleton);
             builder.Register<HeroPositionProvider>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
             builder.Register<HeroSystemStat>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
             builder.Register<GameStateProvider>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
@@ -42,14 +42,9 @@ namespace NORDEVEX
             {
                 SharedContainer = container;
                 RootContainer = container;
-                DefaultWorldInitialization.Initialize("GAME_WORLD", false);
-                foreach (var system in World.DefaultGameObjectInjectionWorld.GetExistingSystem<SimulationSystemGroup>().Systems)
-                {
-                    if (system is IDynamicResolveSystem systemWithInit)
-                    {
-                        systemWithInit.Resolve();
-                    }
-                }
+                var worldContainer = container.Resolve<WorldContainer>();
+                worldContainer.InitWorld();
+                worldContainer.EnableSystems();
             });
         }
     }

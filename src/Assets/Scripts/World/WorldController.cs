@@ -120,7 +120,8 @@ namespace NORDEVEX
                 if (systemGroup is CastingSystem)
                     continue;
 
-                systemsToIgnore.Contains(systemGroup.GetType());
+                if (systemsToIgnore.Contains(systemGroup.GetType()))
+                    continue;
 
                 foreach (var q in systemGroup.EntityQueries)
                 {
