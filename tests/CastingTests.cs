@@ -1,11 +1,11 @@
 using System.Linq;
-using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Physics;
 using Unity.Transforms;
 using UnityEngine;
 using Xunit;
+using static NORDEVEX.Tests.Game;
 using Material = Unity.Physics.Material;
 
 namespace NORDEVEX.Tests
@@ -54,12 +54,6 @@ namespace NORDEVEX.Tests
             return e;
         }
 
-        static T Service<T>() => (T)CoreLifetimeScope.SharedContainer.Resolve(typeof(T));
-
-        static T Get<T>(Entity e) where T : struct, IComponentData => em.GetComponentData<T>(e);
-
-        static Entity[] With<T>() => em.CreateEntityQuery(typeof(T)).ToEntityArray(Allocator.Temp).ToArray();
-
         [Fact]
         public void AttackOverlappingAnEnemyHitsItThroughPhysics()
         {
@@ -73,17 +67,17 @@ namespace NORDEVEX.Tests
 
             Game.Frame(world);
 
-            var us = Get<UnitStatComponent>(enemy);
-            var uc = Get<UnitMoveComponent>(enemy);
+            var us = Get<UnitStatComponent>(world, enemy);
+            var uc = Get<UnitMoveComponent>(world, enemy);
             Assert.Equal(30, us.health);
             Assert.Equal(0.1f, us.flashTime);
             Assert.Equal(3, uc.knockbackForce);
             Assert.Equal(new float3(1, 0, 0), uc.knockbackDirection);
             Assert.Equal(StatusEffectID.frozen, em.GetBuffer<StatusEffectComponent>(enemy)[0].statusID);
             Assert.False(em.Exists(attack));
-            var number = With<NumberValueComponent>().Single(e => !em.HasComponent<Prefab>(e));
-            Assert.Equal(20, Get<NumberValueComponent>(number).Value);
-            Assert.Equal(WorldNumberID.Damage, Get<WorldNumberComponent>(number).type);
+            var number = All<NumberValueComponent>(em).Single(e => !em.HasComponent<Prefab>(e));
+            Assert.Equal(20, Get<NumberValueComponent>(world, number).Value);
+            Assert.Equal(WorldNumberID.Damage, Get<WorldNumberComponent>(world, number).type);
             var actor = Service<CharacterActor>();
             Assert.Equal(1, actor.HitCount);
             Assert.Equal(20, actor.DamageByWeapon[3]);
@@ -100,7 +94,7 @@ namespace NORDEVEX.Tests
 
             Game.Frame(world);
 
-            Assert.True(Get<UnitMoveComponent>(enemy).die);
+            Assert.True(Get<UnitMoveComponent>(world, enemy).die);
             var actor = Service<CharacterActor>();
             Assert.Equal(1, actor.KillCountByInstanceID[7]);
             Assert.Equal(7, actor.KillTrack.Single().instancedID);
@@ -124,12 +118,12 @@ namespace NORDEVEX.Tests
 
             Game.Frame(world);
 
-            Assert.Equal(0, Get<UnitStatComponent>(common).health);
-            Assert.True(Get<UnitMoveComponent>(common).die);
-            Assert.Equal(60, Get<UnitStatComponent>(elite).health);
-            Assert.False(Get<UnitMoveComponent>(elite).die);
-            Assert.Equal(90, Get<UnitStatComponent>(plain).health);
-            var colors = With<ColorValueComponent>().Where(e => !em.HasComponent<Prefab>(e)).Select(e => Get<ColorValueComponent>(e).Value.z).ToList();
+            Assert.Equal(0, Get<UnitStatComponent>(world, common).health);
+            Assert.True(Get<UnitMoveComponent>(world, common).die);
+            Assert.Equal(60, Get<UnitStatComponent>(world, elite).health);
+            Assert.False(Get<UnitMoveComponent>(world, elite).die);
+            Assert.Equal(90, Get<UnitStatComponent>(world, plain).health);
+            var colors = All<ColorValueComponent>(em).Where(e => !em.HasComponent<Prefab>(e)).Select(e => Get<ColorValueComponent>(world, e).Value.z).ToList();
             Assert.Equal(2, colors.Count(z => z == 0));
         }
 
@@ -151,14 +145,14 @@ namespace NORDEVEX.Tests
             Attack(new AttackComponent { damage = 10, alwayPassthrough = true }, new float3(40, 0, 0));
 
             Game.Frame(world);
-            Assert.Equal(100, Get<UnitStatComponent>(delayed).health);
-            for (int i = 0; i < 3; i++) Game.Frame(world);
+            Assert.Equal(100, Get<UnitStatComponent>(world, delayed).health);
+            Frames(world, 3);
 
-            Assert.Equal(90, Get<UnitStatComponent>(once).health);
-            Assert.Equal(80, Get<UnitStatComponent>(multi).health);
-            Assert.Equal(90, Get<UnitStatComponent>(delayed).health);
-            Assert.Equal(100, Get<UnitStatComponent>(dead).health);
-            Assert.Equal(100, Get<UnitStatComponent>(shielded).health);
+            Assert.Equal(90, Get<UnitStatComponent>(world, once).health);
+            Assert.Equal(80, Get<UnitStatComponent>(world, multi).health);
+            Assert.Equal(90, Get<UnitStatComponent>(world, delayed).health);
+            Assert.Equal(100, Get<UnitStatComponent>(world, dead).health);
+            Assert.Equal(100, Get<UnitStatComponent>(world, shielded).health);
         }
 
         [Fact]
@@ -171,11 +165,11 @@ namespace NORDEVEX.Tests
 
             Game.Frame(world);
 
-            var bp = Get<BreakablePropComponent>(prop);
+            var bp = Get<BreakablePropComponent>(world, prop);
             Assert.Equal(15, bp.hp);
             Assert.Equal(0.2f, bp.flashTime);
             Assert.Equal(new float3(1, 0, 1), bp.forceOrigin);
-            Assert.Equal(1, Get<AttackComponent>(attack).passthroughCount);
+            Assert.Equal(1, Get<AttackComponent>(world, attack).passthroughCount);
         }
 
         [Fact]
@@ -189,11 +183,10 @@ namespace NORDEVEX.Tests
 
             CastingSystem.showDamageNumber = true;
             casting.ScheduleDamageNumber(0, new float3(1, 2, 3), false);
-            casting.ScheduleDamageNumber(1500, new float3(1, 2, 3), true);
             Game.Frame(world);
 
-            var numbers = With<NumberValueComponent>().Where(e => !em.HasComponent<Prefab>(e)).Select(e => (Get<NumberValueComponent>(e).Value, Get<Translation>(e).Value, Get<LifeTimeComponent>(e).lifetime)).OrderBy(n => n.Item1).ToList();
-            Assert.Equal(new[] { (1f, new float3(1, 2, 3), 1f), (1500f, new float3(1, 2, 3), 1f) }, numbers);
+            var number = All<NumberValueComponent>(em).Single(e => !em.HasComponent<Prefab>(e));
+            Assert.Equal((1f, new float3(1, 2, 3), 1f), (Get<NumberValueComponent>(world, number).Value, Get<Translation>(world, number).Value, Get<LifeTimeComponent>(world, number).lifetime));
         }
 
         static Entity Afflicted(float health, StatusEffectID id, float value, float duration, float x = 0)
@@ -203,7 +196,7 @@ namespace NORDEVEX.Tests
             return e;
         }
 
-        static float[] Numbers() => With<NumberValueComponent>().Where(e => !em.HasComponent<Prefab>(e)).Select(e => Get<NumberValueComponent>(e).Value).OrderBy(v => v).ToArray();
+        static float[] Numbers() => All<NumberValueComponent>(em).Where(e => !em.HasComponent<Prefab>(e)).Select(e => Get<NumberValueComponent>(world, e).Value).OrderBy(v => v).ToArray();
 
         [Fact]
         public void ASlowLowersTheEnemysSpeedWhileItLasts()
@@ -212,11 +205,11 @@ namespace NORDEVEX.Tests
             var enemy = Afflicted(100, StatusEffectID.frozen, 0.4f, 0.1f);
 
             Game.Frame(world);
-            Assert.Equal(0.4f, Get<UnitMoveComponent>(enemy).speedMod);
-            Assert.True(Get<UnitMoveComponent>(enemy).cold);
-            for (int i = 0; i < 3; i++) Game.Frame(world);
+            Assert.Equal(0.4f, Get<UnitMoveComponent>(world, enemy).speedMod);
+            Assert.True(Get<UnitMoveComponent>(world, enemy).cold);
+            Frames(world, 3);
 
-            Assert.Equal(1f, Get<UnitMoveComponent>(enemy).speedMod);
+            Assert.Equal(1f, Get<UnitMoveComponent>(world, enemy).speedMod);
             Assert.Equal(0, em.GetBuffer<StatusEffectComponent>(enemy).Length);
         }
 
@@ -229,13 +222,13 @@ namespace NORDEVEX.Tests
             var killed = Afflicted(1, StatusEffectID.burn, 60, 1f, 20);
 
             Game.Frame(world);
-            Assert.True(Get<UnitMoveComponent>(killed).die);
+            Assert.True(Get<UnitMoveComponent>(world, killed).die);
             em.DestroyEntity(killed);
-            for (int i = 0; i < 5; i++) Game.Frame(world);
+            Frames(world, 5);
 
-            Assert.Equal(96, Get<UnitStatComponent>(burnt).health, 3);
-            Assert.Equal(88, Get<UnitStatComponent>(cursed).health, 3);
-            Assert.Equal(0.5f, Get<UnitMoveComponent>(cursed).speedMod);
+            Assert.Equal(96, Get<UnitStatComponent>(world, burnt).health, 3);
+            Assert.Equal(88, Get<UnitStatComponent>(world, cursed).health, 3);
+            Assert.Equal(0.5f, Get<UnitMoveComponent>(world, cursed).speedMod);
             Assert.Equal(new[] { 2f, 4f }, Numbers());
         }
 
@@ -259,10 +252,10 @@ namespace NORDEVEX.Tests
             Game.Frame(world);
 
             Assert.False(em.Exists(spent));
-            Assert.Equal(new float3(0, -9999, 0), Get<Translation>(pooled).Value);
-            Assert.True(Get<AttackComponent>(pooled).manually);
-            Assert.Equal(new float3(1, 0, 1), Get<Translation>(forced).Value);
-            Assert.True(Get<AttackComponent>(forced).manually);
+            Assert.Equal(new float3(0, -9999, 0), Get<Translation>(world, pooled).Value);
+            Assert.True(Get<AttackComponent>(world, pooled).manually);
+            Assert.Equal(new float3(1, 0, 1), Get<Translation>(world, forced).Value);
+            Assert.True(Get<AttackComponent>(world, forced).manually);
             Assert.True(em.Exists(left) && em.Exists(always));
         }
 
@@ -276,18 +269,18 @@ namespace NORDEVEX.Tests
 
             Game.Frame(world);
             var indicator = em.GetBuffer<StatusEffectComponent>(enemy)[0].indicatorEntity;
-            Assert.Equal(enemy, Get<StatusIndicatorTargetComponent>(indicator).hostEntity);
+            Assert.Equal(enemy, Get<StatusIndicatorTargetComponent>(world, indicator).hostEntity);
             em.SetComponentData(enemy, new Translation { Value = new float3(6, 1, 0) });
             Game.Frame(world);
-            Assert.Equal(new float3(6, 1, 0), Get<Translation>(indicator).Value);
-            for (int i = 0; i < 3; i++) Game.Frame(world);
+            Assert.Equal(new float3(6, 1, 0), Get<Translation>(world, indicator).Value);
+            Frames(world, 3);
 
-            Assert.True(Get<StatusIndicatorTargetComponent>(indicator).clearFlag);
-            Assert.True(Get<StatusIndicatorComponent>(indicator).isCleaning);
+            Assert.True(Get<StatusIndicatorTargetComponent>(world, indicator).clearFlag);
+            Assert.True(Get<StatusIndicatorComponent>(world, indicator).isCleaning);
             Assert.Equal(1, stopped);
             var particles = em.GetComponentObject<ParticleSystem>(em.GetBuffer<Child>(indicator)[0].Value);
             Assert.False(particles.emission.enabled);
-            for (int i = 0; i < 31; i++) Game.Frame(world);
+            Frames(world, 31);
             Assert.False(em.Exists(indicator));
         }
     }

@@ -2,15 +2,13 @@ using System.Linq;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Transforms;
-using VContainer;
 using Xunit;
+using static NORDEVEX.Tests.Game;
 
 namespace NORDEVEX.Tests
 {
     public class EnemyAbilityTests
     {
-        static T Service<T>() => CoreLifetimeScope.SharedContainer.Resolve<T>();
-
         static World StartWithHeroAt(float3 heroPos)
         {
             var world = Game.Start();
@@ -47,12 +45,7 @@ namespace NORDEVEX.Tests
         };
 
         static EnemyProjectileComponent[] Projectiles(World world) =>
-            world.EntityManager.CreateEntityQuery(typeof(EnemyProjectileComponent)).ToComponentDataArray<EnemyProjectileComponent>(Unity.Collections.Allocator.Temp).ToArray();
-
-        static void Frames(World world, int count)
-        {
-            for (var i = 0; i < count; i++) Game.Frame(world);
-        }
+            All<EnemyProjectileComponent>(world.EntityManager).Select(e => Get<EnemyProjectileComponent>(world, e)).ToArray();
 
         [Fact]
         public void EnemyInRangeFiresAProjectileWhenItsCooldownRunsOut()
@@ -68,8 +61,6 @@ namespace NORDEVEX.Tests
             Assert.Equal(1, Service<ImpactSpawner>().MuzzleCount);
             Assert.Equal(1, Service<SoundPlayer>().PlayCounts[GameSoundID.ATTRACT_EXP]);
         }
-
-        static T Get<T>(World world, Entity e) where T : struct, IComponentData => world.EntityManager.GetComponentData<T>(e);
 
         static void Set<T>(World world, Entity e, System.Func<T, T> change) where T : struct, IComponentData =>
             world.EntityManager.SetComponentData(e, change(Get<T>(world, e)));
@@ -100,8 +91,7 @@ namespace NORDEVEX.Tests
             var units = Service<SpawnerManager>().SummonedUnits;
             Assert.Equal(2, units.Count);
             Assert.All(units, u => Assert.True(math.distance(new float3(1, 0, 0), Get<Translation>(world, u).Value) < 0.2f));
-            var indicators = world.EntityManager.CreateEntityQuery(typeof(AttackIndicatorComponent));
-            var indicator = Assert.Single(indicators.ToEntityArray(Unity.Collections.Allocator.Temp).ToArray());
+            var indicator = Assert.Single(All<AttackIndicatorComponent>(world.EntityManager));
             Assert.Equal(new float3(0, 0, 5), Get<Translation>(world, indicator).Value);
 
             Frames(world, 40);

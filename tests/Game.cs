@@ -1,7 +1,10 @@
+using System.Linq;
 using DG.Tweening;
 using NORDEVEX;
+using Unity.Collections;
 using Unity.Entities;
 using UnityEngine;
+using VContainer;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,10 +28,21 @@ namespace NORDEVEX.Tests
             DOTween.ManualUpdate(deltaTime, deltaTime);
         }
 
+        public static void Frames(World world, int count, float deltaTime = 1f / 30f)
+        {
+            for (var i = 0; i < count; i++) Frame(world, deltaTime);
+        }
+
         public static Entity Convert(World world, GameObject go)
         {
             var settings = GameObjectConversionSettings.FromWorld(world, new BlobAssetStore());
             return GameObjectConversionUtility.ConvertGameObjectHierarchy(go, settings);
         }
+
+        public static T Service<T>() => CoreLifetimeScope.SharedContainer.Resolve<T>();
+
+        public static T Get<T>(World world, Entity e) where T : struct, IComponentData => world.EntityManager.GetComponentData<T>(e);
+
+        public static Entity[] All<T>(EntityManager em) => em.CreateEntityQuery(typeof(T)).ToEntityArray(Allocator.Temp).ToArray();
     }
 }

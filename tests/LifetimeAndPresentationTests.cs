@@ -7,8 +7,8 @@ using Unity.Mathematics;
 using Unity.Physics;
 using Unity.Transforms;
 using UnityEngine;
-using VContainer;
 using Xunit;
+using static NORDEVEX.Tests.Game;
 using BoxCollider = Unity.Physics.BoxCollider;
 using SphereCollider = Unity.Physics.SphereCollider;
 
@@ -22,8 +22,6 @@ namespace NORDEVEX.Tests
             var world = Game.Start();
             return (world, world.EntityManager);
         }
-
-        static T Service<T>() => CoreLifetimeScope.SharedContainer.Resolve<T>();
 
         static void EndLevel() => Service<GameStateProvider>().IsEndOfLevelState = true;
 
@@ -42,13 +40,7 @@ namespace NORDEVEX.Tests
             return e;
         }
 
-        static void Frames(World world, int n, float dt = 1f / 30f)
-        {
-            for (int i = 0; i < n; i++) Game.Frame(world, dt);
-        }
-
-        static Entity[] Props(EntityManager em) =>
-            em.CreateEntityQuery(typeof(AlbedoColorComponent)).ToEntityArray(Allocator.Temp).ToArray();
+        static Entity[] Props(EntityManager em) => All<AlbedoColorComponent>(em);
 
         [Fact]
         public void LifetimeRunsOutAndSpawnsItsBirthPropInItsPlace()

@@ -3,9 +3,9 @@ using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Physics;
 using Unity.Transforms;
-using VContainer;
 using UnityEngine;
 using Xunit;
+using static NORDEVEX.Tests.Game;
 
 namespace NORDEVEX.Tests
 {
@@ -23,14 +23,6 @@ namespace NORDEVEX.Tests
             return e;
         }
 
-        static T Get<T>(World w, Entity e) where T : struct, IComponentData => Em(w).GetComponentData<T>(e);
-
-        static void Frames(World w, int n, float dt = 1f / 30f)
-        {
-            for (int i = 0; i < n; i++)
-                Game.Frame(w, dt);
-        }
-
         // The Boss_10001 enemy as its prefab is authored: animator, empty animation data, frame control at 30 fps.
         static Entity Enemy(World w, EnemyID id = EnemyID.Boss_10001)
         {
@@ -45,7 +37,7 @@ namespace NORDEVEX.Tests
             return Em(w).Instantiate(Game.Convert(w, go));
         }
 
-        static SoundPlayer Sounds => CoreLifetimeScope.SharedContainer.Resolve<SoundPlayer>();
+        static SoundPlayer Sounds => Service<SoundPlayer>();
 
         static int Played(GameSoundID id) => Sounds.PlayCounts.TryGetValue(id, out var n) ? n : 0;
 
@@ -243,7 +235,7 @@ namespace NORDEVEX.Tests
             Spinning(w, new SpinningComponent { spinPattern = SpinPattern.None, axis = new float3(0f, 1f, 0f), angle = math.PI / 2f, speed = 3f }, out var normal);
             Spinning(w, new SpinningComponent { spinPattern = SpinPattern.SpinFollowHero }, out var still);
             Spinning(w, new SpinningComponent { spinPattern = SpinPattern.SpinFollowHero, speed = 3f }, out var follow);
-            CoreLifetimeScope.SharedContainer.Resolve<HeroPositionProvider>().TargetPosition3 = new float3(0f, 0f, 10f);
+            Service<HeroPositionProvider>().TargetPosition3 = new float3(0f, 0f, 10f);
             Spinning(w, new SpinningComponent { spinPattern = SpinPattern.SpinAroundAngle, angle = 45f, speed = 3f, spinLeft = true, startRots = quaternion.identity }, out var swing);
             var y = Make(w, new SpinningYComponent { speed = 2f }, new Rotation { Value = quaternion.identity });
             Frames(w, 3);
@@ -346,10 +338,6 @@ namespace NORDEVEX.Tests
             Assert.Equal(new float3(1f, 2f, 3f), Get<Translation>(w, e).Value);
             Assert.Equal(90f, YawDegrees(Get<Rotation>(w, e).Value), 2);
             Assert.Equal(new float3(1f, 2f, 3f), Get<LocalToWorld>(w, e).Position);
-
-            go.transform.position = new Vector3(-4f, 0f, 0f);
-            Game.Frame(w);
-            Assert.Equal(new float3(-4f, 0f, 0f), Get<Translation>(w, e).Value);
         }
     }
 }

@@ -1,21 +1,19 @@
 using System.Linq;
-using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Physics;
 using Unity.Transforms;
-using VContainer;
 using Xunit;
+using static NORDEVEX.Tests.Game;
 
 namespace NORDEVEX.Tests
 {
     // Jobs 10, 20, 21, 22: enemy deaths and loot, pickups, breakable props, spike traps.
     public class PropsAndLootTests
     {
-        static T Get<TI, T>() where T : class => CoreLifetimeScope.SharedContainer.Resolve<TI>() as T;
-        static CharacterActor Actor => Get<ICharacterActor, CharacterActor>();
-        static GameStateProvider State => Get<IGameStateProvider, GameStateProvider>();
-        static HeroSystemStat Hero => Get<IHeroSystemStat, HeroSystemStat>();
+        static CharacterActor Actor => Service<CharacterActor>();
+        static GameStateProvider State => Service<GameStateProvider>();
+        static HeroSystemStat Hero => Service<HeroSystemStat>();
 
         static Entity Make(EntityManager em, float3 pos, params ComponentType[] types)
         {
@@ -24,8 +22,6 @@ namespace NORDEVEX.Tests
             em.SetComponentData(e, new Rotation { Value = quaternion.identity });
             return e;
         }
-
-        static Entity[] All<T>(EntityManager em) => em.CreateEntityQuery(typeof(T)).ToEntityArray(Allocator.Temp).ToArray();
 
         static AttractorComponent[] Pickups(EntityManager em, AttractorType type) =>
             All<AttractorComponent>(em).Select(em.GetComponentData<AttractorComponent>).Where(a => a.attractorType == type).ToArray();
@@ -63,23 +59,15 @@ namespace NORDEVEX.Tests
         }
 
         [Fact]
-        public void TurnIntoAndStageCleanVariantsReplaceTheEnemyWithoutLoot()
+        public void TurnIntoVariantReplacesTheEnemyWithoutLoot()
         {
             var world = Game.Start();
             var em = world.EntityManager;
-            var clean = world.GetExistingSystem<UCCleanSystem>();
-            clean.AddTurnIntoPrefab(EnemyID.Boss_10001, Variant(em, typeof(EnemyDeathComponent)));
-            clean.AddStageCleanPrefab(EnemyID.Boss_10001, Variant(em, typeof(EnemyCleanControlComponent)));
+            world.GetExistingSystem<UCCleanSystem>().AddTurnIntoPrefab(EnemyID.Boss_10001, Variant(em, typeof(EnemyDeathComponent)));
             Enemy(em, new UnitStatComponent { gold = 5 }, new UnitMoveComponent { die = true }, turnInto: true);
             Game.Frame(world);
             Assert.Single(All<EnemyDeathComponent>(em));
             Assert.Empty(All<AttractorComponent>(em));
-
-            State.IsStageClearing = true;
-            var alive = Enemy(em, new UnitStatComponent { gold = 5 }, new UnitMoveComponent());
-            Game.Frame(world);
-            Assert.False(em.Exists(alive));
-            Assert.Single(All<EnemyCleanControlComponent>(em));
             Assert.Equal(1, State.KillCount);
         }
 
@@ -142,17 +130,11 @@ namespace NORDEVEX.Tests
             Pickup(em, new float3(0, 0, -0.5f), AttractorType.ExpandInventory, 1);
             Pickup(em, new float3(0.5f, 0, 0.5f), AttractorType.PotionIncreaseMeleePower, 2);
             Hero.Health = 0;
-            for (int i = 0; i < 5; i++)
-            {
-                Game.Frame(world);
-            }
+            Frames(world, 5);
             Assert.Equal(6, All<AttractorComponent>(em).Length);
 
             Hero.Health = 20;
-            for (int i = 0; i < 30; i++)
-            {
-                Game.Frame(world);
-            }
+            Frames(world, 30);
 
             Assert.Equal(new[] { far }, All<AttractorComponent>(em));
             Assert.Equal(new float3(10, 0, 0), em.GetComponentData<Translation>(far).Value);
@@ -186,7 +168,7 @@ namespace NORDEVEX.Tests
             var gold = All<AttractorComponent>(em).Single(e => em.GetComponentData<AttractorComponent>(e).attractorType == AttractorType.Gold);
             Assert.Equal(new float3(4, 0.1f, 4), em.GetComponentData<Translation>(gold).Value);
             Assert.Single(Pickups(em, AttractorType.MetaCurrency2));
-            Assert.Equal(1, Get<IBreakablePropManager, BreakablePropManager>().BrokenBarrelCount);
+            Assert.Equal(1, Service<BreakablePropManager>().BrokenBarrelCount);
         }
 
         [Fact]
@@ -194,7 +176,7 @@ namespace NORDEVEX.Tests
         {
             var world = Game.Start();
             var em = world.EntityManager;
-            Get<IBreakableEntityProvider, BreakableEntityProvider>().AttractDistances[BreakableEntityType.MULTI_GOLD] = 4;
+            Service<BreakableEntityProvider>().AttractDistances[BreakableEntityType.MULTI_GOLD] = 4;
             var standing = Prop(em, float3.zero, BreakableEntityType.GOLD, hp: 10);
             var data = em.GetComponentData<BreakablePropComponent>(standing);
             data.flashTime = 0.05f;
@@ -230,26 +212,17 @@ namespace NORDEVEX.Tests
         {
             var world = Game.Start();
             var em = world.EntityManager;
-            var casts = Get<ITrapManager, TrapManager>().SpikesCastings;
+            var casts = Service<TrapManager>().SpikesCastings;
             var trap = Trap(em, new TrapComponent());
             Trap(em, new TrapComponent());
-            for (int i = 0; i < 3; i++)
-            {
-                Game.Frame(world);
-            }
+            Frames(world, 3);
             Assert.Equal(0f, em.GetComponentData<Translation>(trap).Value.y);
             Assert.Equal(new[] { new float3(7, 0, 7), new float3(7, 0, 7) }, casts.Select(c => c.position));
 
-            for (int i = 0; i < 12; i++)
-            {
-                Game.Frame(world);
-            }
+            Frames(world, 12);
             Assert.Equal(-1f, em.GetComponentData<Translation>(trap).Value.y);
             Assert.Equal(2, casts.Count);
-            for (int i = 0; i < 20; i++)
-            {
-                Game.Frame(world);
-            }
+            Frames(world, 20);
             Assert.Equal(4, casts.Count);
         }
 
@@ -258,7 +231,7 @@ namespace NORDEVEX.Tests
         {
             var world = Game.Start();
             var em = world.EntityManager;
-            var casts = Get<ITrapManager, TrapManager>().SpikesCastings;
+            var casts = Service<TrapManager>().SpikesCastings;
             var trap = Trap(em, new TrapComponent { randActiveWhenSpawn = true, posYOffsetWhenSpawn = -2, randomTimeStart = 1 });
             Hero.Health = 0;
             Game.Frame(world);

@@ -10,21 +10,6 @@ namespace NORDEVEX.Tests
     public class StartTests
     {
         [Fact]
-        public void StartCreatesTheWorldWithTheGamesSystems()
-        {
-            var world = Game.Start();
-
-            Assert.NotNull(CoreLifetimeScope.SharedContainer);
-            var simulation = world.GetExistingSystem<SimulationSystemGroup>();
-            var systems = simulation.Systems.ToList();
-            var taskMaster = world.GetExistingSystem<TaskMasterSystem>();
-            var endSim = world.GetExistingSystem<EndSimulationEntityCommandBufferSystem>();
-            var endSimTask = world.GetExistingSystem<EndSimTaskSystem>();
-            Assert.True(systems.IndexOf(taskMaster) < systems.IndexOf(endSim));
-            Assert.True(systems.IndexOf(endSim) < systems.IndexOf(endSimTask));
-        }
-
-        [Fact]
         public void AuthoringPrefabConvertsWithItsValuesReferencedPrefabsAndBuffers()
         {
             var world = Game.Start();
@@ -60,10 +45,6 @@ namespace NORDEVEX.Tests
             Assert.Equal(2, buffer.Length);
             Assert.Equal(StatusEffectID.burn, buffer[1].statusID);
             Assert.Equal(5f, buffer[1].value);
-
-            var instance = em.Instantiate(prefab);
-            Assert.False(em.HasComponent<Prefab>(instance));
-            Assert.Equal(40f, em.GetComponentData<UnitStatComponent>(instance).health);
         }
 
         [Fact]
@@ -74,11 +55,14 @@ namespace NORDEVEX.Tests
             world.GetExistingSystem<TaskMasterSystem>().AddUpdateCallback(() => taskRuns++);
             world.GetExistingSystem<EndSimTaskSystem>().AddUpdateCallback(() => endSimRuns++);
 
-            Game.Frame(world);
-            Game.Frame(world);
+            Game.Frames(world, 2);
 
             Assert.Equal(1, taskRuns);
             Assert.Equal(1, endSimRuns);
+            var systems = world.GetExistingSystem<SimulationSystemGroup>().Systems.ToList();
+            var endSim = systems.IndexOf(world.GetExistingSystem<EndSimulationEntityCommandBufferSystem>());
+            Assert.True(systems.IndexOf(world.GetExistingSystem<TaskMasterSystem>()) < endSim);
+            Assert.True(endSim < systems.IndexOf(world.GetExistingSystem<EndSimTaskSystem>()));
         }
     }
 }

@@ -1,23 +1,17 @@
 using System.Linq;
-using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Transforms;
 using UnityEngine;
-using VContainer;
 using Xunit;
+using static NORDEVEX.Tests.Game;
 
 namespace NORDEVEX.Tests
 {
     // Layer 4: SeekTargetSystem (job 3), ProximitySystem (16), ProjectileSystem (15), EnemyProjectileSystem (13).
     public class TargetingProjectileTests
     {
-        static T Get<T>() => CoreLifetimeScope.SharedContainer.Resolve<T>();
-
-        static void Frames(World world, int n, float dt = 0.1f)
-        {
-            for (int i = 0; i < n; i++) Game.Frame(world, dt);
-        }
+        static void Frames(World world, int n) => Game.Frames(world, n, 0.1f);
 
         static float3 Pos(World w, Entity e) => w.EntityManager.GetComponentData<Translation>(e).Value;
 
@@ -71,13 +65,13 @@ namespace NORDEVEX.Tests
         public void EnemiesSeekAndFaceTheHeroAndTheirContactDamageReachesItsHealth()
         {
             var world = Game.Start();
-            Get<HeroSystemStat>().DamageReduction = 0.5f;
+            Service<HeroSystemStat>().DamageReduction = 0.5f;
             var walker = Enemy(world, new float3(10f, 0f, 0f), speed: 3f);
             Enemy(world, new float3(0.5f, 0f, 0f), damage: 10f);
 
             Game.Frame(world, 0.1f);
-            Assert.Equal(95f, Get<HeroSystemStat>().Health, 3);
-            Assert.Equal(5f, Get<GameStateProvider>().DamageTaken, 3);
+            Assert.Equal(95f, Service<HeroSystemStat>().Health, 3);
+            Assert.Equal(5f, Service<GameStateProvider>().DamageTaken, 3);
 
             Frames(world, 19);
             Assert.Equal(4f, Pos(world, walker).x, 1);
@@ -101,26 +95,26 @@ namespace NORDEVEX.Tests
             {
                 speedMod = 1f, hitDistance = 1f, buffDamage = true, nextHitIntervalMod = 0.5f
             });
-            Get<HeroSystemStat>().DamageReduction = 0.5f;
+            Service<HeroSystemStat>().DamageReduction = 0.5f;
 
             Game.Frame(world, 0.1f);
             var spread = em.GetComponentData<UnitMoveComponent>(pushed);
             Assert.Equal(2.5f, spread.knockbackForce, 3);
             Assert.True(spread.knockbackDirection.x > 0.99f);
             Assert.Equal(4.5f, em.GetComponentData<UnitMoveComponent>(pusher).knockbackForce, 3);
-            Assert.Equal(90f, Get<HeroSystemStat>().Health, 3);
+            Assert.Equal(90f, Service<HeroSystemStat>().Health, 3);
 
             Frames(world, 4);
-            Assert.Equal(90f, Get<HeroSystemStat>().Health, 3);
+            Assert.Equal(90f, Service<HeroSystemStat>().Health, 3);
             Frames(world, 2);
-            Assert.Equal(80f, Get<HeroSystemStat>().Health, 3);
+            Assert.Equal(80f, Service<HeroSystemStat>().Health, 3);
             Assert.True(math.distance(Pos(world, a), Pos(world, b)) > 0.5f);
 
-            Get<GameStateProvider>().IsGameEnded = true;
+            Service<GameStateProvider>().IsGameEnded = true;
             var before = Pos(world, a);
             Frames(world, 3);
             Assert.Equal(before, Pos(world, a));
-            Assert.Equal(80f, Get<HeroSystemStat>().Health, 3);
+            Assert.Equal(80f, Service<HeroSystemStat>().Health, 3);
         }
 
         [Fact]
@@ -138,7 +132,7 @@ namespace NORDEVEX.Tests
             Assert.True(Pos(world, keeper).z > 3f);
 
             var near = Enemy(world, new float3(2f, 0f, 0f), speed: 2f);
-            Get<HeroSystemStat>().Health = 0f;
+            Service<HeroSystemStat>().Health = 0f;
             Frames(world, 10);
             Assert.True(math.length(Pos(world, near)) > 2.5f);
         }
@@ -312,7 +306,7 @@ namespace NORDEVEX.Tests
         public void EnemyProjectilesThatReachTheHeroDamageAndDebuffIt()
         {
             var world = Game.Start();
-            Get<HeroSystemStat>().DamageReduction = 0.25f;
+            Service<HeroSystemStat>().DamageReduction = 0.25f;
             var shot = EnemyProjectile(world, new float3(3f, 0f, 0f), new EnemyProjectileComponent
             {
                 oneShot = true, direction = new float3(-1f, 0f, 0f), speed = 10f, radius = 1f, damage = 20f,
@@ -320,8 +314,8 @@ namespace NORDEVEX.Tests
             });
 
             Frames(world, 3);
-            Assert.Equal(85f, Get<HeroSystemStat>().Health, 3);
-            Assert.Equal((DebuffID.RootWithRange, 0.25f), Assert.Single(Get<CharacterActor>().DebuffManager.debuffs));
+            Assert.Equal(85f, Service<HeroSystemStat>().Health, 3);
+            Assert.Equal((DebuffID.RootWithRange, 0.25f), Assert.Single(Service<CharacterActor>().DebuffManager.debuffs));
             Assert.False(world.EntityManager.Exists(shot));
         }
 
@@ -342,18 +336,17 @@ namespace NORDEVEX.Tests
             });
 
             Game.Frame(world, 0.1f);
-            Assert.False(Get<CharacterActor>().MovementSpaceDenied);
+            Assert.False(Service<CharacterActor>().MovementSpaceDenied);
             var z = em.GetComponentData<EnemyProjectileComponent>(zone);
             z.damageShape = DamageShape.Rectangle;
             em.SetComponentData(zone, z);
 
             Frames(world, 9);
-            Assert.True(Get<CharacterActor>().MovementSpaceDenied);
-            Assert.Equal(1f, Get<CharacterActor>().MovementSpaceValues.x);
+            Assert.True(Service<CharacterActor>().MovementSpaceDenied);
+            Assert.Equal(1f, Service<CharacterActor>().MovementSpaceValues.x);
             Assert.True(em.GetComponentData<EnemyProjectileComponent>(homing).direction.x < -0.5f);
             Assert.False(em.Exists(lob));
-            var query = em.CreateEntityQuery(typeof(EnemyProjectileComponent));
-            var prop = query.ToEntityArray(Allocator.Temp).ToArray().Single(e => em.GetComponentData<EnemyProjectileComponent>(e).damage == 7f);
+            var prop = All<EnemyProjectileComponent>(em).Single(e => em.GetComponentData<EnemyProjectileComponent>(e).damage == 7f);
             Assert.Equal(new float3(12f, 0.12f, 0f), Pos(world, prop));
             Assert.Equal(1.5f, em.GetComponentData<EnemyProjectileComponent>(prop).radius);
         }
@@ -369,7 +362,7 @@ namespace NORDEVEX.Tests
             Game.Frame(world, 0.1f);
             Assert.False(em.Exists(far));
             Assert.True(em.Exists(kept));
-            Get<GameStateProvider>().IsEndOfLevelState = true;
+            Service<GameStateProvider>().IsEndOfLevelState = true;
             Game.Frame(world, 0.1f);
             Assert.False(em.Exists(kept));
         }

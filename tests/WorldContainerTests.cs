@@ -1,19 +1,16 @@
 using System.Linq;
-using Unity.Collections;
 using Unity.Entities;
+using Unity.Mathematics;
 using Unity.Physics;
 using Unity.Physics.Systems;
-using VContainer;
+using Unity.Transforms;
 using Xunit;
+using static NORDEVEX.Tests.Game;
 
 namespace NORDEVEX.Tests
 {
     public class WorldContainerTests
     {
-        static T Get<T>() => CoreLifetimeScope.SharedContainer.Resolve<T>();
-
-        static Entity[] All<T>(EntityManager em) => em.CreateEntityQuery(typeof(T)).ToEntityArray(Allocator.Temp).ToArray();
-
         static Entity Kill(EntityManager em, Entity prefab, bool turnInto)
         {
             var enemy = em.Instantiate(prefab);
@@ -29,9 +26,9 @@ namespace NORDEVEX.Tests
         {
             var world = Game.Start();
             var em = world.EntityManager;
-            var container = Get<WorldContainer>();
+            var container = Service<WorldContainer>();
             Assert.True(container.IsECSWorldInitialized && container.EnableSystem);
-            Assert.Equal(Get<GameConfig>().physic_SolverIterationCount,
+            Assert.Equal(Service<GameConfig>().physic_SolverIterationCount,
                 world.GetExistingSystem<StepPhysicsWorld>().GetSingleton<PhysicsStep>().SolverIterationCount);
             var prefab = container.enemiesEntityDict[EnemyID.Boss_10001];
             Assert.True(em.HasComponent<Prefab>(prefab) && em.HasComponent<StatusEffectComponent>(prefab));
@@ -48,11 +45,12 @@ namespace NORDEVEX.Tests
             Assert.Contains(variants, d => !d.isDeadPrefab && d.currentFrame >= 131);
             Assert.All(All<EnemyDeathComponent>(em), e => Assert.False(em.HasComponent<SeekTarget>(e)));
 
-            Get<GameStateProvider>().IsStageClearing = true;
+            Service<GameStateProvider>().IsStageClearing = true;
             var alive = em.Instantiate(prefab);
             Game.Frame(world);
             Assert.False(em.Exists(alive));
             Assert.Single(All<EnemyCleanControlComponent>(em));
+            Assert.Equal(2, Service<GameStateProvider>().KillCount);
         }
 
         [Fact]
@@ -60,17 +58,17 @@ namespace NORDEVEX.Tests
         {
             var world = Game.Start();
             var em = world.EntityManager;
-            var container = Get<WorldContainer>();
+            var container = Service<WorldContainer>();
             var enemy = em.Instantiate(container.enemiesEntityDict[EnemyID.Boss_10001]);
-            em.SetComponentData(enemy, new Unity.Transforms.Translation { Value = new Unity.Mathematics.float3(5f, 0f, 0f) });
+            em.SetComponentData(enemy, new Translation { Value = new float3(5f, 0f, 0f) });
 
             container.DisableSystems();
             Game.Frame(world);
-            Assert.Equal(5f, em.GetComponentData<Unity.Transforms.Translation>(enemy).Value.x);
+            Assert.Equal(5f, em.GetComponentData<Translation>(enemy).Value.x);
 
             container.EnableSystems();
             Game.Frame(world);
-            Assert.True(em.GetComponentData<Unity.Transforms.Translation>(enemy).Value.x < 5f);
+            Assert.True(em.GetComponentData<Translation>(enemy).Value.x < 5f);
         }
 
         [Fact]
@@ -78,7 +76,7 @@ namespace NORDEVEX.Tests
         {
             var world = Game.Start();
             var em = world.EntityManager;
-            var container = Get<WorldContainer>();
+            var container = Service<WorldContainer>();
             var prefab = container.enemiesEntityDict[EnemyID.Boss_10001];
             var enemy = em.Instantiate(prefab);
             Kill(em, prefab, false);
@@ -98,7 +96,7 @@ namespace NORDEVEX.Tests
         public void DisposeEmptiesAndDisposesTheWorld()
         {
             var world = Game.Start();
-            var container = Get<WorldContainer>();
+            var container = Service<WorldContainer>();
             world.EntityManager.Instantiate(container.enemiesEntityDict[EnemyID.Boss_10001]);
 
             container.Dispose();
