@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening.Core;
-using UnityEngine;
 
 namespace DG.Tweening
 {
@@ -10,10 +9,8 @@ namespace DG.Tweening
 
     public enum Ease
     {
-        Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
-        InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo, InCirc, OutCirc,
-        InOutCirc, InElastic, OutElastic, InOutElastic, InBack, OutBack, InOutBack, InBounce, OutBounce, InOutBounce,
-        Flash, InFlash, OutFlash, InOutFlash
+        Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
+        InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InBack, OutBack
     }
 
     public abstract class Tween
@@ -87,12 +84,6 @@ namespace DG.Tweening
         public static TweenerCore<float> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
             Add(new TweenerCore<float>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t));
 
-        public static TweenerCore<Vector3> To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) =>
-            Add(new TweenerCore<Vector3>(getter, setter, endValue, duration, Vector3.LerpUnclamped));
-
-        public static TweenerCore<Color> To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration) =>
-            Add(new TweenerCore<Color>(getter, setter, endValue, duration, Color.LerpUnclamped));
-
         static T Add<T>(T tween) where T : Tween
         {
             s_Tweens.Add(tween);
@@ -117,7 +108,6 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
-        public static bool IsActive(this Tween t) => t != null && t.active;
         public static bool IsPlaying(this Tween t) => t.active && t.playing;
 
         public static void Kill(this Tween t, bool complete = false)

@@ -1,4 +1,4 @@
-// Stand-in for Unity.Burst: inert BurstCompile/BurstDiscard/NoAlias attributes, SharedStatic<T>, Unity.Burst.Intrinsics.v128 (stubs/, see README).
+// Stand-in for Unity.Burst: inert BurstCompile/NoAlias attributes, SharedStatic<T> (stubs/, see README).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -8,18 +8,12 @@ namespace Unity.Burst
 {
     public enum FloatMode
     {
-        Default = 0,
-        Strict = 1,
-        Deterministic = 2,
-        Fast = 3
+        Default = 0
     }
 
     public enum FloatPrecision
     {
-        Standard = 0,
-        High = 1,
-        Medium = 2,
-        Low = 3
+        Standard = 0
     }
 
     public sealed class BurstCompileAttribute : Attribute
@@ -41,11 +35,6 @@ namespace Unity.Burst
         public bool CompileSynchronously { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class BurstDiscardAttribute : Attribute
-    {
-    }
-
     public sealed class NoAliasAttribute : Attribute
     {
     }
@@ -60,8 +49,6 @@ namespace Unity.Burst
         {
             m_Buffer = buffer;
         }
-
-        public ref T Data => ref Unsafe.AsRef<T>(m_Buffer);
 
         public static SharedStatic<T> GetOrCreate<TContext>(uint alignment = 0)
         {
@@ -85,10 +72,6 @@ namespace Unity.Burst
 
 namespace Unity.Burst.Intrinsics
 {
-    // A 128-bit lane mask value; the files only import this namespace.
-    public struct v128
-    {
-        public ulong ULong0;
-        public ulong ULong1;
-    }
+    // The files only import this namespace.
+    internal static class NamespacePlaceholder { }
 }

@@ -7,16 +7,6 @@ namespace Unity.Collections.LowLevel.Unsafe
 {
     public static unsafe class UnsafeUtility
     {
-        private struct AlignOfHelper<T> where T : struct
-        {
-            public byte Dummy;
-            public T Data;
-        }
-
-        public static int SizeOf<T>() where T : struct => SysUnsafe.SizeOf<T>();
-
-        public static int AlignOf<T>() where T : struct => SysUnsafe.SizeOf<AlignOfHelper<T>>() - SysUnsafe.SizeOf<T>();
-
         public static void* Malloc(long size, int alignment, Allocator allocator)
         {
             return NativeMemory.AlignedAlloc((nuint)Math.Max(size, 1), (nuint)Math.Max(alignment, 16));
@@ -48,20 +38,6 @@ namespace Unity.Collections.LowLevel.Unsafe
         {
             return ref SysUnsafe.Add(ref SysUnsafe.AsRef<T>(ptr), index);
         }
-
-        public static ref T AsRef<T>(void* ptr) where T : struct => ref SysUnsafe.AsRef<T>(ptr);
-
-        public static void* AddressOf<T>(ref T output) where T : struct => SysUnsafe.AsPointer(ref output);
-
-        public static void CopyStructureToPtr<T>(ref T input, void* ptr) where T : struct
-        {
-            SysUnsafe.AsRef<T>(ptr) = input;
-        }
-
-        public static void CopyPtrToStructure<T>(void* ptr, out T output) where T : struct
-        {
-            output = SysUnsafe.AsRef<T>(ptr);
-        }
     }
 
     public static unsafe class NativeArrayUnsafeUtility
@@ -69,11 +45,6 @@ namespace Unity.Collections.LowLevel.Unsafe
         public static void* GetUnsafePtr<T>(this NativeArray<T> nativeArray) where T : struct => nativeArray.m_Buffer;
 
         public static void* GetUnsafeReadOnlyPtr<T>(this NativeArray<T> nativeArray) where T : struct => nativeArray.m_Buffer;
-
-        public static void* GetUnsafeBufferPointerWithoutChecks<T>(NativeArray<T> nativeArray) where T : struct
-        {
-            return nativeArray.m_Buffer;
-        }
 
         // Wraps memory the array does not own: Dispose leaves it alone.
         public static NativeArray<T> ConvertExistingDataToNativeArray<T>(void* dataPointer, int length, Allocator allocator)

@@ -4,13 +4,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Unity.Collections.LowLevel.Unsafe;
-using Unity.Jobs;
 
 namespace Unity.Collections
 {
     public enum Allocator
     {
-        Invalid = 0,
         None = 1,
         Temp = 2,
         TempJob = 3,
@@ -24,7 +22,6 @@ namespace Unity.Collections
 
     public enum NativeArrayOptions
     {
-        UninitializedMemory = 0,
         ClearMemory = 1
     }
 
@@ -60,8 +57,6 @@ namespace Unity.Collections
 
         public int Length => m_Length;
 
-        public bool IsCreated => m_Buffer != null;
-
         public T this[int index]
         {
             get => UnsafeUtility.ReadArrayElement<T>(m_Buffer, index);
@@ -76,12 +71,6 @@ namespace Unity.Collections
             }
             m_Buffer = null;
             m_Length = 0;
-        }
-
-        public JobHandle Dispose(JobHandle inputDeps)
-        {
-            Dispose();
-            return default;
         }
 
         public void CopyFrom(T[] array)

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Unity.Jobs;
 
 namespace Unity.Collections
 {
@@ -44,8 +43,6 @@ namespace Unity.Collections
         {
             m_Store = new HashStore<Dictionary<TKey, TValue>> { Items = new Dictionary<TKey, TValue>(), Capacity = capacity };
         }
-
-        public bool IsCreated => m_Store != null;
 
         public int Count() => m_Store.Items.Count;
 
@@ -104,13 +101,6 @@ namespace Unity.Collections
             return new NativeArray<TKey>(keys, allocator);
         }
 
-        public NativeArray<TValue> GetValueArray(Allocator allocator)
-        {
-            var values = new TValue[m_Store.Items.Count];
-            m_Store.Items.Values.CopyTo(values, 0);
-            return new NativeArray<TValue>(values, allocator);
-        }
-
         public IEnumerator<KeyValue<TKey, TValue>> GetEnumerator()
         {
             foreach (var pair in m_Store.Items)
@@ -122,27 +112,6 @@ namespace Unity.Collections
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         public void Dispose() => m_Store = null;
-
-        public JobHandle Dispose(JobHandle inputDeps)
-        {
-            Dispose();
-            return default;
-        }
-
-        public ParallelWriter AsParallelWriter() => new ParallelWriter { m_Map = this };
-
-        public struct ParallelWriter
-        {
-            internal NativeParallelHashMap<TKey, TValue> m_Map;
-
-            public bool TryAdd(TKey key, TValue item)
-            {
-                lock (m_Map.m_Store)
-                {
-                    return m_Map.TryAdd(key, item, false);
-                }
-            }
-        }
     }
 
     public struct NativeParallelMultiHashMapIterator<TKey> where TKey : struct
@@ -162,8 +131,6 @@ namespace Unity.Collections
         {
             m_Store = new HashStore<Dictionary<TKey, List<TValue>>> { Items = new Dictionary<TKey, List<TValue>>(), Capacity = capacity };
         }
-
-        public bool IsCreated => m_Store != null;
 
         public int Count() => m_Store.Count;
 
@@ -209,8 +176,6 @@ namespace Unity.Collections
             return true;
         }
 
-        public Enumerator GetValuesForKey(TKey key) => new Enumerator { m_Map = this, m_Key = key, m_First = true };
-
         public bool ContainsKey(TKey key) => m_Store.Items.ContainsKey(key);
 
         public int CountValuesForKey(TKey key) => m_Store.Items.TryGetValue(key, out var values) ? values.Count : 0;
@@ -227,19 +192,6 @@ namespace Unity.Collections
         {
             m_Store.Items.Clear();
             m_Store.Count = 0;
-        }
-
-        public NativeArray<TKey> GetKeyArray(Allocator allocator)
-        {
-            var keys = new List<TKey>();
-            foreach (var pair in m_Store.Items)
-            {
-                for (int i = 0; i < pair.Value.Count; i++)
-                {
-                    keys.Add(pair.Key);
-                }
-            }
-            return new NativeArray<TKey>(keys.ToArray(), allocator);
         }
 
         public (NativeArray<TKey>, int) GetUniqueKeyArray(Allocator allocator)
@@ -268,12 +220,6 @@ namespace Unity.Collections
 
         public void Dispose() => m_Store = null;
 
-        public JobHandle Dispose(JobHandle inputDeps)
-        {
-            Dispose();
-            return default;
-        }
-
         public ParallelWriter AsParallelWriter() => new ParallelWriter { m_Map = this };
 
         public struct ParallelWriter
@@ -288,29 +234,6 @@ namespace Unity.Collections
                 }
             }
         }
-
-        public struct Enumerator
-        {
-            internal NativeParallelMultiHashMap<TKey, TValue> m_Map;
-            internal TKey m_Key;
-            internal bool m_First;
-            private NativeParallelMultiHashMapIterator<TKey> m_Iterator;
-            private TValue m_Value;
-
-            public TValue Current => m_Value;
-
-            public bool MoveNext()
-            {
-                if (m_First)
-                {
-                    m_First = false;
-                    return m_Map.TryGetFirstValue(m_Key, out m_Value, out m_Iterator);
-                }
-                return m_Map.TryGetNextValue(out m_Value, ref m_Iterator);
-            }
-
-            public Enumerator GetEnumerator() => this;
-        }
     }
 
     public struct NativeParallelHashSet<T> : IDisposable, IEnumerable<T> where T : struct, IEquatable<T>
@@ -322,15 +245,7 @@ namespace Unity.Collections
             m_Store = new HashStore<HashSet<T>> { Items = new HashSet<T>(), Capacity = capacity };
         }
 
-        public bool IsCreated => m_Store != null;
-
         public int Count() => m_Store.Items.Count;
-
-        public int Capacity
-        {
-            get => m_Store.Capacity;
-            set => m_Store.Capacity = Math.Max(value, m_Store.Items.Count);
-        }
 
         public bool Add(T item) => Add(item, true);
 
@@ -346,8 +261,6 @@ namespace Unity.Collections
         }
 
         public bool Contains(T item) => m_Store.Items.Contains(item);
-
-        public bool Remove(T item) => m_Store.Items.Remove(item);
 
         public void Clear() => m_Store.Items.Clear();
 
@@ -365,26 +278,5 @@ namespace Unity.Collections
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         public void Dispose() => m_Store = null;
-
-        public JobHandle Dispose(JobHandle inputDeps)
-        {
-            Dispose();
-            return default;
-        }
-
-        public ParallelWriter AsParallelWriter() => new ParallelWriter { m_Set = this };
-
-        public struct ParallelWriter
-        {
-            internal NativeParallelHashSet<T> m_Set;
-
-            public bool Add(T item)
-            {
-                lock (m_Set.m_Store)
-                {
-                    return m_Set.Add(item, false);
-                }
-            }
-        }
     }
 }

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Unity.Collections.LowLevel.Unsafe;
-using Unity.Jobs;
 
 namespace Unity.Collections
 {
@@ -33,8 +32,6 @@ namespace Unity.Collections
             m_ListData->Allocator = allocator;
             Capacity = initialCapacity;
         }
-
-        public bool IsCreated => m_ListData != null;
 
         public int Length
         {
@@ -104,14 +101,6 @@ namespace Unity.Collections
             m_ListData->Length--;
         }
 
-        public void RemoveAtSwapBack(int index)
-        {
-            this[index] = this[m_ListData->Length - 1];
-            m_ListData->Length--;
-        }
-
-        public void ResizeUninitialized(int length) => Length = length;
-
         public void Clear() => m_ListData->Length = 0;
 
         internal Span<T> AsSpan() => MemoryMarshal.CreateSpan(ref Unsafe.AsRef<T>(m_ListData->Ptr), m_ListData->Length);
@@ -119,15 +108,6 @@ namespace Unity.Collections
         public NativeArray<T> AsArray()
         {
             return NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(m_ListData->Ptr, m_ListData->Length, Allocator.None);
-        }
-
-        public NativeArray<T> AsDeferredJobArray() => AsArray();
-
-        public NativeArray<T> ToArray(Allocator allocator)
-        {
-            var array = new NativeArray<T>(m_ListData->Length, allocator, NativeArrayOptions.UninitializedMemory);
-            UnsafeUtility.MemCpy(array.m_Buffer, m_ListData->Ptr, (long)m_ListData->Length * Unsafe.SizeOf<T>());
-            return array;
         }
 
         public void Dispose()
@@ -138,12 +118,6 @@ namespace Unity.Collections
                 UnsafeUtility.Free(m_ListData, m_ListData->Allocator);
             }
             m_ListData = null;
-        }
-
-        public JobHandle Dispose(JobHandle inputDeps)
-        {
-            Dispose();
-            return default;
         }
 
         public NativeArray<T>.Enumerator GetEnumerator() => AsArray().GetEnumerator();

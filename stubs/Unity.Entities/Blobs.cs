@@ -76,14 +76,6 @@ namespace Unity.Entities
                 return ref Unsafe.Add(ref Unsafe.AsRef<T>(GetUnsafePtr()), index);
             }
         }
-
-        public T[] ToArray()
-        {
-            var a = new T[m_Length];
-            for (int i = 0; i < m_Length; i++)
-                a[i] = this[i];
-            return a;
-        }
     }
 
     public unsafe struct BlobBuilderArray<T> where T : struct
@@ -96,8 +88,6 @@ namespace Unity.Entities
             m_Data = data;
             m_Length = length;
         }
-
-        public int Length => m_Length;
 
         public ref T this[int index]
         {

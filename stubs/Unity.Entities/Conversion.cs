@@ -219,7 +219,6 @@ public abstract class GameObjectConversionSystem : ComponentSystemBase
     internal ConversionContext m_Context;
 
     public EntityManager DstEntityManager => m_Context.Dst;
-    public BlobAssetStore BlobAssetStore => m_Context.Settings.BlobAssetStore;
     protected EntityQueryBuilder Entities => new EntityQueryBuilder(this);
 
     public Entity GetPrimaryEntity(GameObject go) => go != null && m_Context.Primary.TryGetValue(go, out var e) ? e : Entity.Null;

@@ -76,19 +76,11 @@ namespace Unity.Entities
 
         public static ComponentType ReadWrite<T>() => new ComponentType(typeof(T));
         public static ComponentType ReadOnly<T>() => new ComponentType(typeof(T), AccessMode.ReadOnly);
-        public static ComponentType Exclude<T>() => new ComponentType(typeof(T), AccessMode.Exclude);
-        public static ComponentType ReadWrite(Type t) => new ComponentType(t);
-        public static ComponentType ReadOnly(Type t) => new ComponentType(t, AccessMode.ReadOnly);
-        public static ComponentType Exclude(Type t) => new ComponentType(t, AccessMode.Exclude);
         public static implicit operator ComponentType(Type t) => new ComponentType(t);
-
-        public Type GetManagedType() => Type;
 
         public bool Equals(ComponentType other) => TypeIndex == other.TypeIndex && AccessModeType == other.AccessModeType;
         public override bool Equals(object obj) => obj is ComponentType c && Equals(c);
         public override int GetHashCode() => TypeIndex;
-        public static bool operator ==(ComponentType a, ComponentType b) => a.Equals(b);
-        public static bool operator !=(ComponentType a, ComponentType b) => !a.Equals(b);
         public override string ToString() => Type == null ? "None" : Type.Name;
     }
 
@@ -109,7 +101,6 @@ namespace Unity.Entities
         Default = 0,
         IncludePrefab = 1,
         IncludeDisabled = 2,
-        FilterWriteGroup = 4,
     }
 
     public class EntityQueryDesc : IEquatable<EntityQueryDesc>

@@ -155,8 +155,6 @@ namespace Unity.Entities
 
         internal DynamicBuffer(BufferStore<T> store) { m_Store = store; }
 
-        public bool IsCreated => m_Store != null;
-
         public int Length
         {
             get => m_Store.Length;
@@ -201,8 +199,6 @@ namespace Unity.Entities
                 Array.Clear(m_Store.Items, length, m_Store.Length - length);
             m_Store.Length = length;
         }
-
-        public void Clear() => ResizeUninitialized(0);
 
         public Enumerator GetEnumerator() => new Enumerator(m_Store);
 
@@ -410,19 +406,6 @@ namespace Unity.Entities
             return dst;
         }
 
-        public void Instantiate(Entity srcEntity, NativeArray<Entity> outputEntities)
-        {
-            for (int i = 0; i < outputEntities.Length; i++)
-                outputEntities[i] = Instantiate(srcEntity);
-        }
-
-        public NativeArray<Entity> Instantiate(Entity srcEntity, int instanceCount, Allocator allocator)
-        {
-            var a = new NativeArray<Entity>(instanceCount, allocator);
-            Instantiate(srcEntity, a);
-            return a;
-        }
-
         public void DestroyEntity(Entity e)
         {
             if (!Exists(e))
@@ -452,8 +435,6 @@ namespace Unity.Entities
                 DestroyEntity(e);
         }
 
-        public NativeArray<Entity> GetAllEntities(Allocator allocator = Allocator.Temp) => UniversalQuery.ToEntityArray(allocator);
-
         public EntityQuery UniversalQuery => m_Universal ??= CreateEntityQuery(new EntityQueryDesc
         {
             Options = EntityQueryOptions.IncludePrefab | EntityQueryOptions.IncludeDisabled
@@ -465,20 +446,9 @@ namespace Unity.Entities
             m_Names[e.Index] = name;
         }
 
-        public string GetName(Entity e) => Exists(e) ? m_Names[e.Index] ?? "" : "";
-
-        public void SetEnabled(Entity e, bool enabled)
-        {
-            if (enabled)
-                RemoveComponent<Disabled>(e);
-            else
-                AddComponent<Disabled>(e);
-        }
-
         // ---- components
 
         public bool HasComponent<T>(Entity e) => Has(e, typeof(T));
-        public bool HasComponent(Entity e, ComponentType type) => Has(e, type.Type);
 
         public bool AddComponent<T>(Entity e) => AddComponent(e, ComponentType.ReadWrite<T>());
 

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
-using Unity.Jobs;
 
 namespace Unity.Entities
 {
@@ -17,7 +16,6 @@ namespace Unity.Entities
         readonly Type[] m_All, m_Any, m_None;
         readonly bool m_IncludePrefab, m_IncludeDisabled;
         readonly Dictionary<Archetype, bool> m_Match = new Dictionary<Archetype, bool>();
-        readonly List<(Type type, object value)> m_Filters = new List<(Type, object)>();
 
         internal EntityQuery(EntityManager em, EntityQueryDesc desc)
         {
@@ -48,16 +46,8 @@ namespace Unity.Entities
             return r;
         }
 
-        bool PassesFilter(int index)
-        {
-            foreach (var (type, value) in m_Filters)
-                if (!m_Em.m_Comps[index].TryGetValue(type, out var v) || !Equals(v, value))
-                    return false;
-            return true;
-        }
-
         // Matching entities grouped by archetype (one chunk per distinct component set), in a stable order.
-        internal List<(Archetype arch, List<Entity> entities)> Chunks(bool filter = true)
+        internal List<(Archetype arch, List<Entity> entities)> Chunks()
         {
             var byArch = new Dictionary<Archetype, List<Entity>>();
             for (int i = 0; i < m_Em.m_Count; i++)
@@ -65,7 +55,7 @@ namespace Unity.Entities
                 if (!m_Em.IsAlive(i))
                     continue;
                 var a = m_Em.ArchetypeOf(i);
-                if (!Matches(a) || (filter && !PassesFilter(i)))
+                if (!Matches(a))
                     continue;
                 if (!byArch.TryGetValue(a, out var list))
                     byArch[a] = list = new List<Entity>();
@@ -79,8 +69,7 @@ namespace Unity.Entities
         internal bool SameAs(EntityQueryDesc desc) => m_Desc.Equals(desc);
 
         public int CalculateEntityCount() => Snapshot().Count;
-        public int CalculateEntityCountWithoutFiltering() => Chunks(false).Sum(c => c.entities.Count);
-        public bool IsEmpty => CalculateEntityCount() == 0;
+        public int CalculateEntityCountWithoutFiltering() => Chunks().Sum(c => c.entities.Count);
         public bool IsEmptyIgnoreFilter => CalculateEntityCountWithoutFiltering() == 0;
 
         public NativeArray<Entity> ToEntityArray(Allocator allocator)
@@ -101,15 +90,6 @@ namespace Unity.Entities
             return a;
         }
 
-        public void CopyFromComponentDataArray<T>(NativeArray<T> componentDataArray) where T : struct, IComponentData
-        {
-            var list = Snapshot();
-            if (list.Count != componentDataArray.Length)
-                throw new ArgumentException($"The number of entities in the query ({list.Count}) does not match the array length ({componentDataArray.Length}).");
-            for (int i = 0; i < list.Count; i++)
-                m_Em.SetComponentData(list[i], componentDataArray[i]);
-        }
-
         public Entity GetSingletonEntity()
         {
             var list = Snapshot();
@@ -121,34 +101,17 @@ namespace Unity.Entities
         public T GetSingleton<T>() where T : struct, IComponentData => m_Em.GetComponentData<T>(GetSingletonEntity());
         public void SetSingleton<T>(T value) where T : struct, IComponentData => m_Em.SetComponentData(GetSingletonEntity(), value);
 
-        public void SetSharedComponentFilter<T>(T sharedComponent) where T : struct, ISharedComponentData
-        {
-            m_Filters.RemoveAll(f => f.type == typeof(T));
-            m_Filters.Add((typeof(T), sharedComponent));
-        }
-
-        public void ResetFilter() => m_Filters.Clear();
-        public void AddDependency(JobHandle job) { }
         public void Dispose() { }
     }
 
     public struct ComponentTypeHandle<T>
     {
         internal bool m_IsReadOnly;
-        public bool IsReadOnly => m_IsReadOnly;
-        public void Update(SystemBase system) { }
-    }
-
-    public struct BufferTypeHandle<T> where T : struct, IBufferElementData
-    {
-        internal bool m_IsReadOnly;
-        public bool IsReadOnly => m_IsReadOnly;
         public void Update(SystemBase system) { }
     }
 
     public struct EntityTypeHandle
     {
-        public void Update(SystemBase system) { }
     }
 
     // The arrays handed out for one chunk while a job runs: unmanaged copies, written back to the entities afterwards.
@@ -231,10 +194,8 @@ namespace Unity.Entities
         internal ChunkData m_Data;
 
         public int Count => m_Data.Entities.Length;
-        public int ChunkEntityCount => Count;
 
         public bool Has<T>(ComponentTypeHandle<T> typeHandle) => m_Data.Arch.Set.Contains(typeof(T));
-        public bool Has<T>(BufferTypeHandle<T> typeHandle) where T : struct, IBufferElementData => m_Data.Arch.Set.Contains(typeof(T));
 
         public NativeArray<Entity> GetNativeArray(EntityTypeHandle typeHandle) => m_Data.GetArray(true, e => e);
 
@@ -245,20 +206,6 @@ namespace Unity.Entities
             var em = m_Data.Em;
             return m_Data.GetArray(typeHandle.m_IsReadOnly, e => (T)em.GetBoxed(e, typeof(T)));
         }
-
-        public BufferAccessor<T> GetBufferAccessor<T>(BufferTypeHandle<T> typeHandle) where T : struct, IBufferElementData
-        {
-            var em = m_Data.Em;
-            return new BufferAccessor<T>(m_Data.Arch.Set.Contains(typeof(T)) ? m_Data.Entities.Select(e => em.GetBuffer<T>(e)).ToArray() : Array.Empty<DynamicBuffer<T>>());
-        }
-    }
-
-    public struct BufferAccessor<T> where T : struct, IBufferElementData
-    {
-        readonly DynamicBuffer<T>[] m_Buffers;
-        internal BufferAccessor(DynamicBuffer<T>[] buffers) { m_Buffers = buffers; }
-        public int Length => m_Buffers.Length;
-        public DynamicBuffer<T> this[int index] => m_Buffers[index];
     }
 
     public struct ComponentDataFromEntity<T> where T : struct, IComponentData
@@ -267,13 +214,6 @@ namespace Unity.Entities
         internal bool m_IsReadOnly;
 
         public bool HasComponent(Entity entity) => m_Em.HasComponent<T>(entity);
-
-        public bool TryGetComponent(Entity entity, out T componentData)
-        {
-            var has = HasComponent(entity);
-            componentData = has ? m_Em.GetComponentData<T>(entity) : default;
-            return has;
-        }
 
         public T this[Entity entity]
         {
@@ -295,7 +235,5 @@ namespace Unity.Entities
             bufferData = has ? m_Em.GetBuffer<T>(entity) : default;
             return has;
         }
-
-        public DynamicBuffer<T> this[Entity entity] => m_Em.GetBuffer<T>(entity);
     }
 }

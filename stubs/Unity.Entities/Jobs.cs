@@ -1,4 +1,4 @@
-// Stand-in for Unity.Entities Entities.ForEach, Job.WithCode, IJobEntity, IJobEntityBatch(WithIndex) and InternalCompilerInterface: all run at once (stubs/, see README).
+// Stand-in for Unity.Entities Entities.ForEach, Job.WithCode, IJobEntity, IJobEntityBatchWithIndex and InternalCompilerInterface: all run at once (stubs/, see README).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -112,11 +112,6 @@ namespace Unity.Entities
     {
         readonly ComponentSystemBase m_System;
         readonly List<ComponentType> m_All = new List<ComponentType>();
-        readonly List<ComponentType> m_Any = new List<ComponentType>();
-        readonly List<ComponentType> m_None = new List<ComponentType>();
-        readonly List<IDisposable> m_Dispose = new List<IDisposable>();
-        readonly List<(Type type, object value)> m_Filters = new List<(Type, object)>();
-        EntityQueryOptions m_Options;
         Delegate m_Lambda;
 
         internal ForEachLambdaJobDescription(ComponentSystemBase system) { m_System = system; }
@@ -130,42 +125,12 @@ namespace Unity.Entities
         public ForEachLambdaJobDescription WithAll<T1>() => All(typeof(T1));
         public ForEachLambdaJobDescription WithAll<T1, T2>() => All(typeof(T1), typeof(T2));
         public ForEachLambdaJobDescription WithAll<T1, T2, T3>() => All(typeof(T1), typeof(T2), typeof(T3));
-        public ForEachLambdaJobDescription WithAll<T1, T2, T3, T4>() => All(typeof(T1), typeof(T2), typeof(T3), typeof(T4));
         public ForEachLambdaJobDescription WithAll<T1, T2, T3, T4, T5>() => All(typeof(T1), typeof(T2), typeof(T3), typeof(T4), typeof(T5));
         public ForEachLambdaJobDescription WithAll<T1, T2, T3, T4, T5, T6>() => All(typeof(T1), typeof(T2), typeof(T3), typeof(T4), typeof(T5), typeof(T6));
 
-        public ForEachLambdaJobDescription WithAny<T1>() { m_Any.Add(typeof(T1)); return this; }
-        public ForEachLambdaJobDescription WithAny<T1, T2>() { m_Any.Add(typeof(T1)); m_Any.Add(typeof(T2)); return this; }
-        public ForEachLambdaJobDescription WithAny<T1, T2, T3>() { m_Any.Add(typeof(T1)); m_Any.Add(typeof(T2)); m_Any.Add(typeof(T3)); return this; }
-        public ForEachLambdaJobDescription WithNone<T1>() { m_None.Add(typeof(T1)); return this; }
-        public ForEachLambdaJobDescription WithNone<T1, T2>() { m_None.Add(typeof(T1)); m_None.Add(typeof(T2)); return this; }
-        public ForEachLambdaJobDescription WithNone<T1, T2, T3>() { m_None.Add(typeof(T1)); m_None.Add(typeof(T2)); m_None.Add(typeof(T3)); return this; }
-
         public ForEachLambdaJobDescription WithName(string name) => this;
         public ForEachLambdaJobDescription WithBurst(FloatMode floatMode = FloatMode.Default, FloatPrecision floatPrecision = FloatPrecision.Standard, bool synchronousCompilation = false) => this;
-        public ForEachLambdaJobDescription WithoutBurst() => this;
-        public ForEachLambdaJobDescription WithStructuralChanges() => this;
         public ForEachLambdaJobDescription WithReadOnly<T>(T capturedVariable) => this;
-        public ForEachLambdaJobDescription WithNativeDisableParallelForRestriction<T>(T capturedVariable) => this;
-
-        public ForEachLambdaJobDescription WithDisposeOnCompletion<T>(T capturedVariable)
-        {
-            if (capturedVariable is IDisposable d)
-                m_Dispose.Add(d);
-            return this;
-        }
-
-        public ForEachLambdaJobDescription WithEntityQueryOptions(EntityQueryOptions options)
-        {
-            m_Options = options;
-            return this;
-        }
-
-        public ForEachLambdaJobDescription WithSharedComponentFilter<T>(T sharedComponent) where T : struct, ISharedComponentData
-        {
-            m_Filters.Add((typeof(T), sharedComponent));
-            return this;
-        }
 
         public ForEachLambdaJobDescription ForEach(Delegate lambda)
         {
@@ -179,23 +144,8 @@ namespace Unity.Entities
             var query = m_System.GetEntityQuery(new EntityQueryDesc
             {
                 All = LambdaRunner.QueryTypes(method).Concat(m_All).ToArray(),
-                Any = m_Any.ToArray(),
-                None = m_None.ToArray(),
-                Options = m_Options,
             });
-            query.ResetFilter();
-            foreach (var f in m_Filters)
-                typeof(EntityQuery).GetMethod(nameof(EntityQuery.SetSharedComponentFilter)).MakeGenericMethod(f.type).Invoke(query, new[] { f.value });
-            try
-            {
-                LambdaRunner.Run(query, method, m_Lambda.Target);
-            }
-            finally
-            {
-                query.ResetFilter();
-                foreach (var d in m_Dispose)
-                    d.Dispose();
-            }
+            LambdaRunner.Run(query, method, m_Lambda.Target);
         }
 
         public void Run() => Execute();
@@ -210,7 +160,6 @@ namespace Unity.Entities
         public LambdaSingleJobDescription WithCode(Action code) { m_Code = code; return this; }
         public LambdaSingleJobDescription WithReadOnly<T>(T capturedVariable) => this;
 
-        public void Run() => m_Code();
         public JobHandle Schedule(JobHandle dependency = default) { m_Code(); return default; }
     }
 
@@ -226,11 +175,6 @@ namespace Unity.Entities
     }
 
     public interface IJobEntity { }
-
-    public interface IJobEntityBatch
-    {
-        void Execute(ArchetypeChunk batchInChunk, int batchIndex);
-    }
 
     public interface IJobEntityBatchWithIndex
     {
@@ -256,11 +200,6 @@ namespace Unity.Entities
         }
 
         public static JobHandle Schedule<T>(this T job, EntityQuery query, JobHandle dependsOn) where T : struct, IJobEntity => RunJob(job, query);
-        public static JobHandle Schedule<T>(this T job, JobHandle dependsOn = default) where T : struct, IJobEntity => RunJob(job, null);
-        public static JobHandle ScheduleParallel<T>(this T job, EntityQuery query, JobHandle dependsOn) where T : struct, IJobEntity => RunJob(job, query);
-        public static JobHandle ScheduleParallel<T>(this T job, JobHandle dependsOn = default) where T : struct, IJobEntity => RunJob(job, null);
-        public static void Run<T>(this T job, EntityQuery query) where T : struct, IJobEntity => RunJob(job, query);
-        public static void Run<T>(this T job) where T : struct, IJobEntity => RunJob(job, null);
     }
 
     internal static class BatchRunner
@@ -293,27 +232,9 @@ namespace Unity.Entities
         }
     }
 
-    public static class JobEntityBatchExtensions
-    {
-        public static JobHandle Schedule<T>(this T jobData, EntityQuery query, JobHandle dependsOn = default) where T : struct, IJobEntityBatch =>
-            BatchRunner.Run(jobData, query, (c, b, f) => jobData.Execute(c, b));
-        public static JobHandle ScheduleParallel<T>(this T jobData, EntityQuery query, JobHandle dependsOn = default) where T : struct, IJobEntityBatch =>
-            BatchRunner.Run(jobData, query, (c, b, f) => jobData.Execute(c, b));
-        public static JobHandle ScheduleParallel<T>(this T jobData, EntityQuery query, int batchesPerChunk, JobHandle dependsOn = default) where T : struct, IJobEntityBatch =>
-            BatchRunner.Run(jobData, query, (c, b, f) => jobData.Execute(c, b));
-        public static void Run<T>(this T jobData, EntityQuery query) where T : struct, IJobEntityBatch =>
-            BatchRunner.Run(jobData, query, (c, b, f) => jobData.Execute(c, b));
-    }
-
     public static class JobEntityBatchIndexExtensions
     {
-        public static JobHandle Schedule<T>(this T jobData, EntityQuery query, JobHandle dependsOn = default) where T : struct, IJobEntityBatchWithIndex =>
-            BatchRunner.Run(jobData, query, (c, b, f) => jobData.Execute(c, b, f));
         public static JobHandle ScheduleParallel<T>(this T jobData, EntityQuery query, JobHandle dependsOn = default) where T : struct, IJobEntityBatchWithIndex =>
-            BatchRunner.Run(jobData, query, (c, b, f) => jobData.Execute(c, b, f));
-        public static JobHandle ScheduleParallel<T>(this T jobData, EntityQuery query, int batchesPerChunk, JobHandle dependsOn = default) where T : struct, IJobEntityBatchWithIndex =>
-            BatchRunner.Run(jobData, query, (c, b, f) => jobData.Execute(c, b, f));
-        public static void Run<T>(this T jobData, EntityQuery query) where T : struct, IJobEntityBatchWithIndex =>
             BatchRunner.Run(jobData, query, (c, b, f) => jobData.Execute(c, b, f));
     }
 

@@ -21,7 +21,6 @@ namespace Unity.Entities
         public EntityManager EntityManager { get; }
         public bool IsCreated { get; private set; }
         public TimeData Time => m_Time;
-        public IReadOnlyList<ComponentSystemBase> Systems => m_Systems;
 
         public World(string name)
         {
@@ -222,25 +221,12 @@ namespace Unity.Entities
         }
 
         public void RequireForUpdate(EntityQuery query) => m_Required.Add(query);
-        public void RequireSingletonForUpdate<T>() => RequireForUpdate(GetEntityQuery(ComponentType.ReadOnly<T>()));
 
-        public bool HasSingleton<T>() where T : struct, IComponentData => GetEntityQuery(ComponentType.ReadOnly<T>()).CalculateEntityCount() == 1;
         public T GetSingleton<T>() where T : struct, IComponentData => GetEntityQuery(ComponentType.ReadOnly<T>()).GetSingleton<T>();
         public void SetSingleton<T>(T value) where T : struct, IComponentData => GetEntityQuery(ComponentType.ReadWrite<T>()).SetSingleton(value);
-        public Entity GetSingletonEntity<T>() => GetEntityQuery(ComponentType.ReadOnly<T>()).GetSingletonEntity();
-
-        public bool TryGetSingleton<T>(out T value) where T : struct, IComponentData
-        {
-            var has = HasSingleton<T>();
-            value = has ? GetSingleton<T>() : default;
-            return has;
-        }
 
         public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool isReadOnly = false) where T : struct, IComponentData =>
             new ComponentTypeHandle<T> { m_IsReadOnly = isReadOnly };
-
-        public BufferTypeHandle<T> GetBufferTypeHandle<T>(bool isReadOnly = false) where T : struct, IBufferElementData =>
-            new BufferTypeHandle<T> { m_IsReadOnly = isReadOnly };
 
         public EntityTypeHandle GetEntityTypeHandle() => default;
 
@@ -268,12 +254,8 @@ namespace Unity.Entities
             Dependency = default;
         }
 
-        public void CompleteDependency() => Dependency.Complete();
-
         public T GetComponent<T>(Entity entity) where T : struct, IComponentData => EntityManager.GetComponentData<T>(entity);
-        public void SetComponent<T>(Entity entity, T component) where T : struct, IComponentData => EntityManager.SetComponentData(entity, component);
         public bool HasComponent<T>(Entity entity) where T : struct, IComponentData => EntityManager.HasComponent<T>(entity);
-        public DynamicBuffer<T> GetBuffer<T>(Entity entity, bool isReadOnly = false) where T : struct, IBufferElementData => EntityManager.GetBuffer<T>(entity);
     }
 
     public abstract class ComponentSystemGroup : SystemBase
@@ -420,20 +402,11 @@ namespace Unity.Entities
         protected override void OnDestroy() => m_Pending.Clear();
     }
 
-    [UpdateInGroup(typeof(InitializationSystemGroup), OrderFirst = true)]
-    public class BeginInitializationEntityCommandBufferSystem : EntityCommandBufferSystem { }
-
-    [UpdateInGroup(typeof(InitializationSystemGroup), OrderLast = true)]
-    public class EndInitializationEntityCommandBufferSystem : EntityCommandBufferSystem { }
-
     [UpdateInGroup(typeof(SimulationSystemGroup), OrderFirst = true)]
     public class BeginSimulationEntityCommandBufferSystem : EntityCommandBufferSystem { }
 
     [UpdateInGroup(typeof(SimulationSystemGroup), OrderLast = true)]
     public class EndSimulationEntityCommandBufferSystem : EntityCommandBufferSystem { }
-
-    [UpdateInGroup(typeof(PresentationSystemGroup), OrderFirst = true)]
-    public class BeginPresentationEntityCommandBufferSystem : EntityCommandBufferSystem { }
 
     public static class DefaultWorldInitialization
     {

@@ -13,16 +13,9 @@ namespace Unity.Mathematics
         public float2(float v) { x = y = v; }
 
         public static implicit operator float2(float v) => new float2(v);
-        public static explicit operator float2(int2 v) => new float2(v.x, v.y);
         public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
         public static float2 operator -(float2 a, float2 b) => new float2(a.x - b.x, a.y - b.y);
-        public static float2 operator *(float2 a, float2 b) => new float2(a.x * b.x, a.y * b.y);
         public static float2 operator /(float2 a, float2 b) => new float2(a.x / b.x, a.y / b.y);
-        public static float2 operator -(float2 a) => new float2(-a.x, -a.y);
-        public static bool2 operator ==(float2 a, float2 b) => new bool2(a.x == b.x, a.y == b.y);
-        public static bool2 operator !=(float2 a, float2 b) => new bool2(a.x != b.x, a.y != b.y);
-        public static bool2 operator <(float2 a, float2 b) => new bool2(a.x < b.x, a.y < b.y);
-        public static bool2 operator >(float2 a, float2 b) => new bool2(a.x > b.x, a.y > b.y);
 
         public bool Equals(float2 o) => x.Equals(o.x) && y.Equals(o.y);
         public override bool Equals(object o) => o is float2 v && Equals(v);
@@ -38,9 +31,7 @@ namespace Unity.Mathematics
 
         public float3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public float3(float v) { x = y = z = v; }
-        public float3(float2 xy, float z) { x = xy.x; y = xy.y; this.z = z; }
 
-        public float2 xy => new float2(x, y);
         public float2 xz => new float2(x, z);
 
         public float this[int i]
@@ -49,12 +40,10 @@ namespace Unity.Mathematics
         }
 
         public static implicit operator float3(float v) => new float3(v);
-        public static explicit operator float3(int3 v) => new float3(v.x, v.y, v.z);
         public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static float3 operator /(float3 a, float3 b) => new float3(a.x / b.x, a.y / b.y, a.z / b.z);
-        public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
         public static bool3 operator ==(float3 a, float3 b) => new bool3(a.x == b.x, a.y == b.y, a.z == b.z);
         public static bool3 operator !=(float3 a, float3 b) => new bool3(a.x != b.x, a.y != b.y, a.z != b.z);
         public static bool3 operator <(float3 a, float3 b) => new bool3(a.x < b.x, a.y < b.y, a.z < b.z);
@@ -89,8 +78,6 @@ namespace Unity.Mathematics
         public static float4 operator *(float4 a, float4 b) => new float4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
         public static float4 operator /(float4 a, float4 b) => new float4(a.x / b.x, a.y / b.y, a.z / b.z, a.w / b.w);
         public static float4 operator -(float4 a) => new float4(-a.x, -a.y, -a.z, -a.w);
-        public static bool4 operator ==(float4 a, float4 b) => new bool4(a.x == b.x, a.y == b.y, a.z == b.z, a.w == b.w);
-        public static bool4 operator !=(float4 a, float4 b) => new bool4(a.x != b.x, a.y != b.y, a.z != b.z, a.w != b.w);
 
         public bool Equals(float4 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
         public override bool Equals(object o) => o is float4 v && Equals(v);

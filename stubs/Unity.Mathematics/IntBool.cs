@@ -1,4 +1,4 @@
-// Stand-in for Unity.Mathematics: int2, int3, int2x4, bool2, bool3, bool4 (stubs/, see README).
+// Stand-in for Unity.Mathematics: int2, int3, int2x4, bool3 (stubs/, see README).
 using System;
 
 namespace Unity.Mathematics
@@ -9,11 +9,6 @@ namespace Unity.Mathematics
         public int x, y;
 
         public int2(int x, int y) { this.x = x; this.y = y; }
-
-        public static int2 operator +(int2 a, int2 b) => new int2(a.x + b.x, a.y + b.y);
-        public static int2 operator -(int2 a, int2 b) => new int2(a.x - b.x, a.y - b.y);
-        public static bool2 operator ==(int2 a, int2 b) => new bool2(a.x == b.x, a.y == b.y);
-        public static bool2 operator !=(int2 a, int2 b) => new bool2(a.x != b.x, a.y != b.y);
 
         public bool Equals(int2 o) => x == o.x && y == o.y;
         public override bool Equals(object o) => o is int2 v && Equals(v);
@@ -32,11 +27,6 @@ namespace Unity.Mathematics
         {
             get => i switch { 0 => x, 1 => y, 2 => z, _ => throw new ArgumentOutOfRangeException(nameof(i)) };
         }
-
-        public static int3 operator +(int3 a, int3 b) => new int3(a.x + b.x, a.y + b.y, a.z + b.z);
-        public static int3 operator -(int3 a, int3 b) => new int3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static bool3 operator ==(int3 a, int3 b) => new bool3(a.x == b.x, a.y == b.y, a.z == b.z);
-        public static bool3 operator !=(int3 a, int3 b) => new bool3(a.x != b.x, a.y != b.y, a.z != b.z);
 
         public bool Equals(int3 o) => x == o.x && y == o.y && z == o.z;
         public override bool Equals(object o) => o is int3 v && Equals(v);
@@ -57,21 +47,9 @@ namespace Unity.Mathematics
         }
     }
 
-    public struct bool2
-    {
-        public bool x, y;
-        public bool2(bool x, bool y) { this.x = x; this.y = y; }
-    }
-
     public struct bool3
     {
         public bool x, y, z;
         public bool3(bool x, bool y, bool z) { this.x = x; this.y = y; this.z = z; }
-    }
-
-    public struct bool4
-    {
-        public bool x, y, z, w;
-        public bool4(bool x, bool y, bool z, bool w) { this.x = x; this.y = y; this.z = z; this.w = w; }
     }
 }

@@ -1,24 +1,12 @@
-// Stand-in for Unity.Mathematics: conversions to and from UnityEngine's Vector2/3/4 and Quaternion (stubs/, see README).
+// Stand-in for Unity.Mathematics: conversions to and from UnityEngine's Vector3 and Quaternion (stubs/, see README).
 using UnityEngine;
 
 namespace Unity.Mathematics
 {
-    public partial struct float2
-    {
-        public static implicit operator float2(Vector2 v) => new float2(v.x, v.y);
-        public static implicit operator Vector2(float2 v) => new Vector2(v.x, v.y);
-    }
-
     public partial struct float3
     {
         public static implicit operator float3(Vector3 v) => new float3(v.x, v.y, v.z);
         public static implicit operator Vector3(float3 v) => new Vector3(v.x, v.y, v.z);
-    }
-
-    public partial struct float4
-    {
-        public static implicit operator float4(Vector4 v) => new float4(v.x, v.y, v.z, v.w);
-        public static implicit operator Vector4(float4 v) => new Vector4(v.x, v.y, v.z, v.w);
     }
 
     public partial struct quaternion

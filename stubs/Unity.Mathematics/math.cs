@@ -7,7 +7,7 @@ namespace Unity.Mathematics
     {
         public enum RotationOrder : byte
         {
-            XYZ, XZY, YXZ, YZX, ZXY, ZYX, Default = ZXY
+            XYZ, XZY, YXZ, YZX, ZXY, ZYX
         }
 
         public const float PI = 3.14159265358979323846f;
@@ -16,11 +16,9 @@ namespace Unity.Mathematics
 
         public static int abs(int x) => Math.Abs(x);
         public static float abs(float x) => Math.Abs(x);
-        public static float2 abs(float2 v) => new float2(abs(v.x), abs(v.y));
         public static float3 abs(float3 v) => new float3(abs(v.x), abs(v.y), abs(v.z));
 
         public static int min(int a, int b) => a < b ? a : b;
-        public static uint min(uint a, uint b) => a < b ? a : b;
         public static float min(float a, float b) => MathF.Min(a, b);
         public static float3 min(float3 a, float3 b) => new float3(min(a.x, b.x), min(a.y, b.y), min(a.z, b.z));
         public static int max(int a, int b) => a > b ? a : b;
@@ -28,12 +26,9 @@ namespace Unity.Mathematics
         public static float max(float a, float b) => MathF.Max(a, b);
         public static double max(double a, double b) => Math.Max(a, b);
         public static float3 max(float3 a, float3 b) => new float3(max(a.x, b.x), max(a.y, b.y), max(a.z, b.z));
-        public static int clamp(int x, int a, int b) => max(a, min(b, x));
         public static float clamp(float x, float a, float b) => max(a, min(b, x));
-        public static float3 clamp(float3 x, float3 a, float3 b) => max(a, min(b, x));
 
         public static float lerp(float a, float b, float t) => a + t * (b - a);
-        public static float2 lerp(float2 a, float2 b, float t) => a + t * (b - a);
         public static float3 lerp(float3 a, float3 b, float t) => a + t * (b - a);
         public static float4 lerp(float4 a, float4 b, float t) => a + t * (b - a);
         public static float unlerp(float a, float b, float x) => (x - a) / (b - a);
@@ -59,13 +54,9 @@ namespace Unity.Mathematics
         public static float dot(float3 a, float3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static float dot(float4 a, float4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
         public static float3 cross(float3 a, float3 b) => new float3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        public static float length(float2 v) => sqrt(dot(v, v));
         public static float length(float3 v) => sqrt(dot(v, v));
-        public static float lengthsq(float2 v) => dot(v, v);
         public static float lengthsq(float3 v) => dot(v, v);
-        public static float distance(float2 a, float2 b) => length(b - a);
         public static float distance(float3 a, float3 b) => length(b - a);
-        public static float2 normalize(float2 v) => v / sqrt(dot(v, v));
         public static float3 normalize(float3 v) => v / sqrt(dot(v, v));
         public static quaternion normalize(quaternion q) => new quaternion(q.value / sqrt(dot(q.value, q.value)));
 

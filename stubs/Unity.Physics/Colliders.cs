@@ -100,14 +100,6 @@ namespace Unity.Physics
         public ColliderType Type => Header.Type;
         public int MemorySize => Header.MemorySize;
 
-        public unsafe BlobAssetReference<Collider> Clone()
-        {
-            fixed (Collider* p = &this)
-            {
-                return BlobAssetReference<Collider>.Create(p, Header.MemorySize);
-            }
-        }
-
         // World bounds of the collider placed at pos/rot (conservative for rotated shapes).
         internal static unsafe Aabb CalculateAabb(Collider* c, float3 pos, quaternion rot)
         {

@@ -26,8 +26,7 @@ namespace Unity.Physics
     public enum SimulationType
     {
         NoPhysics,
-        UnityPhysics,
-        HavokPhysics
+        UnityPhysics
     }
 
     public static class Solver

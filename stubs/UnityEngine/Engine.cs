@@ -10,7 +10,6 @@ namespace UnityEngine
         public static float smoothDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
 
         // Host-only: starts a frame of the given length.
         public static void Advance(float deltaTime)
@@ -86,12 +85,8 @@ namespace UnityEngine
         Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         HashSet<string> m_Keywords = new HashSet<string>();
 
-        public Material() { }
-
         public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out var v) ? v : 0f;
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
 
         internal override void OnCloned()
         {
@@ -108,7 +103,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material sharedMaterial;
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
     }
 
     public class MeshRenderer : Renderer
@@ -118,7 +112,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 }
 
@@ -126,19 +119,17 @@ namespace UnityEngine.Assertions
 {
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition) throw new Exception("Assertion failed. " + message);
-        }
     }
 }
 
 namespace UnityEngine.Scripting
 {
-    public sealed class PreserveAttribute : Attribute { }
+    // The files only import this namespace.
+    internal static class NamespacePlaceholder { }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    // The files only import this namespace.
+    internal static class NamespacePlaceholder { }
 }

@@ -4,24 +4,18 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         float m_SimulationSpeed = 1f;
-        MinMaxGradient m_StartColor = new MinMaxGradient(Color.white), m_TrailColor = new MinMaxGradient(Color.white), m_LifetimeColor = new MinMaxGradient(Color.white);
-        MinMaxCurve m_RateOverTime = 10f, m_RateOverDistance;
-        bool m_EmissionEnabled = true, m_TrailsEnabled, m_LifetimeEnabled, m_Playing = true;
+        MinMaxGradient m_TrailColor = new MinMaxGradient(Color.white), m_LifetimeColor = new MinMaxGradient(Color.white);
+        MinMaxCurve m_RateOverDistance;
+        bool m_EmissionEnabled = true;
 
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public TrailModule trails => new TrailModule(this);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
-        public bool isPlaying => m_Playing;
-        public void Play() => m_Playing = true;
-        public void Stop() => m_Playing = false;
-        public void Clear() { }
 
         public struct MinMaxCurve
         {
             public float constant;
-            public MinMaxCurve(float constant) { this.constant = constant; }
-            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         public struct MinMaxGradient
@@ -36,7 +30,6 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
             public float simulationSpeed { get => ps.m_SimulationSpeed; set => ps.m_SimulationSpeed = value; }
-            public MinMaxGradient startColor { get => ps.m_StartColor; set => ps.m_StartColor = value; }
         }
 
         public struct EmissionModule
@@ -44,7 +37,6 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
             public bool enabled { get => ps.m_EmissionEnabled; set => ps.m_EmissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get => ps.m_RateOverTime; set => ps.m_RateOverTime = value; }
             public MinMaxCurve rateOverDistance { get => ps.m_RateOverDistance; set => ps.m_RateOverDistance = value; }
         }
 
@@ -52,7 +44,6 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal TrailModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get => ps.m_TrailsEnabled; set => ps.m_TrailsEnabled = value; }
             public MinMaxGradient colorOverTrail { get => ps.m_TrailColor; set => ps.m_TrailColor = value; }
         }
 
@@ -60,7 +51,6 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal ColorOverLifetimeModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get => ps.m_LifetimeEnabled; set => ps.m_LifetimeEnabled = value; }
             public MinMaxGradient color { get => ps.m_LifetimeColor; set => ps.m_LifetimeColor = value; }
         }
     }
@@ -72,7 +62,6 @@ namespace UnityEngine
 
 namespace UnityEngine.ParticleSystemJobs
 {
-    public struct ParticleSystemJobData
-    {
-    }
+    // The files only import this namespace.
+    internal static class NamespacePlaceholder { }
 }

@@ -1,4 +1,4 @@
-// Stand-in for VContainer: registrations, constructor injection, resolvers with a parent, LifetimeScope (stubs/, see README).
+// Stand-in for VContainer: registrations, constructor injection, LifetimeScope (stubs/, see README).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace VContainer
 {
-    public enum Lifetime { Transient, Singleton, Scoped }
+    public enum Lifetime { Singleton }
 
     public class VContainerException : Exception
     {
@@ -14,7 +14,7 @@ namespace VContainer
         public VContainerException(Type invalidType, string message) : base(message) { InvalidType = invalidType; }
     }
 
-    public interface IObjectResolver : IDisposable
+    public interface IObjectResolver
     {
         object Resolve(Type type);
     }
@@ -27,19 +27,15 @@ namespace VContainer
     public class RegistrationBuilder
     {
         internal readonly Type ImplementationType;
-        internal readonly Lifetime Lifetime;
         internal readonly object Instance;
         internal readonly List<Type> InterfaceTypes = new List<Type>();
 
-        public RegistrationBuilder(Type implementationType, Lifetime lifetime, object instance = null)
+        internal RegistrationBuilder(Type implementationType, object instance = null)
         {
             ImplementationType = implementationType;
-            Lifetime = lifetime;
             Instance = instance;
         }
 
-        public RegistrationBuilder As<TInterface>() => As(typeof(TInterface));
-        public RegistrationBuilder As<TInterface1, TInterface2>() => As(typeof(TInterface1)).As(typeof(TInterface2));
         public RegistrationBuilder AsSelf() => As(ImplementationType);
 
         public RegistrationBuilder As(Type interfaceType)
@@ -66,20 +62,16 @@ namespace VContainer
     public static class ContainerBuilderExtensions
     {
         public static RegistrationBuilder Register<T>(this IContainerBuilder builder, Lifetime lifetime) =>
-            builder.Register(new RegistrationBuilder(typeof(T), lifetime));
-
-        public static RegistrationBuilder Register<TInterface, TImplement>(this IContainerBuilder builder, Lifetime lifetime) where TImplement : TInterface =>
-            builder.Register<TImplement>(lifetime).As<TInterface>();
+            builder.Register(new RegistrationBuilder(typeof(T)));
 
         public static RegistrationBuilder RegisterInstance<TInterface>(this IContainerBuilder builder, TInterface instance) =>
-            builder.Register(new RegistrationBuilder(instance.GetType(), Lifetime.Singleton, instance));
+            builder.Register(new RegistrationBuilder(instance.GetType(), instance));
     }
 
     public class ContainerBuilder : IContainerBuilder
     {
         readonly List<RegistrationBuilder> registrations = new List<RegistrationBuilder>();
         readonly List<Action<IObjectResolver>> callbacks = new List<Action<IObjectResolver>>();
-        internal IObjectResolver Parent;
 
         public T Register<T>(T registrationBuilder) where T : RegistrationBuilder
         {
@@ -91,7 +83,7 @@ namespace VContainer
 
         public IObjectResolver Build()
         {
-            var container = new Container(Parent);
+            var container = new Container();
             foreach (var r in registrations)
             {
                 var reg = new Container.Registration(r);
@@ -103,7 +95,7 @@ namespace VContainer
         }
     }
 
-    // Resolves its registrations (the last one per type wins), else asks the parent, else throws.
+    // Resolves its registrations (the last one per type wins), else throws.
     sealed class Container : IObjectResolver
     {
         internal sealed class Registration
@@ -114,26 +106,15 @@ namespace VContainer
         }
 
         internal readonly Dictionary<Type, Registration> map = new Dictionary<Type, Registration>();
-        readonly IObjectResolver parent;
-        readonly List<IDisposable> created = new List<IDisposable>();
-
-        internal Container(IObjectResolver parent) { this.parent = parent; }
 
         public object Resolve(Type type)
         {
             if (map.TryGetValue(type, out var reg))
             {
                 if (reg.Instance != null) return reg.Instance;
-                var obj = Create(reg.Builder.ImplementationType);
-                if (reg.Builder.Lifetime != Lifetime.Transient)
-                {
-                    reg.Instance = obj;
-                    if (obj is IDisposable d) created.Add(d);
-                }
-                return obj;
+                return reg.Instance = Create(reg.Builder.ImplementationType);
             }
             if (type == typeof(IObjectResolver)) return this;
-            if (parent != null) return parent.Resolve(type);
             throw new VContainerException(type, $"No such registration of type: {type}");
         }
 
@@ -144,45 +125,19 @@ namespace VContainer
                        ?? throw new VContainerException(type, $"{type} has no public constructor");
             return ctor.Invoke(ctor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray());
         }
-
-        public void Dispose()
-        {
-            foreach (var d in created) d.Dispose();
-            created.Clear();
-        }
     }
 }
 
 namespace VContainer.Unity
 {
-    [Serializable]
-    public struct ParentReference
-    {
-        public LifetimeScope Object;
-    }
-
     public class LifetimeScope : UnityEngine.MonoBehaviour
     {
-        public ParentReference parentReference;
-        public bool autoRun = true;
-
-        public LifetimeScope Parent { get; private set; }
-        public IObjectResolver Container { get; private set; }
-
+        // Builds the container from Configure.
         protected virtual void Awake()
         {
-            if (autoRun) Build();
-        }
-
-        // Builds the container from Configure; what it lacks is resolved by the parent scope's container.
-        public void Build()
-        {
-            if (Container != null) return;
-            Parent = parentReference.Object;
-            if (Parent != null && Parent.Container == null) Parent.Build();
-            var builder = new ContainerBuilder { Parent = Parent?.Container };
+            var builder = new ContainerBuilder();
             Configure(builder);
-            Container = builder.Build();
+            builder.Build();
         }
 
         protected virtual void Configure(IContainerBuilder builder) { }

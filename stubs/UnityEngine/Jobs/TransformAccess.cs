@@ -8,11 +8,8 @@ namespace UnityEngine.Jobs
     {
         readonly Transform t;
         internal TransformAccess(Transform t) { this.t = t; }
-        public bool isValid => t;
         public Vector3 position { get => t.position; set => t.position = value; }
         public Quaternion rotation { get => t.rotation; set => t.rotation = value; }
-        public Vector3 localPosition { get => t.localPosition; set => t.localPosition = value; }
-        public Quaternion localRotation { get => t.localRotation; set => t.localRotation = value; }
         public Vector3 localScale { get => t.localScale; set => t.localScale = value; }
     }
 
@@ -21,18 +18,9 @@ namespace UnityEngine.Jobs
         List<Transform> m_List;
 
         public TransformAccessArray(Transform[] transforms, int desiredJobCount = -1) { m_List = new List<Transform>(transforms); }
-        public TransformAccessArray(int capacity, int desiredJobCount = -1) { m_List = new List<Transform>(capacity); }
 
-        public bool isCreated => m_List != null;
         public int length => m_List.Count;
         public Transform this[int index] { get => m_List[index]; set => m_List[index] = value; }
-        public void Add(Transform transform) => m_List.Add(transform);
-
-        public void RemoveAtSwapBack(int index)
-        {
-            m_List[index] = m_List[m_List.Count - 1];
-            m_List.RemoveAt(m_List.Count - 1);
-        }
 
         public void Dispose() => m_List = null;
     }
