@@ -112,6 +112,8 @@ namespace Unity.Entities
     {
         readonly ComponentSystemBase m_System;
         readonly List<ComponentType> m_All = new List<ComponentType>();
+        readonly List<ComponentType> m_Any = new List<ComponentType>();
+        readonly List<ComponentType> m_None = new List<ComponentType>();
         Delegate m_Lambda;
 
         internal ForEachLambdaJobDescription(ComponentSystemBase system) { m_System = system; }
@@ -127,6 +129,9 @@ namespace Unity.Entities
         public ForEachLambdaJobDescription WithAll<T1, T2, T3>() => All(typeof(T1), typeof(T2), typeof(T3));
         public ForEachLambdaJobDescription WithAll<T1, T2, T3, T4, T5>() => All(typeof(T1), typeof(T2), typeof(T3), typeof(T4), typeof(T5));
         public ForEachLambdaJobDescription WithAll<T1, T2, T3, T4, T5, T6>() => All(typeof(T1), typeof(T2), typeof(T3), typeof(T4), typeof(T5), typeof(T6));
+
+        public ForEachLambdaJobDescription WithAny<T1, T2>() { m_Any.Add(typeof(T1)); m_Any.Add(typeof(T2)); return this; }
+        public ForEachLambdaJobDescription WithNone<T1>() { m_None.Add(typeof(T1)); return this; }
 
         public ForEachLambdaJobDescription WithName(string name) => this;
         public ForEachLambdaJobDescription WithBurst(FloatMode floatMode = FloatMode.Default, FloatPrecision floatPrecision = FloatPrecision.Standard, bool synchronousCompilation = false) => this;
@@ -144,6 +149,8 @@ namespace Unity.Entities
             var query = m_System.GetEntityQuery(new EntityQueryDesc
             {
                 All = LambdaRunner.QueryTypes(method).Concat(m_All).ToArray(),
+                Any = m_Any.ToArray(),
+                None = m_None.ToArray(),
             });
             LambdaRunner.Run(query, method, m_Lambda.Target);
         }
