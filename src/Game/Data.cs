@@ -144,8 +144,6 @@ namespace NORDEVEX
         }
 
         public bool Equals(LifeStealData other) => itemInstanceID == other.itemInstanceID;
-        public override bool Equals(object obj) => obj is LifeStealData other && Equals(other);
-        public override int GetHashCode() => itemInstanceID;
     }
 
     public struct EnemyDeathData

@@ -60,17 +60,16 @@ namespace NORDEVEX
 
     public static class RGUtility
     {
-        // count distinct elements in random order (all of them when the list holds fewer).
+        // count (at most the list's size) distinct elements in random order.
         public static List<T> RandomPick<T>(URandom random, List<T> list, int count)
         {
             var pool = new List<T>(list);
-            int n = math.min(count, pool.Count);
-            for (int i = 0; i < n; i++)
+            for (int i = 0; i < count; i++)
             {
                 int j = random.Next(i, pool.Count);
                 (pool[i], pool[j]) = (pool[j], pool[i]);
             }
-            pool.RemoveRange(n, pool.Count - n);
+            pool.RemoveRange(count, pool.Count - count);
             return pool;
         }
     }

@@ -22,8 +22,6 @@ namespace NORDEVEX
         public bool enableSizeVariants;
         public Vector2 sizeVariantRange;
         public EnemyStreamSinkData streamSinkDownToGround = new EnemyStreamSinkData();
-
-        public override string ToString() => enemyID.ToString();
     }
 
     [Serializable]

@@ -10,13 +10,12 @@ namespace NORDEVEX
         private static readonly BreakableEntityType[] Types =
             Array.FindAll((BreakableEntityType[])Enum.GetValues(typeof(BreakableEntityType)), t => t != BreakableEntityType.RANDOM);
 
-        public Unity.Mathematics.Random Random = new Unity.Mathematics.Random(1);
+        private Unity.Mathematics.Random _random = new Unity.Mathematics.Random(1);
         public Dictionary<BreakableEntityType, float> AttractDistances { get; } = new Dictionary<BreakableEntityType, float>();
-        public Dictionary<BreakableEntityType, BreakableEntityTypeData> TypeData { get; } = new Dictionary<BreakableEntityType, BreakableEntityTypeData>();
 
         public BreakableEntityType GetRandomType()
         {
-            return Types[Random.NextInt(0, Types.Length)];
+            return Types[_random.NextInt(0, Types.Length)];
         }
 
         public float GetAttractDistance(BreakableEntityType type)
@@ -26,7 +25,7 @@ namespace NORDEVEX
 
         public BreakableEntityTypeData GetBreakableEntityTypeData(BreakableEntityType type)
         {
-            return TypeData.TryGetValue(type, out var data) ? data : new BreakableEntityTypeData { rotation = quaternion.identity };
+            return new BreakableEntityTypeData { rotation = quaternion.identity };
         }
     }
 }

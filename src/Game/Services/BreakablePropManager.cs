@@ -1,4 +1,5 @@
-// Broken props: spawns their break prop, pushes and clears entities for real; distortion, dust, VFX and loot rays are counted.
+// Broken props: spawns their break prop, pushes and clears entities for real; bombs, their VFX and broken barrels are counted;
+// distortion, dust and loot rays only show.
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Physics;
@@ -16,35 +17,25 @@ namespace NORDEVEX
             _entityPropProvider = entityPropProvider;
         }
 
-        public int NumberGold { get; set; } = 5;
-        public float3 ForceImpulse { get; set; } = new float3(0f, 5f, 0f);
         public int BrokenBarrelCount { get; set; }
-        public int DistortionCount { get; set; }
-        public int DustCount { get; set; }
         public int BombExplosionCount { get; set; }
         public int BombExplosionVfxCount { get; set; }
         public int BombPulsatingCount { get; set; }
-        public int LootRayCount { get; set; }
-        public int GetNumberGold => NumberGold;
+        public int GetNumberGold => 5;
 
         private static EntityManager EntityManager => World.DefaultGameObjectInjectionWorld.EntityManager;
 
         public void SetPropDistortion(Entity entity)
         {
-            DistortionCount++;
         }
 
         public void SpawnDust(Entity entity)
         {
-            DustCount++;
         }
 
         public void ClearBreakProp(Entity entity)
         {
-            if (EntityManager.Exists(entity))
-            {
-                EntityManager.DestroyEntity(entity);
-            }
+            EntityManager.DestroyEntity(entity);
         }
 
         public void SetupItemBombExplosion(Entity entity)
@@ -68,7 +59,7 @@ namespace NORDEVEX
             if (em.Exists(entity) && em.HasComponent<PhysicsVelocity>(entity) && em.HasComponent<PhysicsMass>(entity))
             {
                 var velocity = em.GetComponentData<PhysicsVelocity>(entity);
-                velocity.ApplyLinearImpulse(em.GetComponentData<PhysicsMass>(entity), ForceImpulse);
+                velocity.ApplyLinearImpulse(em.GetComponentData<PhysicsMass>(entity), new float3(0f, 5f, 0f));
                 em.SetComponentData(entity, velocity);
             }
         }
@@ -80,16 +71,11 @@ namespace NORDEVEX
 
         public void SpawnLootRay(Entity entity, float3 position, BreakableEntityType type)
         {
-            LootRayCount++;
         }
 
         public void SpawnBreakProp(Entity entity)
         {
             var em = EntityManager;
-            if (!em.Exists(entity) || !em.HasComponent<BreakablePropComponent>(entity))
-            {
-                return;
-            }
             _entityPropProvider.Initialize();
             var prefab = _entityPropProvider.GetConvertedEntityProp(em.GetComponentData<BreakablePropComponent>(entity).breakPropID);
             if (prefab == Entity.Null)

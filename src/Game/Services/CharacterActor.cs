@@ -21,35 +21,24 @@ namespace NORDEVEX
         public int MetaCurrency { get; set; }
         public int InventoryPoints { get; set; }
         public List<Powerup> PermanentPowerUps { get; } = new List<Powerup>();
-        public int RebuildStatCount { get; set; }
-        public bool HasMovementSpace { get; set; }
         public bool MovementSpaceDenied { get; set; }
-        public float3 MovementSpacePosition { get; set; }
         public float2 MovementSpaceValues { get; set; }
         public int HitCount { get; set; }
-        public Dictionary<int, int> LifeStealHits { get; } = new Dictionary<int, int>();
         public int StatusEffectInflictCount { get; set; }
-        public float TotalDamage { get; set; }
         public Dictionary<int, float> DamageByWeapon { get; } = new Dictionary<int, float>();
         public Dictionary<int, int> KillCountByInstanceID { get; } = new Dictionary<int, int>();
         public List<EnemyKilledData> KillTrack { get; } = new List<EnemyKilledData>();
         public Dictionary<int, int> KillCountWithStatus { get; } = new Dictionary<int, int>();
-        public int[] ShakeCounts { get; } = new int[4];
-        public int ProcEffectCount { get; set; }
 
         public void ClampHeroMovementSpace(float3 position, float a, float b)
         {
-            HasMovementSpace = true;
             MovementSpaceDenied = false;
-            MovementSpacePosition = position;
             MovementSpaceValues = new float2(a, b);
         }
 
         public void DenyHeroMovementSpace(float3 position, float radius)
         {
-            HasMovementSpace = true;
             MovementSpaceDenied = true;
-            MovementSpacePosition = position;
             MovementSpaceValues = new float2(radius, 0f);
         }
 
@@ -75,7 +64,6 @@ namespace NORDEVEX
 
         public void RebuildStat()
         {
-            RebuildStatCount++;
         }
 
         public void AddExperience(float amount)
@@ -96,11 +84,6 @@ namespace NORDEVEX
         public void UpdateHitStatistic(int hitCount, NativeParallelHashSet<LifeStealData> lifeSteal)
         {
             HitCount += hitCount;
-            foreach (var data in lifeSteal)
-            {
-                LifeStealHits.TryGetValue(data.itemInstanceID, out var hits);
-                LifeStealHits[data.itemInstanceID] = hits + 1;
-            }
         }
 
         public void UpdateStatusEffectInflictStatistic(int count)
@@ -114,21 +97,15 @@ namespace NORDEVEX
             {
                 DamageByWeapon.TryGetValue(pair.Key, out var damage);
                 DamageByWeapon[pair.Key] = damage + pair.Value;
-                TotalDamage += pair.Value;
             }
         }
 
         public void UpdateDamageStatistics(float damage)
         {
-            TotalDamage += damage;
         }
 
         public void Shake(NativeArray<bool> shakeMask)
         {
-            for (int i = 0; i < math.min(shakeMask.Length, ShakeCounts.Length); i++)
-            {
-                ShakeCounts[i] += shakeMask[i] ? 1 : 0;
-            }
         }
 
         public void UpdateKillStatistic(NativeParallelHashMap<int, int> killCountByInstanceID, NativeList<EnemyKilledData> killTrack,
@@ -144,7 +121,6 @@ namespace NORDEVEX
 
         public void DispatchProcEffects(NativeList<ProcPoint> procPoints)
         {
-            ProcEffectCount += procPoints.Length;
         }
 
         public void AddExperienceBatch(NativeList<EnemyDeathData> deaths)

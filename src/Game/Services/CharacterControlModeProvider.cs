@@ -1,8 +1,8 @@
-// Whether the hero is controlled in twin-stick mode; set by the host.
+// Whether the hero is controlled in twin-stick mode: never in this part.
 namespace NORDEVEX
 {
     public class CharacterControlModeProvider : ICharacterControlModeProvider
     {
-        public bool IsTwinStickMode { get; set; }
+        public bool IsTwinStickMode => false;
     }
 }

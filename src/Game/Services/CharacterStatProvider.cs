@@ -11,11 +11,11 @@ namespace NORDEVEX
         }
 
         public float MaxHealth => _hero.MaxHealth;
-        public bool CheckKillCountByStatus { get; set; }
-        public float GetCurseStatusSlowValue { get; set; } = 0.5f;
-        public PoisonCloudData GetPoisonCloudData { get; set; } = new PoisonCloudData { slowValue = 0.5f };
-        public int NumberGoldOnKillMarkedEnemy { get; set; } = 3;
-        public int GoldGainOnKillMarkedEnemyAmount { get; set; } = 5;
-        public float IncreaseMeleePowerValue { get; set; } = 1f;
+        public bool CheckKillCountByStatus => false;
+        public float GetCurseStatusSlowValue => 0.5f;
+        public PoisonCloudData GetPoisonCloudData => new PoisonCloudData { slowValue = 0.5f };
+        public int NumberGoldOnKillMarkedEnemy => 3;
+        public int GoldGainOnKillMarkedEnemyAmount => 5;
+        public float IncreaseMeleePowerValue => 1f;
     }
 }

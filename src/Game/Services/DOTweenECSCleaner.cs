@@ -1,4 +1,4 @@
-// Keeps the systems' non-auto-killed tweens: kills those finished when a tween is added, and all on Clean.
+// Keeps the systems' non-auto-killed tweens and kills those finished when a tween is added.
 using System.Collections.Generic;
 using DG.Tweening;
 
@@ -6,11 +6,11 @@ namespace NORDEVEX
 {
     public class DOTweenECSCleaner : IDOTweenECSCleaner
     {
-        public List<Tween> Tweens { get; } = new List<Tween>();
+        private readonly List<Tween> _tweens = new List<Tween>();
 
         public void AddCleanDoTween(Tween tween)
         {
-            Tweens.RemoveAll(t =>
+            _tweens.RemoveAll(t =>
             {
                 if (t.IsPlaying())
                 {
@@ -19,16 +19,7 @@ namespace NORDEVEX
                 t.Kill();
                 return true;
             });
-            Tweens.Add(tween);
-        }
-
-        public void Clean()
-        {
-            foreach (var tween in Tweens)
-            {
-                tween.Kill();
-            }
-            Tweens.Clear();
+            _tweens.Add(tween);
         }
     }
 }

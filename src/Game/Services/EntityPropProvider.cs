@@ -8,9 +8,8 @@ namespace NORDEVEX
     public class EntityPropProvider : IEntityPropProvider
     {
         private World _world;
-
-        public Dictionary<EntityPropID, Entity> ConvertedProps { get; } = new Dictionary<EntityPropID, Entity>();
-        public List<ConvertedStatusIndicator> ConvertedStatusIndicators { get; } = new List<ConvertedStatusIndicator>();
+        private readonly Dictionary<EntityPropID, Entity> _props = new Dictionary<EntityPropID, Entity>();
+        private readonly List<ConvertedStatusIndicator> _statusIndicators = new List<ConvertedStatusIndicator>();
 
         public void Initialize()
         {
@@ -22,29 +21,21 @@ namespace NORDEVEX
             ClearManagedEntities();
             _world = world;
             var manifest = Resources.Load<EntityPropManifest>("Manifests/EntityPropManifest");
-            if (manifest == null)
-            {
-                return;
-            }
             var settings = GameObjectConversionSettings.FromWorld(world, new BlobAssetStore());
             foreach (var props in new[] { manifest.props, manifest.breakProps })
             {
                 foreach (var prop in props)
                 {
-                    if (prop.prefab != null && !ConvertedProps.ContainsKey(prop.propID))
+                    if (!_props.ContainsKey(prop.propID))
                     {
-                        ConvertedProps[prop.propID] = GameObjectConversionUtility.ConvertGameObjectHierarchy(prop.prefab, settings);
+                        _props[prop.propID] = GameObjectConversionUtility.ConvertGameObjectHierarchy(prop.prefab, settings);
                     }
                 }
             }
             foreach (var info in manifest.statusIndicators)
             {
-                if (info.prefab == null)
-                {
-                    continue;
-                }
                 var prefab = GameObjectConversionUtility.ConvertGameObjectHierarchy(info.prefab, settings);
-                ConvertedStatusIndicators.Add(new ConvertedStatusIndicator
+                _statusIndicators.Add(new ConvertedStatusIndicator
                 {
                     statusID = info.statusID,
                     entityPrefab = prefab,
@@ -58,18 +49,18 @@ namespace NORDEVEX
 
         public Entity GetConvertedEntityProp(EntityPropID propID)
         {
-            return ConvertedProps.TryGetValue(propID, out var entity) ? entity : Entity.Null;
+            return _props.TryGetValue(propID, out var entity) ? entity : Entity.Null;
         }
 
         public List<ConvertedStatusIndicator> GetConvertedStatusIndicators()
         {
-            return ConvertedStatusIndicators;
+            return _statusIndicators;
         }
 
         public void ClearManagedEntities()
         {
-            ConvertedProps.Clear();
-            ConvertedStatusIndicators.Clear();
+            _props.Clear();
+            _statusIndicators.Clear();
             _world = null;
         }
     }

@@ -14,15 +14,13 @@ namespace NORDEVEX
         }
 
         public bool IsGameEnded { get; set; }
-        public bool IsPausedGame { get; set; }
+        public bool IsPausedGame => false;
         public bool IsEndOfLevelState { get; set; }
         public bool IsStageClearing { get; set; }
         public bool IsHeroDead => _hero.IsHeroDead;
-        public GameConfig GameConfig { get; set; }
-        public float DamageNumberScale { get; set; } = 1f;
-        public bool VfxHighQuality { get; set; } = true;
+        public GameConfig GameConfig { get; }
+        public float DamageNumberScale => 1f;
         public float DamageTaken { get; set; }
-        public int HitsTaken { get; set; }
         public int KillCount { get; set; }
 
         public void AddDamage(float damage, int count)
@@ -33,7 +31,6 @@ namespace NORDEVEX
             }
             _hero.Health = math.max(0f, _hero.Health - damage);
             DamageTaken += damage;
-            HitsTaken += count;
         }
 
         public void IncreaseKillCount(int count)
@@ -43,7 +40,7 @@ namespace NORDEVEX
 
         public bool IsVfxHighQuality()
         {
-            return VfxHighQuality;
+            return true;
         }
     }
 }

@@ -1,8 +1,8 @@
-// The hero's move speed; set by the host's hero.
+// The hero's move speed.
 namespace NORDEVEX
 {
     public class HeroMovementProvider : IHeroMovementProvider
     {
-        public float MoveSpeed { get; set; } = 5f;
+        public float MoveSpeed => 5f;
     }
 }

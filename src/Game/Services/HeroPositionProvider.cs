@@ -1,4 +1,4 @@
-// The hero's position and facing, set by the host's hero each frame.
+// The hero's position, set by the host's hero each frame; the hero faces +Z.
 using Unity.Mathematics;
 
 namespace NORDEVEX
@@ -6,11 +6,10 @@ namespace NORDEVEX
     public class HeroPositionProvider : IHeroPositionProvider
     {
         public float3 TargetPosition3 { get; set; }
-        public float3 Forward { get; set; } = new float3(0f, 0f, 1f);
 
         public float3 GetTargetForward()
         {
-            return Forward;
+            return new float3(0f, 0f, 1f);
         }
     }
 }

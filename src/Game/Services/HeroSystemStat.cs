@@ -6,7 +6,7 @@ namespace NORDEVEX
     public class HeroSystemStat : IHeroSystemStat
     {
         public float Health { get; set; } = 100f;
-        public float MaxHealth { get; set; } = 100f;
+        public float MaxHealth => 100f;
         public float DamageReduction { get; set; }
         public float InvulnerableUntil { get; set; }
 

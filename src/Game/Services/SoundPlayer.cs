@@ -6,9 +6,9 @@ namespace NORDEVEX
 {
     public class SoundPlayer : ISoundPlayer
     {
+        private const float ThrottleInterval = 0.1f;
         private readonly Dictionary<GameSoundID, float> _lastThrottled = new Dictionary<GameSoundID, float>();
 
-        public float ThrottleInterval { get; set; } = 0.1f;
         public Dictionary<GameSoundID, int> PlayCounts { get; } = new Dictionary<GameSoundID, int>();
 
         public void PlaySFXSound(GameSoundID soundID)

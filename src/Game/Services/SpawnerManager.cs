@@ -1,10 +1,9 @@
-// Spawns summoned enemies from their converted prefabs, gives each enemy's hit distance and counts deaths per enemy.
+// Spawns summoned enemies from their converted prefabs and gives each enemy's hit distance (1 for an enemy without a prefab).
 using System.Collections.Generic;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Transforms;
-using UnityEngine;
 
 namespace NORDEVEX
 {
@@ -20,19 +19,11 @@ namespace NORDEVEX
             _assetService = assetService;
         }
 
-        public Dictionary<EnemyID, float> EnemyHitDistances { get; } = new Dictionary<EnemyID, float>();
-        public float DefaultHitDistance { get; set; } = 1f;
-        public Dictionary<EnemyID, int> DeathCounts { get; } = new Dictionary<EnemyID, int>();
         public List<Entity> SummonedUnits { get; } = new List<Entity>();
 
         public void ExecuteSummonCommand(AbilityCommand command)
         {
             var prefab = GetEnemyPrefabEntity((EnemyID)command.entityID);
-            if (prefab == Entity.Null)
-            {
-                Debug.LogError("No enemy prefab for " + (EnemyID)command.entityID);
-                return;
-            }
             var em = _world.EntityManager;
             for (int i = 0; i < command.amount; i++)
             {
@@ -47,24 +38,12 @@ namespace NORDEVEX
 
         public float GetEnemyHitDistance(EnemyID enemyID)
         {
-            if (!EnemyHitDistances.TryGetValue(enemyID, out var distance))
-            {
-                var prefab = GetEnemyPrefabEntity(enemyID);
-                distance = prefab != Entity.Null && _world.EntityManager.HasComponent<UnitMoveComponent>(prefab)
-                    ? _world.EntityManager.GetComponentData<UnitMoveComponent>(prefab).hitDistance
-                    : DefaultHitDistance;
-                EnemyHitDistances[enemyID] = distance;
-            }
-            return distance;
+            var prefab = GetEnemyPrefabEntity(enemyID);
+            return prefab != Entity.Null ? _world.EntityManager.GetComponentData<UnitMoveComponent>(prefab).hitDistance : 1f;
         }
 
         public void UpdateCounting(NativeList<EnemyDeathData> deaths)
         {
-            foreach (var death in deaths)
-            {
-                DeathCounts.TryGetValue(death.enemyID, out var count);
-                DeathCounts[death.enemyID] = count + 1;
-            }
         }
 
         private Entity GetEnemyPrefabEntity(EnemyID enemyID)

@@ -1,8 +1,8 @@
-// Whether the stage (its elevator) is ready; set by the host.
+// Whether the stage (its elevator) is ready: always in this part.
 namespace NORDEVEX
 {
     public class StageController : IStageController
     {
-        public bool IsReady { get; set; } = true;
+        public bool IsReady => true;
     }
 }
