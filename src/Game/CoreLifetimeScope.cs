@@ -23,20 +23,20 @@ namespace NORDEVEX
             builder.Register<SpawnerManager>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
             builder.Register<CharacterActor>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
             builder.Register<ImpactSpawner>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
-            builder.Register<StageController>(Lifetime.Singleton).AsImplementedInterfaces();
-            builder.Register<LevelLayoutProvider>(Lifetime.Singleton).AsImplementedInterfaces();
+            builder.Register<StageController>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
+            builder.Register<LevelLayoutProvider>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
             builder.Register<SoundPlayer>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
-            builder.Register<CharacterStatProvider>(Lifetime.Singleton).AsImplementedInterfaces();
-            builder.Register<DamageNumberProvider>(Lifetime.Singleton).AsImplementedInterfaces();
-            builder.Register<HeroMovementProvider>(Lifetime.Singleton).AsImplementedInterfaces();
-            builder.Register<CharacterControlModeProvider>(Lifetime.Singleton).AsImplementedInterfaces();
-            builder.Register<DOTweenECSCleaner>(Lifetime.Singleton).AsImplementedInterfaces();
-            builder.Register<SharedLinkManager>(Lifetime.Singleton).AsImplementedInterfaces();
-            builder.Register<MarkedEnemyManager>(Lifetime.Singleton).AsImplementedInterfaces();
+            builder.Register<CharacterStatProvider>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
+            builder.Register<DamageNumberProvider>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
+            builder.Register<HeroMovementProvider>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
+            builder.Register<CharacterControlModeProvider>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
+            builder.Register<DOTweenECSCleaner>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
+            builder.Register<SharedLinkManager>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
+            builder.Register<MarkedEnemyManager>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
             builder.Register<BreakablePropManager>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
-            builder.Register<BreakableEntityProvider>(Lifetime.Singleton).AsImplementedInterfaces();
-            builder.Register<EntityPropProvider>(Lifetime.Singleton).AsImplementedInterfaces();
-            builder.Register<TrapManager>(Lifetime.Singleton).AsImplementedInterfaces();
+            builder.Register<BreakableEntityProvider>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
+            builder.Register<EntityPropProvider>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
+            builder.Register<TrapManager>(Lifetime.Singleton).AsImplementedInterfaces().AsSelf();
             builder.RegisterBuildCallback(container =>
             {
                 SharedContainer = container;

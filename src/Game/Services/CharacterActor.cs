@@ -25,6 +25,7 @@ namespace NORDEVEX
         public float2 MovementSpaceValues { get; set; }
         public int HitCount { get; set; }
         public int StatusEffectInflictCount { get; set; }
+        public float TotalDamage { get; set; }
         public Dictionary<int, float> DamageByWeapon { get; } = new Dictionary<int, float>();
         public Dictionary<int, int> KillCountByInstanceID { get; } = new Dictionary<int, int>();
         public List<EnemyKilledData> KillTrack { get; } = new List<EnemyKilledData>();
@@ -97,11 +98,13 @@ namespace NORDEVEX
             {
                 DamageByWeapon.TryGetValue(pair.Key, out var damage);
                 DamageByWeapon[pair.Key] = damage + pair.Value;
+                TotalDamage += pair.Value;
             }
         }
 
         public void UpdateDamageStatistics(float damage)
         {
+            TotalDamage += damage;
         }
 
         public void Shake(NativeArray<bool> shakeMask)

@@ -1,4 +1,5 @@
-// Spawns summoned enemies from their converted prefabs and gives each enemy's hit distance (1 for an enemy without a prefab).
+// Spawns summoned enemies from their converted prefabs, gives each enemy's hit distance (1 for an enemy without a
+// prefab) and counts deaths per enemy.
 using System.Collections.Generic;
 using Unity.Collections;
 using Unity.Entities;
@@ -20,6 +21,7 @@ namespace NORDEVEX
         }
 
         public List<Entity> SummonedUnits { get; } = new List<Entity>();
+        public Dictionary<EnemyID, int> DeathCounts { get; } = new Dictionary<EnemyID, int>();
 
         public void ExecuteSummonCommand(AbilityCommand command)
         {
@@ -44,6 +46,11 @@ namespace NORDEVEX
 
         public void UpdateCounting(NativeList<EnemyDeathData> deaths)
         {
+            foreach (var death in deaths)
+            {
+                DeathCounts.TryGetValue(death.enemyID, out var count);
+                DeathCounts[death.enemyID] = count + 1;
+            }
         }
 
         private Entity GetEnemyPrefabEntity(EnemyID enemyID)
