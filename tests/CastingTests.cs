@@ -203,9 +203,11 @@ namespace NORDEVEX.Tests
         {
             Begin();
             var enemy = Afflicted(100, StatusEffectID.frozen, 0.4f, 0.1f);
+            var stunned = Afflicted(100, StatusEffectID.electrified, 0, 0.1f, 10);
 
             Game.Frame(world);
             Assert.Equal(0.4f, Get<UnitMoveComponent>(world, enemy).speedMod);
+            Assert.Equal(0f, Get<UnitMoveComponent>(world, stunned).speedMod);
             Assert.True(Get<UnitMoveComponent>(world, enemy).cold);
             Frames(world, 3);
 

@@ -192,6 +192,30 @@ namespace NORDEVEX.Tests
         }
 
         [Fact]
+        public void RotatingEliteFiresAnArcOfProjectilesInItsWaitWindowThenStops()
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 5));
+            var ability = Routine(AbilitySpawnID.None);
+            ability.hasEliteMovement = true;
+            var elite = Enemy(world, ability);
+            Set<UnitMoveComponent>(world, elite, u => { u.isElite = true; return u; });
+            world.EntityManager.AddComponentData(elite, new EliteMovementComponent
+            {
+                movementType = UnitAbilityMovementType.RotateSpawnProjectile, movementRadiusCondition = 10f, cooldown = 3f, timer = -1f,
+                moveDuration = 1f, abilitySpawnEntityID = (AbilitySpawnID)1, targetAnimState = AnimStateID.TURRET_TEMPORARY_DURATION,
+                additionalAnimState = AnimStateID.KAMIKAZE_ATTACK, parameter = new float4(3, 3, 0, 0), jitter = new float2(30, 30)
+            });
+            Frames(world, 8);
+            Assert.Empty(Projectiles(world));
+
+            Frames(world, 32);
+            var directions = Projectiles(world).Select(p => p.direction).Distinct().ToArray();
+            Assert.Equal(3, directions.Length);
+            Assert.All(directions, d => Assert.True(d.z > 0.8f));
+            Assert.False(Get<EliteMovementComponent>(world, elite).isMoving || Get<UnitMoveComponent>(world, elite).eliteMoveSystem);
+        }
+
+        [Fact]
         public void JumpAttackLeapsAlongItsChargeLineDuringItsAnimationAndEnds()
         {
             var world = StartWithHeroAt(new float3(0, 0, 6));
@@ -204,15 +228,17 @@ namespace NORDEVEX.Tests
                 abilityParameter = new float4(8, 10, 60, 0)
             });
             world.EntityManager.AddComponentData(enemy, new ChargeComponent());
-            var highest = 0f;
+            float highest = 0f, turn = 0f;
             for (var i = 0; i < 60 && !(Get<AnimatorComponent>(world, enemy).currentState == AnimStateID.Running && i > 5); i++)
             {
                 Game.Frame(world);
                 highest = math.max(highest, Get<Translation>(world, enemy).Value.y);
+                turn = math.max(turn, Get<SeekTarget>(world, enemy).rotationSpeed);
             }
 
             Assert.InRange(Get<Translation>(world, enemy).Value.z, 4f, 7f);
             Assert.True(highest > 0.5f);
+            Assert.Equal(8f, turn);
             var move = Get<UnitMoveComponent>(world, enemy);
             Assert.False(move.charging || move.chargeSystem || Get<AbilityComponent>(world, enemy).isOperating);
             Assert.Equal(2f, Get<SeekTarget>(world, enemy).speed);

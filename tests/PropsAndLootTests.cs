@@ -56,6 +56,7 @@ namespace NORDEVEX.Tests
             Assert.Equal(0.5f, gold.targetScale);
             Assert.Equal(7f, Actor.Experience);
             Assert.Equal(1, State.KillCount);
+            Assert.Equal(1, Service<SpawnerManager>().DeathCounts[EnemyID.Boss_10001]);
         }
 
         [Fact]
@@ -129,9 +130,10 @@ namespace NORDEVEX.Tests
             Pickup(em, new float3(-0.5f, 0, 0), AttractorType.MetaCurrency1, 1);
             Pickup(em, new float3(0, 0, -0.5f), AttractorType.ExpandInventory, 1);
             Pickup(em, new float3(0.5f, 0, 0.5f), AttractorType.PotionIncreaseMeleePower, 2);
+            Pickup(em, new float3(-0.5f, 0, -0.5f), AttractorType.Invulnerable, 100);
             Hero.Health = 0;
             Frames(world, 5);
-            Assert.Equal(6, All<AttractorComponent>(em).Length);
+            Assert.Equal(7, All<AttractorComponent>(em).Length);
 
             Hero.Health = 20;
             Frames(world, 30);
@@ -143,6 +145,7 @@ namespace NORDEVEX.Tests
             Assert.Equal(1, Actor.MetaCurrency);
             Assert.Equal(1, Actor.InventoryPoints);
             Assert.Equal(2f, Actor.PermanentPowerUps.Single().value);
+            Assert.True(Hero.IsInvulnerable);
             Assert.Equal(0, Actor.Gold);
         }
 

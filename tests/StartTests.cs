@@ -47,6 +47,28 @@ namespace NORDEVEX.Tests
             Assert.Equal(5f, buffer[1].value);
         }
 
+        // Job 2, for every authoring class: its number fields reach the component of its name.
+        [Fact]
+        public void EveryAuthoringClassBakesItsNumberFieldsIntoItsComponent()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            var authorings = typeof(UnitStatComponentAuthoring).Assembly.GetTypes()
+                .Where(t => typeof(IConvertGameObjectToEntity).IsAssignableFrom(t) && t != typeof(StatusEffectComponentAuthoring)).ToList();
+            Assert.True(authorings.Count >= 66);
+            foreach (var t in authorings)
+            {
+                var authoring = new GameObject(t.Name).AddComponent(t);
+                var fields = t.GetFields().Where(f => f.FieldType == typeof(float) || f.FieldType == typeof(int)).ToList();
+                fields.ForEach(f => f.SetValue(authoring, System.Convert.ChangeType(7, f.FieldType)));
+                var entity = Game.Convert(world, authoring.gameObject);
+                var type = t.Assembly.GetTypes().Single(c => c.IsValueType && c.Name == t.Name.Replace("Authoring", ""));
+                Assert.True(em.GetComponentTypes(entity).ToArray().Contains(new ComponentType(type)), t.Name);
+                var data = typeof(EntityManager).GetMethod("GetComponentData").MakeGenericMethod(type).Invoke(em, new object[] { entity });
+                Assert.All(fields, f => Assert.Equal(f.GetValue(authoring), type.GetField(f.Name).GetValue(data)));
+            }
+        }
+
         [Fact]
         public void TaskCallbacksRunOnceAfterTheFramesJobs()
         {

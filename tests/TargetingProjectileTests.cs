@@ -163,6 +163,7 @@ namespace NORDEVEX.Tests
             Assert.False(ProximitySystem.IsLocationBlank(new float3(3f, 0f, 0f)));
             Assert.True(ProximitySystem.IsLocationBlank(new float3(1f, 0f, 0f)));
             Assert.Equal(2, ProximitySystem.NearestTargetsFromCache(2, new URandom(3u)).Count);
+            Assert.Equal(new[] { new float3(6f, 0f, 0f), new float3(3f, 0f, 0f) }, ProximitySystem.NearestTargetsFromCache(new float3(6f, 0f, 0f), 3.5f, 5, new URandom(3u)));
             Assert.Contains(ProximitySystem.NextRandomTarget(new URandom(3u), out var picked), nearest.AsArray().ToArray());
             Assert.True(picked);
             var fromHero = ProximitySystem.RandomTargetListFromHero(4.5f, 8, float3.zero, 5u);
