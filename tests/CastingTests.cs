@@ -61,7 +61,7 @@ namespace NORDEVEX.Tests
             var enemy = Enemy(50);
             var attack = Attack(new AttackComponent
             {
-                damage = 20, passthroughCount = 1, force = 3, forceOrigin = new float3(-2, 0, 0), itemInstanceID = 7, weapon = (ItemID)3,
+                damage = 20, passthroughCount = 1, force = 3, forceOrigin = new float3(-2, 0, 0), itemInstanceID = 7, weapon = (ItemID)3, lifesteal = 1,
                 hasProc = true, procData = new ProcData { statusEffectID = StatusEffectID.frozen, duration = 2, value = 0.5f, chance = 1 }
             });
 
@@ -80,6 +80,7 @@ namespace NORDEVEX.Tests
             Assert.Equal(WorldNumberID.Damage, Get<WorldNumberComponent>(world, number).type);
             var actor = Service<CharacterActor>();
             Assert.Equal(1, actor.HitCount);
+            Assert.Equal(1, actor.LifeStealHits[7]);
             Assert.Equal(20, actor.DamageByWeapon[3]);
             Assert.Equal(1, actor.StatusEffectInflictCount);
         }

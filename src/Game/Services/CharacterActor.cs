@@ -24,6 +24,7 @@ namespace NORDEVEX
         public bool MovementSpaceDenied { get; set; }
         public float2 MovementSpaceValues { get; set; }
         public int HitCount { get; set; }
+        public Dictionary<int, int> LifeStealHits { get; } = new Dictionary<int, int>();
         public int StatusEffectInflictCount { get; set; }
         public float TotalDamage { get; set; }
         public Dictionary<int, float> DamageByWeapon { get; } = new Dictionary<int, float>();
@@ -85,6 +86,11 @@ namespace NORDEVEX
         public void UpdateHitStatistic(int hitCount, NativeParallelHashSet<LifeStealData> lifeSteal)
         {
             HitCount += hitCount;
+            foreach (var data in lifeSteal)
+            {
+                LifeStealHits.TryGetValue(data.itemInstanceID, out var hits);
+                LifeStealHits[data.itemInstanceID] = hits + 1;
+            }
         }
 
         public void UpdateStatusEffectInflictStatistic(int count)
