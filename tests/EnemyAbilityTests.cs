@@ -244,6 +244,55 @@ namespace NORDEVEX.Tests
             Assert.Equal(2f, Get<SeekTarget>(world, enemy).speed);
         }
 
+        [Fact]
+        public void MultiChargeEliteChargesThroughTheHeroLayingItsTrailThenRestores()
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 5));
+            var ability = Routine((AbilitySpawnID)4);
+            ability.hasEliteMovement = true;
+            ability.timer = -1f;
+            ability.targetAnimStateID = AnimStateID.TURRET_TEMPORARY_DURATION;
+            ability.abilityParameter = new float4(6, 8, 180, 0);
+            var elite = Enemy(world, ability);
+            Set<UnitMoveComponent>(world, elite, u => { u.isElite = true; return u; });
+            world.EntityManager.AddComponentData(elite, new EliteMovementComponent
+            {
+                movementType = UnitAbilityMovementType.MultiChargeAndErraticMove, movementRadiusCondition = 10f, cooldown = 3f, timer = -1f,
+                targetAnimState = AnimStateID.TURRET_TEMPORARY_DURATION, additionalAnimState = AnimStateID.KAMIKAZE_ATTACK, parameter = new float4(6, 3, 0, 0)
+            });
+            Frames(world, 2);
+            Assert.Equal(UnitActivationAbilityType.AttackCharge, Get<EliteMovementComponent>(world, elite).activateAbilityQueue);
+            Assert.Equal(6f, Get<SeekTarget>(world, elite).speed);
+
+            var frames = 0;
+            while (Get<UnitMoveComponent>(world, elite).eliteMoveSystem && frames++ < 100) Game.Frame(world);
+            Assert.InRange(Get<Translation>(world, elite).Value.z, 8.5f, 9.2f);
+            Assert.Equal(elite, Assert.Single(Projectiles(world)).hostEntity);
+            Assert.Equal(UnitActivationAbilityType.AttackCharge, Get<EliteMovementComponent>(world, elite).lastAbilityQueue);
+            Assert.Equal(2f, Get<SeekTarget>(world, elite).speed);
+        }
+
+        [Fact]
+        public void SuicideChargeRushesForwardUpToItsDistanceThenDiesAndBlowsUp()
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 6));
+            var enemy = Enemy(world, new AbilityComponent
+            {
+                activationType = UnitAbilityActivationType.AnimStateBased, activationCondition = UnitAbilityActivationCondition.None,
+                abilityType = UnitAbilityType.PerformAction, actionID = AbilityActionID.SuicideCharge, withinRadius = 10f, cooldownTime = 10f,
+                sourceAnimStateID = AnimStateID.Running, targetAnimStateID = AnimStateID.WeaponRifle, additionalTargetAnimStateID = AnimStateID.WeaponRifle,
+                targetFrame = 61, abilityDuration = 0.3f, additionalAbilityDuration = 0.3f, abilityParameter = new float4(8, 2, 60, 0), spawnID = (AbilitySpawnID)1
+            });
+            world.EntityManager.AddComponentData(enemy, new ChargeComponent());
+            var z = 0f;
+            for (var i = 0; i < 40 && !Get<UnitMoveComponent>(world, enemy).die; i++, z = Get<Translation>(world, enemy).Value.z) Game.Frame(world);
+
+            Assert.InRange(z, 2f, 2.8f);
+            Frames(world, 3);
+            Assert.False(world.EntityManager.Exists(enemy));
+            Assert.Equal(7f, Assert.Single(Projectiles(world)).damage);
+        }
+
         static Entity Indicator(World world, Entity host, AttackIndicatorComponent.IndicatorType type)
         {
             var em = world.EntityManager;

@@ -166,6 +166,8 @@ namespace NORDEVEX.Tests
             Assert.Equal(new[] { new float3(6f, 0f, 0f), new float3(3f, 0f, 0f) }, ProximitySystem.NearestTargetsFromCache(new float3(6f, 0f, 0f), 3.5f, 5, new URandom(3u)));
             Assert.Contains(ProximitySystem.NextRandomTarget(new URandom(3u), out var picked), nearest.AsArray().ToArray());
             Assert.True(picked);
+            var chain = Assert.Single(ProximitySystem.GetRandomTargetsForLightningAmulet(1u, float3.zero, 10f, 10f, 1, 2f, 2f));
+            Assert.Contains(chain.c1, nearest.AsArray().ToArray().Where(p => !p.Equals(chain.c0)));
             var fromHero = ProximitySystem.RandomTargetListFromHero(4.5f, 8, float3.zero, 5u);
             Assert.Equal(8, fromHero.Count);
             Assert.All(fromHero, p => Assert.True(math.length(p) <= 4f));
