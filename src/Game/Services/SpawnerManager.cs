@@ -1,5 +1,5 @@
-// Spawns summoned enemies from their converted prefabs, gives each enemy's hit distance (1 for an enemy without a
-// prefab) and counts deaths per enemy.
+// Spawns summoned enemies from the prefabs WorldContainer converted, gives each enemy's hit distance (1 for an
+// enemy without one) and counts deaths per enemy.
 using System.Collections.Generic;
 using Unity.Collections;
 using Unity.Entities;
@@ -10,14 +10,11 @@ namespace NORDEVEX
 {
     public class SpawnerManager : ISpawnerManager
     {
-        private readonly AssetService _assetService;
-        private readonly Dictionary<EnemyID, Entity> _prefabs = new Dictionary<EnemyID, Entity>();
-        private World _world;
-        private BlobAssetStore _blobAssetStore;
+        private readonly WorldContainer _worldContainer;
 
-        public SpawnerManager(AssetService assetService)
+        public SpawnerManager(WorldContainer worldContainer)
         {
-            _assetService = assetService;
+            _worldContainer = worldContainer;
         }
 
         public List<Entity> SummonedUnits { get; } = new List<Entity>();
@@ -25,8 +22,8 @@ namespace NORDEVEX
 
         public void ExecuteSummonCommand(AbilityCommand command)
         {
-            var prefab = GetEnemyPrefabEntity((EnemyID)command.entityID);
-            var em = _world.EntityManager;
+            var prefab = _worldContainer.enemiesEntityDict[(EnemyID)command.entityID];
+            var em = World.DefaultGameObjectInjectionWorld.EntityManager;
             for (int i = 0; i < command.amount; i++)
             {
                 var unit = em.Instantiate(prefab);
@@ -40,8 +37,9 @@ namespace NORDEVEX
 
         public float GetEnemyHitDistance(EnemyID enemyID)
         {
-            var prefab = GetEnemyPrefabEntity(enemyID);
-            return prefab != Entity.Null ? _world.EntityManager.GetComponentData<UnitMoveComponent>(prefab).hitDistance : 1f;
+            return _worldContainer.enemiesEntityDict.TryGetValue(enemyID, out var prefab)
+                ? World.DefaultGameObjectInjectionWorld.EntityManager.GetComponentData<UnitMoveComponent>(prefab).hitDistance
+                : 1f;
         }
 
         public void UpdateCounting(NativeList<EnemyDeathData> deaths)
@@ -51,24 +49,6 @@ namespace NORDEVEX
                 DeathCounts.TryGetValue(death.enemyID, out var count);
                 DeathCounts[death.enemyID] = count + 1;
             }
-        }
-
-        private Entity GetEnemyPrefabEntity(EnemyID enemyID)
-        {
-            if (_world != World.DefaultGameObjectInjectionWorld)
-            {
-                _world = World.DefaultGameObjectInjectionWorld;
-                _blobAssetStore = new BlobAssetStore();
-                _prefabs.Clear();
-            }
-            if (!_prefabs.TryGetValue(enemyID, out var prefab))
-            {
-                var go = _assetService.GetEnemyPrefab(enemyID);
-                prefab = go == null ? Entity.Null : GameObjectConversionUtility.ConvertGameObjectHierarchy(go,
-                    GameObjectConversionSettings.FromWorld(_world, _blobAssetStore));
-                _prefabs[enemyID] = prefab;
-            }
-            return prefab;
         }
     }
 }
