@@ -86,6 +86,26 @@ namespace NORDEVEX.Tests
         }
 
         [Fact]
+        public void TheHeroAuraHitsOnlyTheEnemiesItsSphereTouches()
+        {
+            Begin();
+            Entity Boss(float3 pos)
+            {
+                var e = em.Instantiate(Service<WorldContainer>().enemiesEntityDict[EnemyID.Boss_10001]);
+                em.SetComponentData(e, new Translation { Value = pos });
+                return e;
+            }
+            var near = Boss(new float3(-1.8f, 0, 0));
+            var far = Boss(new float3(1.9f, 0, 1.9f));  // 2.69 away: the bounds overlap, the spheres (1.5, 0.6) do not
+            em.Instantiate(Convert(world, Resources.Load<GameObject>("Prefabs/HeroAura")));
+
+            Game.Frame(world);
+
+            Assert.Equal(80, Get<UnitStatComponent>(world, near).health);
+            Assert.Equal(120, Get<UnitStatComponent>(world, far).health);
+        }
+
+        [Fact]
         public void KillsWithItemsAndStatusesReachTheStatisticsAndImpactsTheSpawner()
         {
             Begin();

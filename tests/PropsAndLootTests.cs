@@ -84,7 +84,7 @@ namespace NORDEVEX.Tests
 
             Game.Frame(world);
 
-            Assert.InRange(Pickups(em, AttractorType.MetaCurrency1).Length, 1 + 5, 1 + 10);
+            Assert.Equal(1 + 6, Pickups(em, AttractorType.MetaCurrency1).Length);  // 5..10, seeded by entity and position: 6 every run
             var gold = Pickups(em, AttractorType.Gold);
             Assert.Equal(new[] { 5f, 5f, 5f, 12f }, gold.Select(g => g.bonus).OrderBy(b => b));
             Assert.Equal(0.75f, gold.Single(g => g.bonus == 12f).targetScale);

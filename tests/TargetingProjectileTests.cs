@@ -180,6 +180,20 @@ namespace NORDEVEX.Tests
             Assert.False(ProximitySystem.IsInsidePrioritySpot(new float3(3f, 0f, 0f), 0));
         }
 
+        [Fact]
+        public void BreakablePropsAloneAreTheHerosTargets()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            em.AddComponentData(Body(em, new float3(0f, 0f, 4f)), new BreakablePropComponent());
+            em.AddComponentData(Body(em, new float3(5f, 0f, 0f)), new BreakablePropComponent());
+
+            Frames(world, 3);
+
+            Assert.Equal(new float3(0f, 0f, 4f), ProximitySystem.NearestTarget(out _));
+            Assert.Equal(2, ProximitySystem.NearestTargets(0f, 10f).Length);
+        }
+
         // Job 15
         [Fact]
         public void PlayerProjectilesFlyAndAreCleanedPastTheirDistanceWithParticlesFaded()

@@ -131,6 +131,7 @@ namespace Unity.Entities
         readonly List<EntityQuery> m_Required = new List<EntityQuery>();
         bool m_Running;
         bool m_AlwaysUpdate;
+        bool m_Updated;
 
         public World World { get; internal set; }
         public EntityManager EntityManager => World.EntityManager;
@@ -179,6 +180,7 @@ namespace Unity.Entities
                         OnStartRunning();
                     }
                     BeforeOnUpdate();
+                    m_Updated = true;
                     try
                     {
                         OnUpdate();
@@ -204,7 +206,9 @@ namespace Unity.Entities
         {
             if (m_Required.Count > 0)
                 return m_Required.All(q => !q.IsEmptyIgnoreFilter);
-            return m_AlwaysUpdate || m_Queries.Count == 0 || m_Queries.Any(q => !q.IsEmptyIgnoreFilter);
+            // Entities makes a system's ForEach queries at its creation; here they are made as they run, so a system
+            // runs its first update to make them before they decide.
+            return m_AlwaysUpdate || !m_Updated || m_Queries.Count == 0 || m_Queries.Any(q => !q.IsEmptyIgnoreFilter);
         }
 
         protected internal EntityQuery GetEntityQuery(params ComponentType[] componentTypes) => GetEntityQuery(EntityQuery.DescFrom(componentTypes));

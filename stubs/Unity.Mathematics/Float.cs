@@ -19,7 +19,8 @@ namespace Unity.Mathematics
 
         public bool Equals(float2 o) => x.Equals(o.x) && y.Equals(o.y);
         public override bool Equals(object o) => o is float2 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y);
+        public override int GetHashCode() => (int)(BitConverter.SingleToUInt32Bits(x) * 0xFA3A3285u + BitConverter.SingleToUInt32Bits(y) * 0xAD55999Du
+            + 0xDCDD5341u);
         public override string ToString() => $"float2({x}f, {y}f)";
     }
 
@@ -53,7 +54,8 @@ namespace Unity.Mathematics
 
         public bool Equals(float3 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z);
         public override bool Equals(object o) => o is float3 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        public override int GetHashCode() => (int)(BitConverter.SingleToUInt32Bits(x) * 0x9B13B92Du + BitConverter.SingleToUInt32Bits(y) * 0x4ABF0813u
+            + BitConverter.SingleToUInt32Bits(z) * 0x86068063u + 0xD75513F9u);
         public override string ToString() => $"float3({x}f, {y}f, {z}f)";
     }
 
@@ -81,7 +83,8 @@ namespace Unity.Mathematics
 
         public bool Equals(float4 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
         public override bool Equals(object o) => o is float4 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+        public override int GetHashCode() => (int)(BitConverter.SingleToUInt32Bits(x) * 0xE69626FFu + BitConverter.SingleToUInt32Bits(y) * 0xBD010EEBu
+            + BitConverter.SingleToUInt32Bits(z) * 0x9CEDE1D1u + BitConverter.SingleToUInt32Bits(w) * 0x43BE0B51u + 0xAF836EE1u);
         public override string ToString() => $"float4({x}f, {y}f, {z}f, {w}f)";
     }
 }

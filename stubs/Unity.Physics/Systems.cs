@@ -41,6 +41,8 @@ namespace Unity.Physics.Systems
                 var body = new RigidBody
                 {
                     Entity = entity,
+                    Collider = collider.Value,
+                    WorldFromBody = new RigidTransform(rotation, position),
                     Aabb = Collider.CalculateAabb(c, position, rotation),
                     Filter = c->Header.Filter,
                     Response = c->Header.Material.CollisionResponse

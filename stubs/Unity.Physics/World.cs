@@ -10,6 +10,8 @@ namespace Unity.Physics
     internal struct RigidBody
     {
         public Entity Entity;
+        public BlobAssetReference<Collider> Collider;
+        public RigidTransform WorldFromBody;
         public Aabb Aabb;
         public CollisionFilter Filter;
         public CollisionResponsePolicy Response;
@@ -39,7 +41,8 @@ namespace Unity.Physics
         internal readonly List<TriggerEvent> TriggerEvents = new List<TriggerEvent>();
         internal readonly List<CollisionEvent> CollisionEvents = new List<CollisionEvent>();
 
-        // Plain overlap test: every pair with a dynamic body whose bounds overlap and whose filters agree.
+        // Plain overlap test: every pair with a dynamic body whose bounds overlap, whose filters agree and, for a pair
+        // with a sphere, whose shapes touch.
         internal void FindEvents(in PhysicsWorld world)
         {
             TriggerEvents.Clear();
@@ -56,7 +59,8 @@ namespace Unity.Physics
                     var ra = bodies[a].Response;
                     var rb = bodies[b].Response;
                     if (ra == CollisionResponsePolicy.None || rb == CollisionResponsePolicy.None
-                        || !CollisionFilter.IsCollisionEnabled(bodies[a].Filter, bodies[b].Filter) || !bodies[a].Aabb.Overlaps(bodies[b].Aabb))
+                        || !CollisionFilter.IsCollisionEnabled(bodies[a].Filter, bodies[b].Filter) || !bodies[a].Aabb.Overlaps(bodies[b].Aabb)
+                        || !Touch(bodies[a], bodies[b]) || !Touch(bodies[b], bodies[a]))
                     {
                         continue;
                     }
@@ -78,6 +82,35 @@ namespace Unity.Physics
                     }
                 }
             }
+        }
+
+        // A sphere touches another sphere within the sum of the radii, a box within its radius of the box's nearest
+        // point; other pairs are left to their bounds.
+        static unsafe bool Touch(in RigidBody sphere, in RigidBody other)
+        {
+            if (sphere.Collider.Value.Type != ColliderType.Sphere)
+            {
+                return true;
+            }
+            var s = ((SphereCollider*)sphere.Collider.GetUnsafePtr())->m_Geometry;
+            var centre = sphere.WorldFromBody.pos + math.rotate(sphere.WorldFromBody.rot, s.Center);
+            var t = other.WorldFromBody;
+            switch (other.Collider.Value.Type)
+            {
+                case ColliderType.Sphere:
+                {
+                    var o = ((SphereCollider*)other.Collider.GetUnsafePtr())->m_Geometry;
+                    return math.distance(centre, t.pos + math.rotate(t.rot, o.Center)) <= s.Radius + o.Radius;
+                }
+                case ColliderType.Box:
+                {
+                    var g = ((BoxCollider*)other.Collider.GetUnsafePtr())->m_Geometry;
+                    var rot = math.mul(t.rot, g.Orientation).value;
+                    var local = math.rotate(new quaternion(-rot.x, -rot.y, -rot.z, rot.w), centre - (t.pos + math.rotate(t.rot, g.Center)));
+                    return math.length(local - math.max(g.Size * -0.5f, math.min(g.Size * 0.5f, local))) <= s.Radius;
+                }
+            }
+            return true;
         }
     }
 
