@@ -92,31 +92,33 @@ namespace NORDEVEX.Tests
             Assert.Equal(4, State.KillCount);
         }
 
-        static Entity Pickup(EntityManager em, float3 pos, AttractorType type, float value, StreamAnimationType appear = StreamAnimationType.None)
+        static Entity Pickup(EntityManager em, float3 pos, AttractorType type, float value)
         {
             var e = Make(em, pos, typeof(AttractorComponent), typeof(CompositeScale), typeof(PhysicsMass), typeof(PhysicsVelocity));
-            em.SetComponentData(e, new AttractorComponent { attractorType = type, bonus = value, appearAnimationType = appear, attractDistance = 1.5f, speed = 5, targetScale = 1 });
+            em.SetComponentData(e, new AttractorComponent { attractorType = type, bonus = value, attractDistance = 1.5f, speed = 5, targetScale = 1 });
             em.SetComponentData(e, new PhysicsMass { InverseMass = 1 });
             return e;
         }
 
         [Fact]
-        public void PickupAppearsThenFliesToTheHeroAndPaysOut()
+        public void DroppedPickupsAppearFlyToTheHeroAndPayOut()
         {
             var world = Game.Start();
             var em = world.EntityManager;
-            var gold = Pickup(em, new float3(1, 0, 0), AttractorType.Gold, 3, StreamAnimationType.Emerge);
+            Service<HeroPositionProvider>().TargetPosition3 = new float3(2, 0, 3);
+            Enemy(em, new UnitStatComponent { gold = 3, experience = 2 }, new UnitMoveComponent { die = true });
+            Prop(em, new float3(2, 0, 4), BreakableEntityType.CRYSTAL);
+            Prop(em, new float3(3, 0, 3), BreakableEntityType.GOLD);
 
             Game.Frame(world);
-            Assert.Equal(1.2f, em.GetComponentData<CompositeScale>(gold).Value.c0.x, 3);
-            Assert.Equal(0f, em.GetComponentData<PhysicsMass>(gold).InverseMass);
-            for (int i = 0; i < 30 && em.Exists(gold); i++)
+            for (int i = 0; i < 30 && All<AttractorComponent>(em).Length > 0; i++)
             {
                 Game.Frame(world);
             }
 
-            Assert.False(em.Exists(gold));
-            Assert.Equal(3, Actor.Gold);
+            Assert.Empty(All<AttractorComponent>(em));
+            Assert.Equal(3 + 1, Actor.Gold);
+            Assert.Equal(2f + 1, Actor.Experience);
         }
 
         [Fact]
@@ -179,7 +181,6 @@ namespace NORDEVEX.Tests
         {
             var world = Game.Start();
             var em = world.EntityManager;
-            Service<BreakableEntityProvider>().AttractDistances[BreakableEntityType.MULTI_GOLD] = 4;
             var standing = Prop(em, float3.zero, BreakableEntityType.GOLD, hp: 10);
             var data = em.GetComponentData<BreakablePropComponent>(standing);
             data.flashTime = 0.05f;
@@ -198,6 +199,20 @@ namespace NORDEVEX.Tests
             Game.Frame(world);
             Assert.False(em.HasComponent<PhysicsCollider>(cleared));
             Assert.Equal(5, Pickups(em, AttractorType.Gold).Length);
+        }
+
+        [Fact]
+        public void RandomPropsEachDropOneShippedLootOnce()
+        {
+            var world = Game.Start();
+            var em = world.EntityManager;
+            for (int i = 0; i < 6; i++)
+            {
+                Prop(em, new float3(10 + 2 * i, 0, 10), BreakableEntityType.RANDOM);
+            }
+            Frames(world, 4);
+            Assert.Equal(6 + 2 * 4, All<AttractorComponent>(em).Length); // one loot each, two of them MULTI_GOLD (five gold)
+            Assert.Equal(6, Service<BreakablePropManager>().BrokenBarrelCount);
         }
 
         static Entity Trap(EntityManager em, TrapComponent tc)

@@ -62,7 +62,7 @@ namespace NORDEVEX.Tests
                 var fields = t.GetFields().Where(f => f.FieldType == typeof(float) || f.FieldType == typeof(int)).ToList();
                 fields.ForEach(f => f.SetValue(authoring, System.Convert.ChangeType(7, f.FieldType)));
                 var entity = Game.Convert(world, authoring.gameObject);
-                var type = t.Assembly.GetTypes().Single(c => c.IsValueType && c.Name == t.Name.Replace("Authoring", ""));
+                var type = t.Assembly.GetTypes().Concat(typeof(CompositeScale).Assembly.GetTypes()).Single(c => c.IsValueType && c.Name == t.Name.Replace("Authoring", ""));
                 Assert.True(em.GetComponentTypes(entity).ToArray().Contains(new ComponentType(type)), t.Name);
                 var data = typeof(EntityManager).GetMethod("GetComponentData").MakeGenericMethod(type).Invoke(em, new object[] { entity });
                 Assert.All(fields, f => Assert.Equal(f.GetValue(authoring), type.GetField(f.Name).GetValue(data)));

@@ -111,6 +111,8 @@ namespace NORDEVEX
     {
         public BreakableEntityType breakableEntityType;
         public GameObject prefab;
+        public float attractDistance;
+        public BreakableEntityTypeData typeData;
     }
 
     [Serializable]

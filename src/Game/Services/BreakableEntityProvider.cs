@@ -1,31 +1,34 @@
-// The loot of broken props: a random type, and per type an attract distance (0 keeps the prefab's) and its rotation data.
-using System;
+// The loot of broken props: a random type among those the EntityPropManifest holds a prefab for, and per type the
+// attract distance (0 keeps the prefab's) and rotation data of its manifest entry.
 using System.Collections.Generic;
-using Unity.Mathematics;
+using UnityEngine;
 
 namespace NORDEVEX
 {
     public class BreakableEntityProvider : IBreakableEntityProvider
     {
-        private static readonly BreakableEntityType[] Types =
-            Array.FindAll((BreakableEntityType[])Enum.GetValues(typeof(BreakableEntityType)), t => t != BreakableEntityType.RANDOM);
+        private readonly List<BreakableEntityPropInfo> _props = Resources.Load<EntityPropManifest>("Manifests/EntityPropManifest").breakableEntityProps;
 
         private Unity.Mathematics.Random _random = new Unity.Mathematics.Random(1);
-        public Dictionary<BreakableEntityType, float> AttractDistances { get; } = new Dictionary<BreakableEntityType, float>();
 
         public BreakableEntityType GetRandomType()
         {
-            return Types[_random.NextInt(0, Types.Length)];
+            return _props[_random.NextInt(0, _props.Count)].breakableEntityType;
         }
 
         public float GetAttractDistance(BreakableEntityType type)
         {
-            return AttractDistances.TryGetValue(type, out var distance) ? distance : 0f;
+            return Entry(type).attractDistance;
         }
 
         public BreakableEntityTypeData GetBreakableEntityTypeData(BreakableEntityType type)
         {
-            return new BreakableEntityTypeData { rotation = quaternion.identity };
+            return Entry(type).typeData;
+        }
+
+        private BreakableEntityPropInfo Entry(BreakableEntityType type)
+        {
+            return _props.Find(p => p.breakableEntityType == type);
         }
     }
 }
