@@ -62,7 +62,7 @@ namespace NORDEVEX.Tests
             var attack = Attack(new AttackComponent
             {
                 damage = 20, passthroughCount = 1, force = 3, forceOrigin = new float3(-2, 0, 0), itemInstanceID = 7, weapon = (ItemID)3, lifesteal = 1,
-                hasProc = true, procData = new ProcData { statusEffectID = StatusEffectID.frozen, duration = 2, value = 0.5f, chance = 1 }
+                hasProc = true, procData = new ProcData { statusEffectID = StatusEffectID.frozen, duration = 2, value = 0.5f, chance = 1 }, forceProcEventHandler = true
             });
 
             Game.Frame(world);
@@ -83,6 +83,7 @@ namespace NORDEVEX.Tests
             Assert.Equal(1, actor.LifeStealHits[7]);
             Assert.Equal(20, actor.DamageByWeapon[3]);
             Assert.Equal(1, actor.StatusEffectInflictCount);
+            Assert.Equal(enemy, Assert.Single(actor.ProcPoints).enProc);
         }
 
         [Fact]

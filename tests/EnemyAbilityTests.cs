@@ -88,8 +88,8 @@ namespace NORDEVEX.Tests
             Enemy(world, Routine((AbilitySpawnID)5));
             Frames(world, 3);
 
-            var units = Service<SpawnerManager>().SummonedUnits;
-            Assert.Equal(2, units.Count);
+            var units = All<Flash>(world.EntityManager); // the summoned enemies: the placed ones carry no Flash
+            Assert.Equal(2, units.Length);
             Assert.All(units, u => Assert.True(math.distance(new float3(1, 0, 0), Get<Translation>(world, u).Value) < 0.2f));
             var indicator = Assert.Single(All<AttackIndicatorComponent>(world.EntityManager));
             Assert.Equal(new float3(0, 0, 5), Get<Translation>(world, indicator).Value);

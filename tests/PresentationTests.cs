@@ -9,7 +9,7 @@ using static NORDEVEX.Tests.Game;
 
 namespace NORDEVEX.Tests
 {
-    // Layer 2: frame playback, enemy animation states and the small presentation systems.
+    // Frame playback, enemy animation states and the small presentation systems.
     public class PresentationTests
     {
         static EntityManager Em(World w) => w.EntityManager;
@@ -226,7 +226,11 @@ namespace NORDEVEX.Tests
             Assert.Equal(0.3f, Get<EntityAge>(w, noTotal).Value);
         }
 
-        static float YawDegrees(quaternion q) => ((Quaternion)q).eulerAngles.y;
+        static float YawDegrees(quaternion q)
+        {
+            var forward = math.rotate(q, math.forward());
+            return math.degrees(System.MathF.Atan2(forward.x, forward.z));
+        }
 
         [Fact]
         public void SpinnersTurnAsTheirPatternSays()
@@ -251,7 +255,7 @@ namespace NORDEVEX.Tests
             Frames(w, 90); // past 3 s, it swings to the other side
             var sw = Get<SpinningComponent>(w, swing);
             Assert.True(sw.spinRight && !sw.spinLeft);
-            Assert.Equal(333.43f, YawDegrees(Get<Rotation>(w, follow).Value), 0); // faces the hero at (0, 0, 10)
+            Assert.Equal(-26.57f, YawDegrees(Get<Rotation>(w, follow).Value), 1); // faces the hero at (0, 0, 10)
         }
 
         static void Spinning(World w, SpinningComponent spin, out Entity e) =>

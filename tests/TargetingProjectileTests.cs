@@ -8,7 +8,7 @@ using static NORDEVEX.Tests.Game;
 
 namespace NORDEVEX.Tests
 {
-    // Layer 4: SeekTargetSystem (job 3), ProximitySystem (16), ProjectileSystem (15), EnemyProjectileSystem (13).
+    // Enemy movement, targeting and projectiles: SeekTargetSystem (job 3), ProximitySystem (16), ProjectileSystem (15), EnemyProjectileSystem (13).
     public class TargetingProjectileTests
     {
         static void Frames(World world, int n) => Game.Frames(world, n, 0.1f);
@@ -331,6 +331,11 @@ namespace NORDEVEX.Tests
             {
                 direction = new float3(0f, 0f, 1f), speed = 2f, homing = true, homingStrength = new float2(100f, 3f), notCleanByDist = true
             });
+            Service<HeroPositionProvider>().TargetForward = new float3(1f, 0f, 0f);
+            var predicting = EnemyProjectile(world, new float3(0f, 0f, 10f), new EnemyProjectileComponent
+            {
+                direction = new float3(0f, 0f, -1f), speed = 2f, homing = true, homingStrength = new float2(100f, 3f), notCleanByDist = true, isPredictHeroMove = true
+            });
             var zone = EnemyProjectile(world, new float3(0.8f, 0f, 0.8f), new EnemyProjectileComponent { radius = 1f, debuffID = DebuffID.Block_Movement });
             var lob = EnemyProjectile(world, new float3(10f, 1f, 0f), new EnemyProjectileComponent
             {
@@ -348,6 +353,7 @@ namespace NORDEVEX.Tests
             Assert.True(Service<CharacterActor>().MovementSpaceDenied);
             Assert.Equal(1f, Service<CharacterActor>().MovementSpaceValues.x);
             Assert.True(em.GetComponentData<EnemyProjectileComponent>(homing).direction.x < -0.5f);
+            Assert.True(em.GetComponentData<EnemyProjectileComponent>(predicting).direction.x > 0.1f); // out of sight: aims ahead of the hero
             Assert.False(em.Exists(lob));
             var prop = All<EnemyProjectileComponent>(em).Single(e => em.GetComponentData<EnemyProjectileComponent>(e).damage == 7f);
             Assert.Equal(new float3(12f, 0.12f, 0f), Pos(world, prop));

@@ -1,4 +1,4 @@
-// The game's data structs, blob roots and tag components that the first commit uses but does not define (GAPS §2).
+// The game's data structs, blob roots and tag components.
 using System;
 using Unity.Entities;
 using Unity.Mathematics;

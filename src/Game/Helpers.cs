@@ -1,4 +1,4 @@
-// The game's static helpers and extension methods that the first commit calls but does not define (GAPS §5).
+// The game's static helpers and extension methods.
 using System.Collections.Generic;
 using Unity.Collections;
 using Unity.Mathematics;

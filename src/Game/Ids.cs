@@ -1,4 +1,4 @@
-// The game's enums and ids that the first commit uses but does not define (GAPS §1).
+// The game's enums and ids.
 namespace NORDEVEX
 {
     public enum AbilitySpawnID

@@ -1,4 +1,4 @@
-// The game's ScriptableObject assets (loaded through Resources) and their item classes (GAPS §3).
+// The game's ScriptableObject assets (loaded through Resources) and their item classes.
 using System;
 using System.Collections.Generic;
 using Unity.Mathematics;

@@ -1,4 +1,4 @@
-// Namespaces that the first commit names only in `using` lines (GAPS §7).
+// Empty namespaces that the code names only in `using` lines.
 namespace NORDEVEX.Shared { }
 namespace NORDEVEX.Compute { }
 namespace NORDEVEX.Data { }

@@ -1,4 +1,4 @@
-// The game's service interfaces (resolved from CoreLifetimeScope) and the types reached through them (GAPS §4).
+// The game's service interfaces (resolved from CoreLifetimeScope) and the types reached through them.
 using System.Collections.Generic;
 using DG.Tweening;
 using Unity.Collections;

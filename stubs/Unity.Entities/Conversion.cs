@@ -194,10 +194,7 @@ namespace Unity.Entities.Conversion
             }
             var renderer = go.GetComponent<MeshRenderer>();
             if (renderer != null)
-            {
-                var filter = go.GetComponent<MeshFilter>();
-                Dst.AddSharedComponentData(e, new RenderMesh { mesh = filter != null ? filter.sharedMesh : null, material = renderer.sharedMaterial });
-            }
+                Dst.AddSharedComponentData(e, new RenderMesh { material = renderer.sharedMaterial });
             // Hybrid companions: instances get their own copy of the GameObject (see EntityManager.Instantiate).
             foreach (var c in go.GetComponents<Component>())
                 if (c is ParticleSystem || c is ParticleSystemRenderer)

@@ -165,11 +165,8 @@ namespace Unity.Entities
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Field, AllowMultiple = true)]
     public class RegisterBindingAttribute : Attribute
     {
-        public Type ComponentType;
-        public string ComponentFieldName;
-        public bool Generated;
-        public RegisterBindingAttribute(Type componentType, string componentFieldName) { ComponentType = componentType; ComponentFieldName = componentFieldName; }
-        public RegisterBindingAttribute(Type componentType, string componentFieldName, bool generated) : this(componentType, componentFieldName) { Generated = generated; }
+        public RegisterBindingAttribute(Type componentType, string componentFieldName) { }
+        public RegisterBindingAttribute(Type componentType, string componentFieldName, bool generated) { }
     }
 
     [AttributeUsage(AttributeTargets.Parameter)]

@@ -81,15 +81,6 @@ namespace Unity.Entities
             return a;
         }
 
-        public NativeArray<T> ToComponentDataArray<T>(Allocator allocator) where T : struct, IComponentData
-        {
-            var list = Snapshot();
-            var a = new NativeArray<T>(list.Count, allocator);
-            for (int i = 0; i < list.Count; i++)
-                a[i] = m_Em.GetComponentData<T>(list[i]);
-            return a;
-        }
-
         public Entity GetSingletonEntity()
         {
             var list = Snapshot();

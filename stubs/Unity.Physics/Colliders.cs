@@ -25,8 +25,6 @@ namespace Unity.Physics
     public struct Material
     {
         public CollisionResponsePolicy CollisionResponse;
-        public float Friction;
-        public float Restitution;
     }
 
     public struct CollisionFilter

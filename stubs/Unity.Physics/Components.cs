@@ -14,7 +14,6 @@ namespace Unity.Physics
     public struct PhysicsVelocity : IComponentData
     {
         public float3 Linear;
-        public float3 Angular;
     }
 
     public struct PhysicsMass : IComponentData

@@ -14,19 +14,13 @@ namespace Unity.Rendering
     [AttributeUsage(AttributeTargets.Struct, AllowMultiple = true)]
     public class MaterialPropertyAttribute : Attribute
     {
-        public string Name { get; }
-        public MaterialPropertyFormat Format { get; }
-
         public MaterialPropertyAttribute(string materialPropertyName, MaterialPropertyFormat format, short overrideSizeGPU = -1)
         {
-            Name = materialPropertyName;
-            Format = format;
         }
     }
 
     public struct RenderMesh : ISharedComponentData
     {
-        public UnityEngine.Mesh mesh;
         public UnityEngine.Material material;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine: Time, Debug, inspector attributes, Camera, Material, Mesh, renderers (stubs/, see README).
+// Stand-in for UnityEngine: Time, Debug, inspector attributes, Camera, Material, renderers (stubs/, see README).
 using System;
 using System.Collections.Generic;
 
@@ -95,10 +95,6 @@ namespace UnityEngine
         }
     }
 
-    public class Mesh : Object
-    {
-    }
-
     public class Renderer : Component
     {
         public bool enabled = true;
@@ -107,11 +103,6 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
-    }
-
-    public class MeshFilter : Component
-    {
-        public Mesh sharedMesh;
     }
 }
 

@@ -82,8 +82,6 @@ namespace UnityEngine
         public static Quaternion Euler(float x, float y, float z) =>
             AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
-
         public static Quaternion Inverse(Quaternion q)
         {
             float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
@@ -119,28 +117,6 @@ namespace UnityEngine
             }
             float s2 = MathF.Sqrt(1f + m22 - m00 - m11) * 2f;
             return new Quaternion((m02 + m20) / s2, (m12 + m21) / s2, 0.25f * s2, (m10 - m01) / s2);
-        }
-
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                float m12 = 2 * (y * z - w * x), sx = Math.Clamp(-m12, -1f, 1f);
-                float ex = MathF.Asin(sx), ey, ez;
-                if (MathF.Abs(sx) < 0.9999f)
-                {
-                    ey = MathF.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y));
-                    ez = MathF.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z));
-                }
-                else
-                {
-                    ey = MathF.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z));
-                    ez = 0;
-                }
-                static float Deg(float r) { float d = r * Mathf.Rad2Deg % 360f; return d < 0 ? d + 360f : d; }
-                return new Vector3(Deg(ex), Deg(ey), Deg(ez));
-            }
-            set => this = Euler(value);
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(

@@ -10,8 +10,7 @@ namespace VContainer
 
     public class VContainerException : Exception
     {
-        public readonly Type InvalidType;
-        public VContainerException(Type invalidType, string message) : base(message) { InvalidType = invalidType; }
+        public VContainerException(Type invalidType, string message) : base(message) { }
     }
 
     public interface IObjectResolver

@@ -1,4 +1,5 @@
-// The hero's actor: experience, currencies, power-ups, healing, invulnerability, movement space and statistics.
+// The hero's actor: experience, currencies, power-ups, healing, invulnerability, movement space, statistics and the
+// proc points kept for the hero's item handlers.
 using System.Collections.Generic;
 using Unity.Collections;
 using Unity.Mathematics;
@@ -31,6 +32,7 @@ namespace NORDEVEX
         public Dictionary<int, int> KillCountByInstanceID { get; } = new Dictionary<int, int>();
         public List<EnemyKilledData> KillTrack { get; } = new List<EnemyKilledData>();
         public Dictionary<int, int> KillCountWithStatus { get; } = new Dictionary<int, int>();
+        public List<ProcPoint> ProcPoints { get; } = new List<ProcPoint>();
 
         public void ClampHeroMovementSpace(float3 position, float a, float b)
         {
@@ -130,6 +132,7 @@ namespace NORDEVEX
 
         public void DispatchProcEffects(NativeList<ProcPoint> procPoints)
         {
+            ProcPoints.AddRange(procPoints);
         }
 
         public void AddExperienceBatch(NativeList<EnemyDeathData> deaths)

@@ -17,7 +17,6 @@ namespace NORDEVEX
             _worldContainer = worldContainer;
         }
 
-        public List<Entity> SummonedUnits { get; } = new List<Entity>();
         public Dictionary<EnemyID, int> DeathCounts { get; } = new Dictionary<EnemyID, int>();
 
         public void ExecuteSummonCommand(AbilityCommand command)
@@ -31,7 +30,6 @@ namespace NORDEVEX
                 em.SetComponentData(unit, new Translation { Value = command.position });
                 em.SetComponentData(unit, new Rotation { Value = rotation });
                 em.SetComponentData(unit, new LocalToWorld { Value = new float4x4(rotation, command.position) });
-                SummonedUnits.Add(unit);
             }
         }
 
