@@ -57,7 +57,7 @@ namespace NORDEVEX.Example
             var hero = container.Resolve<HeroSystemStat>();
             var actor = container.Resolve<CharacterActor>();
             Console.WriteLine($"frame {frame}: hero health {hero.Health}/{hero.MaxHealth}, experience {actor.Experience}, " +
-                $"gold {actor.Gold}, kills {container.Resolve<GameStateProvider>().KillCount}");
+                $"gold {actor.Gold}, meta currency {actor.MetaCurrency}, kills {container.Resolve<GameStateProvider>().KillCount}");
             var enemies = em.CreateEntityQuery(typeof(UnitStatComponent), typeof(Translation)).ToEntityArray(Allocator.Temp);
             foreach (var enemy in enemies.ToArray().OrderBy(e => e.Index))
             {
