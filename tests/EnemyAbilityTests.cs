@@ -80,6 +80,28 @@ namespace NORDEVEX.Tests
             Assert.Equal(2, Projectiles(world).Length);
         }
 
+        static AbilityComponent Shot(AbilityActionID action, int spawnID) => new AbilityComponent
+        {
+            activationType = UnitAbilityActivationType.AnimStateBased, activationCondition = UnitAbilityActivationCondition.None,
+            actionID = action, spawnID = (AbilitySpawnID)spawnID, withinRadius = 10f, cooldownTime = 1f, sourceAnimStateID = AnimStateID.Running,
+            targetAnimStateID = AnimStateID.KAMIKAZE_ATTACK, additionalTargetAnimStateID = AnimStateID.KAMIKAZE_ATTACK, targetFrame = 125,
+            abilityParameter = new float4(0, 0, 30, 0)
+        };
+
+        [Theory]
+        [InlineData(AbilityActionID.ChargingProjectileOnDelay)]
+        [InlineData(AbilityActionID.AimingFollowPlayer)]
+        [InlineData(AbilityActionID.TeleportNearPlayer)]
+        public void ChargingAimingAndTeleportAbilitiesFireOnEveryCooldown(AbilityActionID action)
+        {
+            var world = StartWithHeroAt(new float3(0, 0, 5));
+            Enemy(world, Shot(action, 1));
+            Frames(world, 30);
+            Assert.Single(Projectiles(world));
+            Frames(world, 30);
+            Assert.Equal(2, Projectiles(world).Length);
+        }
+
         [Fact]
         public void SummonAndIndicatorAbilitiesSpawnUnitsAndAnIndicatorThatGoesAway()
         {
@@ -216,32 +238,45 @@ namespace NORDEVEX.Tests
         }
 
         [Fact]
-        public void JumpAttackLeapsAlongItsChargeLineDuringItsAnimationAndEnds()
+        public void JumpAttackStartsOnlyFacingTheHeroLeapsAlongItsChargeLineLandsAndJumpsAgainAfterItsCooldown()
         {
             var world = StartWithHeroAt(new float3(0, 0, 6));
-            var enemy = Enemy(world, new AbilityComponent
+            var jump = new AbilityComponent
             {
                 activationType = UnitAbilityActivationType.AnimStateBased, activationCondition = UnitAbilityActivationCondition.None,
-                abilityType = UnitAbilityType.PerformAction, actionID = AbilityActionID.JumpAttack, withinRadius = 10f, cooldownTime = 10f,
+                abilityType = UnitAbilityType.PerformAction, actionID = AbilityActionID.JumpAttack, withinRadius = 10f, cooldownTime = 1f,
                 sourceAnimStateID = AnimStateID.Running, targetAnimStateID = AnimStateID.WeaponRifle,
                 additionalTargetAnimStateID = AnimStateID.WeaponRifle, targetFrame = 61, abilityDuration = 0.3f,
-                abilityParameter = new float4(8, 10, 60, 0)
-            });
+                abilityParameter = new float4(8, 10, 30, 0)
+            };
+            var enemy = Enemy(world, jump);
+            var away = Enemy(world, jump, new float3(0, 0, -2));
+            Set<Rotation>(world, away, r => new Rotation { Value = quaternion.RotateY(math.radians(89)) });
             world.EntityManager.AddComponentData(enemy, new ChargeComponent());
+            world.EntityManager.AddComponentData(away, new ChargeComponent());
+            Frames(world, 2);
+            AnimStateID State() => Get<AnimatorComponent>(world, enemy).currentState;
+            Assert.Equal(AnimStateID.WeaponRifle, State());
+            Assert.Equal(AnimStateID.Running, Get<AnimatorComponent>(world, away).currentState);
+
             float highest = 0f, turn = 0f;
-            for (var i = 0; i < 60 && !(Get<AnimatorComponent>(world, enemy).currentState == AnimStateID.Running && i > 5); i++)
+            for (var i = 0; i < 60 && State() != AnimStateID.Running; i++)
             {
                 Game.Frame(world);
                 highest = math.max(highest, Get<Translation>(world, enemy).Value.y);
                 turn = math.max(turn, Get<SeekTarget>(world, enemy).rotationSpeed);
             }
 
+            Assert.Equal(AnimStateID.Running, State());
             Assert.InRange(Get<Translation>(world, enemy).Value.z, 4f, 7f);
             Assert.True(highest > 0.5f);
             Assert.Equal(8f, turn);
             var move = Get<UnitMoveComponent>(world, enemy);
             Assert.False(move.charging || move.chargeSystem || Get<AbilityComponent>(world, enemy).isOperating);
             Assert.Equal(2f, Get<SeekTarget>(world, enemy).speed);
+            Assert.Equal(1, Get<AbilityComponent>(world, enemy).activationCount);
+            Frames(world, 30);
+            Assert.Equal(2, Get<AbilityComponent>(world, enemy).activationCount);
         }
 
         [Fact]
@@ -320,26 +355,32 @@ namespace NORDEVEX.Tests
         }
 
         [Fact]
-        public void DashIndicatorFollowsItsHostTowardTheHeroAndLocksTheHostThroughItsWarningWindow()
+        public void AimingAbilitysIndicatorFollowsItsHostTowardTheHeroLocksTheHostThroughItsWarningWindowAndGoes()
         {
-            var world = StartWithHeroAt(new float3(6, 0, 0));
-            var host = Host(world, float3.zero);
-            var indicator = Indicator(world, host, AttackIndicatorComponent.IndicatorType.Path);
-            Game.Frame(world);
+            var world = StartWithHeroAt(new float3(0, 0, 6));
+            var ability = Shot(AbilityActionID.AimingFollowPlayer, 6);
+            ability.abilityType = UnitAbilityType.PerformAction;
+            ability.abilityDuration = 1f;
+            ability.additionalAbilityDuration = 0.3f;
+            var host = Enemy(world, ability);
+            Frames(world, 2);
+            var indicator = Assert.Single(All<AttackIndicatorComponent>(world.EntityManager));
 
-            var position = Get<Translation>(world, indicator).Value;
-            Assert.True(math.distance(new float3(3, 0.15f, 0), position) < 1e-3f);
-            Assert.Equal(3f, Get<AttackIndicatorComponent>(world, indicator).radius, 3);
+            Set<Translation>(world, host, t => new Translation { Value = new float3(0, 0, 2) });
+            Service<HeroPositionProvider>().TargetPosition3 = new float3(0, 0, 10);
+            Game.Frame(world);
+            Assert.True(math.distance(new float3(0, 0.15f, 6), Get<Translation>(world, indicator).Value) < 1e-3f);
+            Assert.Equal(4f, Get<AttackIndicatorComponent>(world, indicator).radius, 3);
             Assert.False(Get<UnitMoveComponent>(world, host).lockRotation);
 
-            Frames(world, 23);
+            Frames(world, 22);
             var move = Get<UnitMoveComponent>(world, host);
             Assert.True(move.lockRotation && move.isKnockbackResist);
 
             Frames(world, 8);
             move = Get<UnitMoveComponent>(world, host);
             Assert.False(move.lockRotation || move.isKnockbackResist);
-            Frames(world, 4);
+            Frames(world, 10);
             Assert.False(world.EntityManager.Exists(indicator));
         }
 

@@ -37,6 +37,7 @@ namespace Unity.Mathematics
                 float s = MathF.Sqrt(1 + c.z - a.x - b.y) * 2;
                 value = new float4((c.x + a.z) / s, (c.y + b.z) / s, 0.25f * s, (a.y - b.x) / s);
             }
+            value /= math.sqrt(math.dot(value, value));
         }
 
         public static quaternion AxisAngle(float3 axis, float angle)

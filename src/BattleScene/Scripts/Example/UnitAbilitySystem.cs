@@ -943,6 +943,10 @@ namespace NORDEVEX
                 if (animator.isTriggering || df.Value < ability.targetFrame) return;
                 ability.isOperating = false;
                 ability.isActivating = true;
+                // the spawn fires these and turns them back to PerformAction for the next cycle
+                if (ability.actionID == AbilityActionID.ChargingProjectileOnDelay || ability.actionID == AbilityActionID.AimingFollowPlayer ||
+                    ability.actionID == AbilityActionID.TeleportNearPlayer)
+                    ability.abilityType = UnitAbilityType.SpawnEntity;
                 return;
             }
 
