@@ -195,6 +195,27 @@ namespace NORDEVEX.Tests
         }
 
         [Fact]
+        public void AForcedProcHandlerAddsOneProcPointAtTheEnemyOrPropHit()
+        {
+            Begin();
+            var enemy = Enemy(100, new float3(10, 0, 0));
+            Attack(new AttackComponent
+            {
+                damage = 10, passthroughCount = 1, hasProc = true, forceProcEventHandler = true, procData = new ProcData { useProcHandler = true, chance = 1 },
+                procData2 = new ProcData { statusEffectID = StatusEffectID.frozen, duration = 2, value = 0.5f, chance = 1 }
+            }, new float3(10, 0, 0));
+            Attack(new AttackComponent { damage = 10, passthroughCount = 1, forceProcEventHandler = true });
+            var prop = Body(default, false);
+            em.AddComponentData(prop, new BreakablePropComponent { hp = 25 });
+
+            Game.Frame(world);
+
+            var points = Service<CharacterActor>().ProcPoints;
+            Assert.Single(points, p => p.enProc == enemy);
+            Assert.Equal(float3.zero, points.Single(p => p.enProc == prop).position);
+        }
+
+        [Fact]
         public void ScheduledDamageNumbersSpawnFromThePrefabsOnlyWhenShown()
         {
             Begin();
@@ -235,6 +256,22 @@ namespace NORDEVEX.Tests
 
             Assert.Equal(1f, Get<UnitMoveComponent>(world, enemy).speedMod);
             Assert.Equal(0, em.GetBuffer<StatusEffectComponent>(enemy).Length);
+        }
+
+        [Fact]
+        public void AFrozenBombWritesItsAccumulatedDamageToItsIndicator()
+        {
+            Begin();
+            var enemy = Afflicted(100, StatusEffectID.frozenBomb, 30, 1f);
+            var indicator = em.CreateEntity();
+            em.AddComponentData(indicator, new Translation());
+            em.AddComponentData(indicator, new StatusIndicatorTargetComponent { hostEntity = enemy, isEnemy = true });
+            var buffer = em.GetBuffer<StatusEffectComponent>(enemy);
+            buffer[0] = new StatusEffectComponent { statusID = StatusEffectID.frozenBomb, value = 30, duration = 1, isEnemy = true, indicatorInitialized = true, indicatorEntity = indicator };
+
+            Frames(world, 3);
+
+            Assert.Equal(3f, Get<StatusIndicatorTargetComponent>(world, indicator).accumulatedValue, 3);
         }
 
         [Fact]

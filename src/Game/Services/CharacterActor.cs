@@ -132,7 +132,10 @@ namespace NORDEVEX
 
         public void DispatchProcEffects(NativeList<ProcPoint> procPoints)
         {
-            ProcPoints.AddRange(procPoints);
+            foreach (var point in procPoints)
+            {
+                ProcPoints.Add(point);
+            }
         }
 
         public void AddExperienceBatch(NativeList<EnemyDeathData> deaths)

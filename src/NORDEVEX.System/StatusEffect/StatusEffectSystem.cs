@@ -165,7 +165,7 @@ namespace NORDEVEX
                                 isBreakable = isBreakable
                             });
                             statusEffectBuffer.RemoveAt(i);
-                            return;
+                            continue;
                         }
                         statusEffectBuffer[i] = elem;
                     }
@@ -268,7 +268,7 @@ namespace NORDEVEX
                             {
                                 commandType = StatusEffectCommand.StatusEffectCommandID.WriteAccumulatedValueToIndicator,
                                 indicatorEntity = elem.indicatorEntity,
-                                accumulatedValue = elem.value
+                                accumulatedValue = elem.accumulatedValue
                             });
                             break;
                         case StatusEffectID.thunderProvoke:

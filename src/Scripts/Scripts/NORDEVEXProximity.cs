@@ -67,6 +67,7 @@ namespace NORDEVEX
 
         protected override void OnDestroy()
         {
+            ready = false;
             distanceMap.Dispose();
             distanceHashSet.Dispose();
             nearestTargetCache.Dispose();

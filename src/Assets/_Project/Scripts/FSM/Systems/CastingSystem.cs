@@ -749,7 +749,8 @@ namespace NORDEVEX
                             
                             if (atk.procData2.statusEffectID != 0 &&  atk.procData2.duration > 0 && atk.procData2.value >= 0)
                             {
-                                ProcessProcData(atk.procData2, atk, pos, isCrit, entityAtk, entityDef, directionDammage, uc, us, out addedProcEventHandler);
+                                ProcessProcData(atk.procData2, atk, pos, isCrit, entityAtk, entityDef, directionDammage, uc, us, out var addedProcEventHandler2);
+                                addedProcEventHandler |= addedProcEventHandler2;
                             }
                             
                             if(uc.die && StatusEffectGroup.TryGetBuffer(entityDef, out var bufferStatus) )
@@ -1031,13 +1032,13 @@ namespace NORDEVEX
                         
                         if (!addedProcEventHandler && newAtk.forceProcEventHandler)
                         {
-                            var details = collisionEvent.CalculateDetails(ref physicsWorld);
+                            var hitPoint = jobSchedule ? collisionEvent.CalculateDetails(ref physicsWorld).AverageContactPointPosition : TransGroup[entity_PropBreakID].Value;
                             ProcPoints.Add(new ProcPoint
                             {
                                 instanceID = newAtk.itemInstanceID,
                                 isCrit = false,
                                 entityPosition = TransGroup[entity_PropBreakID].Value,
-                                position = details.AverageContactPointPosition,
+                                position = hitPoint,
                                 enProc = entity_PropBreakID,
                                 atkID = newAtk.id,
                                 cantDoMainProcEventHandler = newAtk.cantDoMainProcEventHandler,

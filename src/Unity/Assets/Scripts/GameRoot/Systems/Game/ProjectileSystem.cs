@@ -222,7 +222,7 @@ namespace NORDEVEX
                         if (projectile.t <=
                             projectile.tweenTime) //p2.y - tween time p2.x - delay before next tween move
                         {
-                            projectile.t += deltaTime / projectile.tweenTime;
+                            projectile.t += deltaTime;
 
                             float ease = projectile.appearEase.Ease(projectile.t / projectile.tweenTime);
                             float3 pos = math.lerp(projectile.startPosition, projectile.targetPosition, ease);
@@ -951,22 +951,22 @@ namespace NORDEVEX
                             }
                         }
                     }
-
-                    //clean after anim
-                    var cleanTween = DOTween.To(
-                            () => 1f,
-                            (t) => { },
-                            0f, 0.5f)
-                        .OnComplete(() =>
-                        {
-                            if (EntityManager.Exists(triggerEntity))
-                            {
-                                EntityManager.DestroyEntity(triggerEntity);
-                            }
-                        })
-                        .SetAutoKill(false);
-                    _doTweenEcsCleaner.AddCleanDoTween(cleanTween);
                 }
+
+                //clean after anim
+                var cleanTween = DOTween.To(
+                        () => 1f,
+                        (t) => { },
+                        0f, 0.5f)
+                    .OnComplete(() =>
+                    {
+                        if (EntityManager.Exists(triggerEntity))
+                        {
+                            EntityManager.DestroyEntity(triggerEntity);
+                        }
+                    })
+                    .SetAutoKill(false);
+                _doTweenEcsCleaner.AddCleanDoTween(cleanTween);
             }
         }
 
