@@ -102,6 +102,20 @@ namespace NORDEVEX.Tests
             Assert.Equal(2, Projectiles(world).Length);
         }
 
+        [Theory]
+        [InlineData(AbilityActionID.Spring)]
+        [InlineData(AbilityActionID.ChargingProjectileOnDelay)]
+        public void AbilityFacingAHeroOneUnitHigherPassesItsAngleCheck(AbilityActionID action)
+        {
+            var world = StartWithHeroAt(new float3(0, 1, 5)); // 11.3 degrees above the enemy's forward
+            var ability = Shot(action, 1);
+            ability.abilityType = UnitAbilityType.PerformAction;
+            ability.abilityParameter = new float4(0, 0, 15, 15);
+            var enemy = Enemy(world, ability);
+            Frames(world, 2);
+            Assert.Equal(AnimStateID.KAMIKAZE_ATTACK, Get<AnimatorComponent>(world, enemy).currentState);
+        }
+
         [Fact]
         public void SummonAndIndicatorAbilitiesSpawnUnitsAndAnIndicatorThatGoesAway()
         {

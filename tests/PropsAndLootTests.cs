@@ -90,6 +90,11 @@ namespace NORDEVEX.Tests
             Assert.Equal(0.75f, gold.Single(g => g.bonus == 12f).targetScale);
             Assert.Single(Pickups(em, AttractorType.PotionIncreaseMeleePower));
             Assert.Equal(4, State.KillCount);
+
+            for (var i = 0; i < 129; i++) // two loot items each: past the loot buffer's first 256
+                Enemy(em, new UnitStatComponent(), new UnitMoveComponent { die = true, isMarked = true });
+            Game.Frame(world);
+            Assert.Equal(4 + 129, State.KillCount);
         }
 
         static Entity Pickup(EntityManager em, float3 pos, AttractorType type, float value)

@@ -329,6 +329,10 @@ namespace NORDEVEX.Tests
                 oneShot = true, direction = new float3(-1f, 0f, 0f), speed = 10f, radius = 1f, damage = 20f,
                 destroyOnHit = true, debuffID = DebuffID.RootWithRange
             });
+            EnemyProjectile(world, new float3(-0.5f, 0f, 0f), new EnemyProjectileComponent
+            {
+                oneShot = true, direction = new float3(-1f, 0f, 0f), radius = 1f, damage = 20f, damageShape = DamageShape.Cone // the hero is behind it
+            });
 
             Frames(world, 3);
             Assert.Equal(85f, Service<HeroSystemStat>().Health, 3);
@@ -379,12 +383,13 @@ namespace NORDEVEX.Tests
         {
             var world = Game.Start();
             var em = world.EntityManager;
+            var triangle = EnemyProjectile(world, new float3(30f, 0f, 0f), new EnemyProjectileComponent { oneShot = true, damageShape = DamageShape.Triangle });
             var far = EnemyProjectile(world, new float3(30f, 0f, 0f), new EnemyProjectileComponent { oneShot = true });
             var kept = EnemyProjectile(world, new float3(30f, 0f, 0f), new EnemyProjectileComponent { oneShot = true, notCleanByDist = true });
 
             Game.Frame(world, 0.1f);
             Assert.False(em.Exists(far));
-            Assert.True(em.Exists(kept));
+            Assert.True(em.Exists(kept) && em.Exists(triangle)); // a triangle is cleaned past 50
             Service<GameStateProvider>().IsEndOfLevelState = true;
             Game.Frame(world, 0.1f);
             Assert.False(em.Exists(kept));

@@ -195,6 +195,10 @@ namespace NORDEVEX
             {
                 _deathCollector.Capacity = Mathf.NextPowerOfTwo(meleeEntitiesCount);
             }
+            if (_extraItemBuffer.Capacity < meleeEntitiesCount * 2)
+            {
+                _extraItemBuffer.Capacity = Mathf.NextPowerOfTwo(meleeEntitiesCount * 2);
+            }
             _deathCollector.Clear();
             var deathCollectorParallel = _deathCollector.AsParallelWriter();
             var extraItemBuffer = _extraItemBuffer.AsParallelWriter();

@@ -241,8 +241,16 @@ namespace NORDEVEX
             _projectileHashMap.Dispose();
             _commandQueue.Dispose();
             _enemyAbilityInfoHashMap.Dispose();
+            foreach (var comboInfo in _comboAttackProjectileHashMap)
+            {
+                comboInfo.Value.Dispose();
+            }
             _comboAttackProjectileHashMap.Dispose();
             _abilityCollectionHashMap.Dispose();
+            foreach (var abilityArray in _abilityArrayHashMap)
+            {
+                abilityArray.Value.Dispose();
+            }
             _abilityArrayHashMap.Dispose();
         }
 
@@ -691,7 +699,7 @@ namespace NORDEVEX
 
         internal static bool CheckCanAttackSpring(float3 heroPos, float3 trans, quaternion rot, float angleCondition)
         {
-            if (AngleBetweenQuaternions(quaternion.LookRotation(heroPos - trans, math.up()), rot) > angleCondition)
+            if (AngleBetweenQuaternions(quaternion.LookRotation(math.normalize(heroPos - trans), math.up()), rot) > angleCondition)
             {
                 return false;
             }
@@ -703,7 +711,7 @@ namespace NORDEVEX
         internal static bool CheckInRangeCanPerformAttack(float3 heroPos, float3 trans, quaternion rot,
             float angleCondition, float distanceCondition)
         {
-            var angle = AngleBetweenQuaternions(quaternion.LookRotation(heroPos - trans, math.up()), rot);
+            var angle = AngleBetweenQuaternions(quaternion.LookRotation(math.normalize(heroPos - trans), math.up()), rot);
             var dist = math.distance(heroPos, trans);
 
             if (angle <= angleCondition && dist <= distanceCondition)
@@ -716,7 +724,7 @@ namespace NORDEVEX
 
         internal static bool IsHeroForward(float3 heroPos, float3 trans, quaternion rots, float angleCondition)
         {
-            if (AngleBetweenQuaternions(quaternion.LookRotation(heroPos - trans, math.up()), rots) > angleCondition)
+            if (AngleBetweenQuaternions(quaternion.LookRotation(math.normalize(heroPos - trans), math.up()), rots) > angleCondition)
             {
                 return false;
             }

@@ -288,6 +288,7 @@ namespace NORDEVEX
                     distance = math.distance(trans.Value, targetPos);
                 }
 
+                var projectileCleanDist = cleanDist;
                 bool isInHitRange = distance < enemyProjectile.radius;
                 if (enemyProjectile.damageShape == DamageShape.Rectangle)
                 {
@@ -316,9 +317,9 @@ namespace NORDEVEX
                     }
 
                     // Should check when out of bounds, but don't need to if it's INSIDE the triangle. Using bad optimization here that could cause issue with larger triangle
-                    if (distance > cleanDist)
+                    if (distance > projectileCleanDist)
                     {
-                        cleanDist = 50;
+                        projectileCleanDist = 50;
                     }
                 }
 
@@ -328,7 +329,7 @@ namespace NORDEVEX
                     if (!math.any(math.isnan(forward)))
                     {
                         var angle = math.acos(math.dot(enemyProjectile.direction, forward));
-                        if (angle > math.PI)
+                        if (angle > math.PI / 2f)
                         {
                             isInHitRange = false;
                         }
@@ -402,7 +403,7 @@ namespace NORDEVEX
                     return;
                 }
 
-                if (distance > cleanDist && enemyProjectile.oneShot && !enemyProjectile.notCleanByDist)
+                if (distance > projectileCleanDist && enemyProjectile.oneShot && !enemyProjectile.notCleanByDist)
                 {
                     ecb.DestroyEntity(entityInQueryIndex, en);
                 }

@@ -89,7 +89,15 @@ namespace NORDEVEX
 
         protected override void OnDestroy()
         {
+            foreach (var stream3 in _stream3HashMap)
+            {
+                stream3.Value.Dispose();
+            }
             _stream3HashMap.Dispose();
+            foreach (var animationData in _animationHashMap)
+            {
+                animationData.Value.Dispose();
+            }
             _animationHashMap.Dispose();
         }
 

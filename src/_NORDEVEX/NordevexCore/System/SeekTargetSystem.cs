@@ -500,7 +500,7 @@ namespace NORDEVEX
                             {
                                 var random = new Unity.Mathematics.Random((uint) (e.Index.GetHashCode() + trans.Value.GetHashCode()));
                                 float3 originalDirection = target.currentDirection;
-                                float angle = 50;
+                                float angle = math.radians(50);
 
                                 if (random.NextBool())
                                 {

@@ -294,7 +294,7 @@ namespace NORDEVEX
                                     var random = VectorKit.GetRandom(entity, seed,
                                         translationArray[i].Value);
                                     var amountInArc = random.NextInt(itemInfo.spawnInfo.amountInArc.x,
-                                        itemInfo.spawnInfo.amountInArc.y);
+                                        itemInfo.spawnInfo.amountInArc.y + 1);
 
                                     amountInArc = itemInfo.spawnInfo.projectileSpawnMode ==
                                                   ProjectileAbilitySpawnMode.Multiple
@@ -343,7 +343,7 @@ namespace NORDEVEX
                                                 abilityComp.abilityType = UnitAbilityType.PerformAction;
                                                 unitMoveComp.isKnockbackResist = false;
                                                 itemInfo.spawnInfo.followUnitForwardDirection = false;
-                                                random = VectorKit.GetRandom(entity, translationArray[i].Value);
+                                                random = VectorKit.GetRandom(entity, k, translationArray[i].Value);
                                                 var jitterRadius = itemInfo.spawnInfo.jitterRadius;
 
                                                 if (itemInfo.spawnInfo.projectileSpawnMode == ProjectileAbilitySpawnMode.Melee)
@@ -655,7 +655,7 @@ namespace NORDEVEX
                                                     random = VectorKit.GetRandom(entity, seed + j, translationComp.Value);
                                                     var comboAmountInArc = random.NextInt(
                                                         itemInfo.spawnInfo.amountInArc.x,
-                                                        itemInfo.spawnInfo.amountInArc.y);
+                                                        itemInfo.spawnInfo.amountInArc.y + 1);
 
 
                                                     if (itemInfo.spawnInfo.projectileSpawnMode ==
@@ -1216,7 +1216,7 @@ namespace NORDEVEX
                                                         if (abilityComp.abilityType !=
                                                             UnitAbilityType.PerformAction ||
                                                             (abilityComp.spawnID == AbilitySpawnID.NONE &&
-                                                             abilityComp.spawnID == AbilitySpawnID.NONE))
+                                                             abilityComp.additionalSpawnID == AbilitySpawnID.NONE))
                                                             continue;
 
                                                         abilityComp.abilityType =

@@ -764,13 +764,13 @@ namespace NORDEVEX
                     break;
                 case UnitAbilityMoveBehaviour.PerformAbilityState:
 
-                    float multipliedDistance = math.length(emc.moveDirection * speed * deltaTime);
+                    float multipliedDistance = math.length(emc.moveDirection * speed * smoothDeltaTime);
                     if (math.isnan(multipliedDistance))
                     {
                         multipliedDistance = 0;
                     }
 
-                    if (emc.clampTravelDistance <= emc.moveDistance || emc.clampTimer <= emc.moveDuration)
+                    if (emc.clampTravelDistance <= emc.moveDistance && emc.clampTimer <= emc.moveDuration)
                     {
                         trans.Value += speed * emc.moveDirection * smoothDeltaTime;
                         emc.clampTimer += smoothDeltaTime;
@@ -943,7 +943,7 @@ namespace NORDEVEX
 
         internal static bool CheckInRangeCanPerformAttack(float3 heroPos, float3 trans, quaternion rot, float angleCondition, float distanceCondition)
         {
-            var ang = UnitAbilitySystem.AngleBetweenQuaternions(quaternion.LookRotation(heroPos - trans, math.up()), rot);
+            var ang = UnitAbilitySystem.AngleBetweenQuaternions(quaternion.LookRotation(math.normalize(heroPos - trans), math.up()), rot);
             var len = math.distance(heroPos, trans);
 
             if (ang <= angleCondition && len <= distanceCondition)
