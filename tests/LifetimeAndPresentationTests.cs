@@ -345,12 +345,16 @@ namespace NORDEVEX.Tests
         {
             var (_, em) = Start();
             var cachetor = new ColliderCachetor();
-            var a = Body(em, Box(new float3(1, 2, 3)));
-            var b = Body(em, Box(new float3(1, 2, 3)));
+            var box = Box(new float3(1, 2, 3));
+            var a = Body(em, box);
+            var b = Body(em, box);
+            var small = Body(em, Box(1f));
             cachetor.UpdateBoxCollider(em, a, 2f);
             cachetor.UpdateBoxCollider(em, b, 2f);
+            cachetor.UpdateBoxCollider(em, small, 2f);
             Assert.Equal(new float3(2, 4, 6), ((BoxCollider*)em.GetComponentData<PhysicsCollider>(a).ColliderPtr)->Size);
             Assert.True(em.GetComponentData<PhysicsCollider>(a).Value == em.GetComponentData<PhysicsCollider>(b).Value);
+            Assert.Equal(new float3(2), ((BoxCollider*)em.GetComponentData<PhysicsCollider>(small).ColliderPtr)->Size);
 
             var s = Body(em, SphereCollider.Create(new SphereGeometry { Radius = 1f }, CollisionFilter.Default, default));
             cachetor.UpdateSphereCollider(em, s, 3f, new float3(0, 1, 0));
@@ -358,9 +362,21 @@ namespace NORDEVEX.Tests
             Assert.Equal((3f, new float3(0, 1, 0)), (sphere.Radius, sphere.Center));
 
             var c = Body(em, CylinderCollider.Create(new CylinderGeometry { Radius = 1f, Height = 2f, Orientation = quaternion.identity }, CollisionFilter.Default, default));
+            var tall = Body(em, CylinderCollider.Create(new CylinderGeometry { Radius = 1f, Height = 4f, Orientation = quaternion.identity }, CollisionFilter.Default, default));
+            var boxAfter = Body(em, Box(1f));
             cachetor.UpdateCylinderCollider(em, c, 0.5f);
-            var cylinder = ((CylinderCollider*)em.GetComponentData<PhysicsCollider>(c).ColliderPtr)->Geometry;
-            Assert.Equal((0.5f, 2f), (cylinder.Radius, cylinder.Height));
+            cachetor.UpdateCylinderCollider(em, tall, 0.5f);
+            cachetor.UpdateBoxCollider(em, boxAfter, 0.5f);
+            cachetor.UpdateCylinderCollider(em, tall, 2f); // 2: the scale the boxes were cached at
+            (ColliderType, float, float) Cylinder(Entity e)
+            {
+                var pc = em.GetComponentData<PhysicsCollider>(e);
+                return (pc.Value.Value.Type, ((CylinderCollider*)pc.ColliderPtr)->Geometry.Radius, ((CylinderCollider*)pc.ColliderPtr)->Geometry.Height);
+            }
+            Assert.Equal((ColliderType.Cylinder, 0.5f, 2f), Cylinder(c));
+            Assert.Equal((ColliderType.Cylinder, 2f, 4f), Cylinder(tall));
+            Assert.Equal(ColliderType.Box, em.GetComponentData<PhysicsCollider>(boxAfter).Value.Value.Type);
+            Assert.Equal(new float3(0.5f), ((BoxCollider*)em.GetComponentData<PhysicsCollider>(boxAfter).ColliderPtr)->Size);
 
             var other = Body(em, Box(1f));
             var before = em.GetComponentData<PhysicsCollider>(other).Value;

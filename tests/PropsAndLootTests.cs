@@ -133,9 +133,12 @@ namespace NORDEVEX.Tests
             Pickup(em, new float3(0, 0, -0.5f), AttractorType.ExpandInventory, 1);
             Pickup(em, new float3(0.5f, 0, 0.5f), AttractorType.PotionIncreaseMeleePower, 2);
             Pickup(em, new float3(-0.5f, 0, -0.5f), AttractorType.Invulnerable, 100);
+            Pickup(em, new float3(-0.5f, 0, 0.5f), AttractorType.MetaCurrency2, 2);
+            var shield = Pickup(em, new float3(0, 0, 10), AttractorType.Invulnerable, 100);
             Hero.Health = 0;
             Frames(world, 5);
-            Assert.Equal(7, All<AttractorComponent>(em).Length);
+            Assert.Equal(9, All<AttractorComponent>(em).Length);
+            Assert.True(em.GetComponentData<EnemyCleanControlComponent>(shield).initialized); // its flourish is added once, then plays
 
             Hero.Health = 20;
             Frames(world, 30);
@@ -144,7 +147,7 @@ namespace NORDEVEX.Tests
             Assert.Equal(new float3(10, 0, 0), em.GetComponentData<Translation>(far).Value);
             Assert.Equal(2f, Actor.Experience);
             Assert.Equal(70f, Hero.Health);
-            Assert.Equal(1, Actor.MetaCurrency);
+            Assert.Equal(1 + 2, Actor.MetaCurrency);
             Assert.Equal(1, Actor.InventoryPoints);
             Assert.Equal(2f, Actor.PermanentPowerUps.Single().value);
             Assert.True(Hero.IsInvulnerable);

@@ -39,8 +39,8 @@ namespace NORDEVEX
 
     public enum AnimationStreamDataType
     {
-        ECCS_EnemyTransAnimationType = StreamAnimationType.ECCS_EnemyTransAnimationType,
-        ECCS_EnemyRotAnimationType = StreamAnimationType.ECCS_EnemyRotAnimationType
+        ECCS_EnemyTransAnimationType = (int)StreamAnimationType.ECCS_EnemyTransAnimationType,
+        ECCS_EnemyRotAnimationType = (int)StreamAnimationType.ECCS_EnemyRotAnimationType
     }
 
     public enum BlockShape

@@ -8,6 +8,8 @@ namespace NORDEVEX
     public class EntityPropProvider : IEntityPropProvider
     {
         private World _world;
+        private World _storeWorld;
+        private BlobAssetStore _blobAssetStore;
         private readonly Dictionary<EntityPropID, Entity> _props = new Dictionary<EntityPropID, Entity>();
         private readonly List<ConvertedStatusIndicator> _statusIndicators = new List<ConvertedStatusIndicator>();
 
@@ -20,8 +22,15 @@ namespace NORDEVEX
             }
             ClearManagedEntities();
             _world = world;
+            // The store holds the prefabs' blobs: kept for their world, disposed when a new world is converted.
+            if (_storeWorld != world)
+            {
+                _blobAssetStore?.Dispose();
+                _blobAssetStore = new BlobAssetStore();
+                _storeWorld = world;
+            }
             var manifest = Resources.Load<EntityPropManifest>("Manifests/EntityPropManifest");
-            var settings = GameObjectConversionSettings.FromWorld(world, new BlobAssetStore());
+            var settings = GameObjectConversionSettings.FromWorld(world, _blobAssetStore);
             foreach (var props in new[] { manifest.props, manifest.breakProps })
             {
                 foreach (var prop in props)

@@ -299,6 +299,7 @@ namespace NORDEVEX
                             _characterActor!.IncreaseInventoryPoints();
                             break;
                         case AttractorType.MetaCurrency1:
+                        case AttractorType.MetaCurrency2:
                             _characterActor!.AddMetaCurrency((int)math.round(attractedData.value), false);
                             break;
                         case AttractorType.PotionIncreaseMeleePower:
@@ -378,6 +379,7 @@ namespace NORDEVEX
                     }
                     else if(ae.attractorType == AttractorType.Invulnerable)
                     {
+                        ae.attracted = true;
                         ecb.AddComponent<NonUniformScale>(entityInQueryIndex, en, new NonUniformScale
                         {
                             Value = (float3)ae.targetScale

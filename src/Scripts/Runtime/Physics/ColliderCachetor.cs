@@ -37,7 +37,7 @@ namespace NORDEVEX
             var collider = physicsCollider.Value;
             if (collider.Value.Type == ColliderType.Box)
             {
-                var exist = caches.Find(item => item.Equal(scale));
+                var exist = caches.Find(item => item.Equal(scale, null, collider.GetHashCode()));
                 if (exist == null)
                 {
                     unsafe
@@ -48,7 +48,7 @@ namespace NORDEVEX
                         boxGeo.Size *= scale;
                         var newColliderBlob = BoxCollider.Create(boxGeo, boxCollider->Filter, boxCollider->Material);
                         physicsCollider.Value = newColliderBlob;
-                        caches.Add(new ColliderCacheData(scale, newColliderBlob));
+                        caches.Add(new ColliderCacheData(scale, newColliderBlob, null, null, collider.GetHashCode()));
                         UnityEngine.Debug.Log($"No found BlobAssetReference with scale :{scale} from cache, create an new instance and add it to cache");
                     }
                 }
@@ -66,7 +66,7 @@ namespace NORDEVEX
             var collider = physicsCollider.Value;
             if (collider.Value.Type == ColliderType.Cylinder)
             {
-                var exist = caches.Find(item => item.Equal(radius));
+                var exist = caches.Find(item => item.Equal(radius, null, collider.GetHashCode()));
                 if (exist == null)
                 {
                     unsafe
@@ -77,7 +77,7 @@ namespace NORDEVEX
                         cylinderGeometry.Radius = radius;
                         var newColliderBlob = CylinderCollider.Create(cylinderGeometry, cylinderCollider->Filter, cylinderCollider->Material);
                         physicsCollider.Value = newColliderBlob;
-                        caches.Add(new ColliderCacheData(radius, newColliderBlob));
+                        caches.Add(new ColliderCacheData(radius, newColliderBlob, null, null, collider.GetHashCode()));
                         Debug.Log($"No found BlobAssetReference with radius :{radius} from cache, create an new instance and add it to cache");
                     }
                 }

@@ -145,7 +145,7 @@ namespace NORDEVEX
                 itemEntityBuffer.Capacity = trapCount;
             }
             var itemEnBuffer = itemEntityBuffer.AsParallelWriter();
-            var jobHandle = Entities
+            Dependency = Entities
                 .WithReadOnly(streamHashMap)
                 .ForEach((Entity en, int entityInQueryIndex, ref TrapComponent tc, ref Translation trans, ref Rotation rot) =>
 
@@ -201,7 +201,7 @@ namespace NORDEVEX
                     }
                 }).ScheduleParallel(Dependency);
 
-            _taskMasterSystem.AddJobHandleForProducer(jobHandle, HandleJobComplete);
+            _taskMasterSystem.AddJobHandleForProducer(Dependency, HandleJobComplete);
         }
 
         private static void PlayAnimationStream(ref NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap,
@@ -240,7 +240,7 @@ namespace NORDEVEX
         {
             #region work
 
-            if (!streamHashMap.ContainsKey((int)tc.appearAnimationType))
+            if (!streamHashMap.ContainsKey((int)StreamAnimationType.SpikesDown))
             {
                 tc.appearAnimationType = StreamAnimationType.None;
                 return;

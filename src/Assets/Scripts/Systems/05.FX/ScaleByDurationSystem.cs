@@ -142,7 +142,7 @@ namespace NORDEVEX
                             // 시작값 <-> 타겟값 변경해줌.
                             (scaleData.targetScaleValue, scaleData.additionParameter, scaleData.startScaleValue) =
                                 (scaleData.additionParameter, scaleData.targetScaleValue, scale.Value);
-                            scaleData.duration -= 0.01f;
+                            scaleData.duration = math.max(scaleData.duration - 0.01f, 0.01f);
                             return;
                         }
                     }

@@ -65,7 +65,7 @@ namespace Unity.Transforms
                         Value = float4x4.TRS(
                                 stash.position,
                                 stash.rotation,
-                                cc.copyScale ? 3 : 1)
+                                cc.copyScale ? stash.scale : 1)
                     };
                 }
             }
