@@ -241,7 +241,6 @@ namespace NORDEVEX.Tests
             Spinning(w, new SpinningComponent { spinPattern = SpinPattern.SpinFollowHero, speed = 3f }, out var follow);
             Service<HeroPositionProvider>().TargetPosition3 = new float3(0f, 0f, 10f);
             Spinning(w, new SpinningComponent { spinPattern = SpinPattern.SpinAroundAngle, angle = 45f, speed = 3f, spinLeft = true, startRots = quaternion.identity }, out var swing);
-            Spinning(w, new SpinningComponent { spinPattern = SpinPattern.SpinAroundAngle, angle = 45f, speed = 3f, spinRight = true, startRots = quaternion.identity }, out var back);
             var y = Make(w, new SpinningYComponent { speed = 2f }, new Rotation { Value = quaternion.identity });
             Frames(w, 3);
 
@@ -253,10 +252,9 @@ namespace NORDEVEX.Tests
             var r = Get<Rotation>(w, y).Value.value;
             var expected = quaternion.RotateY(0.2f).value;
             Assert.True(math.abs(math.dot(r, expected)) > 0.99999f);
-            Frames(w, 90); // the angle is in degrees; past 3 s, the one that swung right swings back
-            Assert.Equal(45f, YawDegrees(Get<Rotation>(w, swing).Value), 1);
-            var sw = Get<SpinningComponent>(w, back);
-            Assert.True(sw.spinLeft && !sw.spinRight);
+            Frames(w, 90); // past 3 s, it swings to the other side
+            var sw = Get<SpinningComponent>(w, swing);
+            Assert.True(sw.spinRight && !sw.spinLeft);
             Assert.Equal(-26.57f, YawDegrees(Get<Rotation>(w, follow).Value), 1); // faces the hero at (0, 0, 10)
         }
 

@@ -57,8 +57,8 @@ namespace NORDEVEX
                     else if (spin.spinPattern == SpinPattern.SpinAroundAngle)
                     {
                         var angle = spin.spinLeft ? spin.angle : 360 - spin.angle;
-                        var quatLeft = math.mul(quaternion.Euler(0, math.radians(angle), 0), spin.startRots);
-                        var quatRight = math.mul(quaternion.Euler(0, math.radians(180 - angle), 0), spin.startRots);
+                        var quatLeft = math.mul(quaternion.Euler(0, angle, 0), spin.startRots);
+                        var quatRight = math.mul(quaternion.Euler(0, 180 - angle, 0), spin.startRots);
                         var difAngle = AngleBetweenQuaternions(spin.startRots, rots.Value);
                         var angleToLeft = AngleBetweenQuaternions(quatLeft, rots.Value);
                         var angleToRight = AngleBetweenQuaternions(quatRight, rots.Value);
