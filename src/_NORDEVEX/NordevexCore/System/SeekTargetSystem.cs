@@ -402,7 +402,7 @@ namespace NORDEVEX
                                                    (_speed * deltatime) * frameControl.speed;
                                     rots.Value = math.nlerp(
                                         rots.Value,
-                                        quaternion.LookRotation(target.seekLocation - trans.Value,
+                                        quaternion.LookRotation(math.normalize(target.seekLocation - trans.Value),
                                             math.up()),
                                         deltatime * speedRotationNorm * frameControl.speed
                                     );
@@ -629,7 +629,7 @@ namespace NORDEVEX
                                     rots.Value = math.nlerp(
                                         rots.Value,
                                         quaternion.LookRotation(
-                                            target.seekLocation - trans.Value,
+                                            math.normalize(target.seekLocation - trans.Value),
                                             math.up()
                                         ),
                                         deltatime * _speedRotation * frameControl.speed
@@ -668,7 +668,7 @@ namespace NORDEVEX
                             {
                                 rots.Value = math.nlerp(
                                     rots.Value,
-                                    quaternion.LookRotation(targetPos - (float3) trans.Value, math.up()),
+                                    quaternion.LookRotation(math.normalize(targetPos - (float3) trans.Value), math.up()),
                                     deltatime * target.rotationSpeed);
                             }
                             else
@@ -679,7 +679,7 @@ namespace NORDEVEX
                                     rots.Value = math.nlerp(
                                         rots.Value,
                                         quaternion.LookRotation(
-                                            targetPos - (float3) trans.Value,
+                                            math.normalize(targetPos - (float3) trans.Value),
                                             math.up()
                                         ),
                                         deltatime * _speedRotation
@@ -705,7 +705,7 @@ namespace NORDEVEX
                                 rots.Value = math.nlerp(
                                     rots.Value,
                                     quaternion.LookRotation(
-                                        uc.chargeDirection - (float3) trans.Value,
+                                        math.normalize(uc.chargeDirection - (float3) trans.Value),
                                         math.up()
                                     ),
                                     deltatime * speedRotation
