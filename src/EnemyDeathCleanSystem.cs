@@ -101,7 +101,7 @@ namespace NORDEVEX
             var streamSinkDownMap = _streamSinkDownMap;
 
             Entities
-                .WithName("EnemyDeathCleanSystem_LambdaJob_0")
+                .WithName("PlayDeathAnimations")
                 .WithBurst()
                 .WithReadOnly(streamSinkDownMap)
                 .ForEach((Entity en, int entityInQueryIndex,

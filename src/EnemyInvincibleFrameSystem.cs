@@ -8,7 +8,7 @@ namespace NORDEVEX
         protected override void OnUpdate()
         {
             Entities
-                .WithName("EnemyInvincibleFrameSystem_LambdaJob_0")
+                .WithName("ToggleInvincibleFrames")
                 .WithBurst()
                 .ForEach((Entity en, int entityInQueryIndex,
                     ref EnemyInvincibleFrameComponent iFrameControl,

@@ -150,7 +150,7 @@ namespace NORDEVEX
             bool isEndOfLevel = _gameStateProvider.IsEndOfLevelState;
             var commandQueue = _commandQueue.AsParallelWriter();
 
-            Entities.WithName("EnemyProjectileSystem_LambdaJob_0").ForEach((Entity en, int entityInQueryIndex, ref EnemyProjectileComponent enemyProjectile, ref Translation trans, ref Rotation rot)
+            Entities.WithName("MoveEnemyProjectiles").ForEach((Entity en, int entityInQueryIndex, ref EnemyProjectileComponent enemyProjectile, ref Translation trans, ref Rotation rot)
             =>
             {
                 if (enemyProjectile.clampProjectileInBound)

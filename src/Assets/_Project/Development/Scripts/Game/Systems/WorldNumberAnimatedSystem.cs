@@ -106,7 +106,7 @@ namespace NORDEVEX
                 {
                     translation.Value = wc.startPoint + position;
                 }
-            }).WithName("WorldNumberAnimatedSystem_LambdaJob_0").ScheduleParallel();
+            }).WithName("AnimateWorldNumbers").ScheduleParallel();
         }
 
         internal static float SampleStream(NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap,
