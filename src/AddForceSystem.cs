@@ -21,8 +21,8 @@ namespace NORDEVEX
                         if (addForceData.duration <= 0)
                             return;
 
-                        float3 af = addForceData.forceVector * addForceData.force * deltaTime;
-                        physicsVelocity.ApplyLinearImpulse(physicsMass,af);
+                        float3 impulse = addForceData.forceVector * addForceData.force * deltaTime;
+                        physicsVelocity.ApplyLinearImpulse(physicsMass,impulse);
 
                         addForceData.duration -= deltaTime;
                     }).Run();

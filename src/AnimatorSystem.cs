@@ -92,11 +92,11 @@ namespace NORDEVEX
                         if(uc.die && !uc.keepAlive)
                         {
                             ref AnimationDataDesc animationDataDesc =  ref adc.animationDataRef.Value;
-                            int deadState = animationDataDesc.GetStateIndex(AnimStateID.Dead);
+                            int deadStateIndex = animationDataDesc.GetStateIndex(AnimStateID.Dead);
                             
-                            if(deadState != -1)
+                            if(deadStateIndex != -1)
                             {
-                                var stateData = animationDataDesc.states[deadState];
+                                var stateData = animationDataDesc.states[deadStateIndex];
                                 if(stateData.stateTriggerSoundID != GameSoundID.None)
                                 {
                                     commandQueue.Enqueue(new AbilityCommand{
@@ -111,11 +111,11 @@ namespace NORDEVEX
                             
                             ref AnimationDataDesc animationDataDesc =  ref adc.animationDataRef.Value;
 
-                            int initialState = ac.overrideInitialState? animationDataDesc.GetStateIndex(ac.initialState): 
+                            int initialStateIndex = ac.overrideInitialState? animationDataDesc.GetStateIndex(ac.initialState): 
                                 animationDataDesc.GetStateIndex(animationDataDesc.initialState);
                             
-                            if(initialState != -1)
-                                EnterState(animationDataDesc.states[initialState], ref ac, ref fcc, ref df, ref uc, ref commandQueue);
+                            if(initialStateIndex != -1)
+                                EnterState(animationDataDesc.states[initialStateIndex], ref ac, ref fcc, ref df, ref uc, ref commandQueue);
 
                             ac.init = true;
                             return;
@@ -145,10 +145,10 @@ namespace NORDEVEX
                             ac.nextState = AnimStateID.None;
 
                             ref AnimationDataDesc animationDataDesc =  ref adc.animationDataRef.Value;
-                            int nextStateID = animationDataDesc.GetStateIndex(nextState);
-                            if (nextStateID != -1)
+                            int nextStateIndex = animationDataDesc.GetStateIndex(nextState);
+                            if (nextStateIndex != -1)
                             {
-                                EnterState(animationDataDesc.states[nextStateID], ref ac, ref fcc, ref df,ref uc, ref commandQueue);
+                                EnterState(animationDataDesc.states[nextStateIndex], ref ac, ref fcc, ref df,ref uc, ref commandQueue);
                             }
                         }
                         

@@ -113,22 +113,22 @@ namespace NORDEVEX
                 }
                 .ToList();
 
-            foreach (var systemGroup in World.DefaultGameObjectInjectionWorld
+            foreach (var system in World.DefaultGameObjectInjectionWorld
                          .GetExistingSystem<SimulationSystemGroup>()
                          .Systems)
             {
-                if (systemGroup is CastingSystem)
+                if (system is CastingSystem)
                     continue;
 
-                if (systemsToIgnore.Contains(systemGroup.GetType()))
+                if (systemsToIgnore.Contains(system.GetType()))
                     continue;
 
-                foreach (var q in systemGroup.EntityQueries)
+                foreach (var q in system.EntityQueries)
                 {
                     var entities = q.ToEntityArray(Unity.Collections.Allocator.Temp);
                     if (entities.Length > 0)
                     {
-                        Debug.Log("Clean system " + systemGroup + " of entities " + entities.Length);
+                        Debug.Log("Clean system " + system + " of entities " + entities.Length);
                         em.DestroyEntity(entities);
                     }
                 }
@@ -141,11 +141,11 @@ namespace NORDEVEX
             DefaultWorldInitialization.Initialize("GAME_WORLD", false);
             World world = World.DefaultGameObjectInjectionWorld;
 
-            Type[] s = new Type[0];
+            Type[] systemsToRemove = new Type[0];
 
             {
                 var simGroup = world.GetOrCreateSystem<SimulationSystemGroup>();
-                foreach (var t in s)
+                foreach (var t in systemsToRemove)
                 {
                     var syst = world.GetExistingSystem(t);
                     if (syst != null)
@@ -258,7 +258,7 @@ namespace NORDEVEX
                     {
                         var deathEntity =
                             GameObjectConversionUtility.ConvertGameObjectHierarchy(gameObject, settings);
-                        var valInfo = e.animationData.animationStates[idx];
+                        var stateInfo = e.animationData.animationStates[idx];
 
                         dstEm.RemoveComponent(deathEntity, unitMainComponentType);
 
@@ -305,9 +305,9 @@ namespace NORDEVEX
                         {
                             enemyID = e.enemyID,
                             isDeadPrefab = true,
-                            frameCount = valInfo.frameEnd,
-                            currentFrame = valInfo.frameStart,
-                            playbackSpeed = 60 * valInfo.playbackSpeed,
+                            frameCount = stateInfo.frameEnd,
+                            currentFrame = stateInfo.frameStart,
+                            playbackSpeed = 60 * stateInfo.playbackSpeed,
                             sinkFrame = 0,
                             sinkTimer = 6f,
                             keepAlive = true
@@ -315,7 +315,7 @@ namespace NORDEVEX
 
                         dstEm.SetComponentData<DisplayFrame>(deathEntity, new DisplayFrame
                         {
-                            Value = valInfo.frameStart
+                            Value = stateInfo.frameStart
                         });
 
                         var needLodScale = false;
@@ -343,23 +343,23 @@ namespace NORDEVEX
                     {
                         var turnOtherEntity =
                             GameObjectConversionUtility.ConvertGameObjectHierarchy(gameObject, settings);
-                        var valInfo = e.animationData.animationStates[idx];
+                        var stateInfo = e.animationData.animationStates[idx];
 
                         dstEm.RemoveComponent(turnOtherEntity, unitMainComponentType);
                         dstEm.AddComponentData<EnemyDeathComponent>(turnOtherEntity, new EnemyDeathComponent
                         {
                             enemyID = e.enemyID,
                             isDeadPrefab = false,
-                            frameCount = valInfo.frameEnd,
-                            currentFrame = valInfo.frameStart,
-                            playbackSpeed = 60 * valInfo.playbackSpeed,
+                            frameCount = stateInfo.frameEnd,
+                            currentFrame = stateInfo.frameStart,
+                            playbackSpeed = 60 * stateInfo.playbackSpeed,
                             sinkFrame = 0,
                             keepAlive = false
                         });
 
                         dstEm.SetComponentData<DisplayFrame>(turnOtherEntity, new DisplayFrame
                         {
-                            Value = valInfo.frameStart
+                            Value = stateInfo.frameStart
                         });
 
                         deathSystem.AddTurnIntoPrefab(e.enemyID, turnOtherEntity);
@@ -369,14 +369,14 @@ namespace NORDEVEX
                 //stage clean
                 if (e.animationData != null)
                 {
-                    int idx1 = e.animationData.animationStates.FindIndex(x => x.stateID == AnimStateID.Hit);
-                    int idx2 = e.animationData.animationStates.FindIndex(x => x.stateID == AnimStateID.Victory);
-                    if (idx1 != -1 || idx2 != -1)
+                    int hitIdx = e.animationData.animationStates.FindIndex(x => x.stateID == AnimStateID.Hit);
+                    int victoryIdx = e.animationData.animationStates.FindIndex(x => x.stateID == AnimStateID.Victory);
+                    if (hitIdx != -1 || victoryIdx != -1)
                     {
-                        var newIdx = idx1 != -1 ? idx1 : idx2;
+                        var stateIdx = hitIdx != -1 ? hitIdx : victoryIdx;
                         var stateCleanEntity =
                             GameObjectConversionUtility.ConvertGameObjectHierarchy(gameObject, settings);
-                        var valInfo = e.animationData.animationStates[newIdx];
+                        var stateInfo = e.animationData.animationStates[stateIdx];
 
                         dstEm.RemoveComponent(stateCleanEntity,
                             unitExceptScaleVariantComponentType);
@@ -392,7 +392,7 @@ namespace NORDEVEX
                                 delayedActive = true,
                             });
 
-                        VectorKit.ConfigureLoopingFrameControlComponents(dstEm, valInfo, stateCleanEntity);
+                        VectorKit.ConfigureLoopingFrameControlComponents(dstEm, stateInfo, stateCleanEntity);
                         deathSystem.AddStageCleanPrefab(e.enemyID, stateCleanEntity);
                         Debug.Log("Setup StateClean prefab for " + e.enemyID);
                     }

@@ -146,15 +146,15 @@ namespace NORDEVEX
                     ref var root = ref builder.ConstructRoot<ComboAttackInfo>();
                     root.count = item.comboAttackProjectileInfo.Count;
                     var array = builder.Allocate(ref root.comboAttackProjectileInfo, item.comboAttackProjectileInfo.Count);
-                    var l = item.comboAttackProjectileInfo;
-                    for (var i = 0; i < l.Count; i++)
+                    var comboAttackProjectileInfo = item.comboAttackProjectileInfo;
+                    for (var i = 0; i < comboAttackProjectileInfo.Count; i++)
                     {
-                        var prefabEntity = l[i].entityPrefab
-                            ? GameObjectConversionUtility.ConvertGameObjectHierarchy(l[i].entityPrefab, settings)
+                        var prefabEntity = comboAttackProjectileInfo[i].entityPrefab
+                            ? GameObjectConversionUtility.ConvertGameObjectHierarchy(comboAttackProjectileInfo[i].entityPrefab, settings)
                             : Entity.Null;
                         var attackInfo = new AttackInfo
                         {
-                            frame = l[i].targetFrame,
+                            frame = comboAttackProjectileInfo[i].targetFrame,
                             entity = prefabEntity,
                             enemyProjectileComponent = dstManager.GetComponentData<EnemyProjectileComponent>(
                                 prefabEntity)
@@ -212,13 +212,13 @@ namespace NORDEVEX
                         ref var root = ref builder.ConstructRoot<AbilityDynamicCollectionInfo>();
                         root.count = collectionItem.dynamicAbilityInfo.Count;
                         var array = builder.Allocate(ref root.dynamicAbilityInfo, collectionItem.dynamicAbilityInfo.Count);
-                        var l = collectionItem.dynamicAbilityInfo;
-                        for (var i = 0; i < l.Count; i++)
+                        var dynamicAbilityInfo = collectionItem.dynamicAbilityInfo;
+                        for (var i = 0; i < dynamicAbilityInfo.Count; i++)
                         {
                             var dynamicAbilityCollectionInfo = new AbilityDynamicItemInfo
                             {
-                                activeChance = l[i].activeChance,
-                                ability = l[i].ability
+                                activeChance = dynamicAbilityInfo[i].activeChance,
+                                ability = dynamicAbilityInfo[i].ability
                             };
                             array[i] = dynamicAbilityCollectionInfo;
                         }
@@ -515,9 +515,9 @@ namespace NORDEVEX
                 ecb.SetComponent(entityInQueryIndex, et, new LocalToWorld()
                 {Value = new float4x4(new quaternion(0, 0, 0, 1), position)});
 
-                var catDuration = 2.0f;
+                var trackDuration = 2.0f;
                 if (ability.targetTrackId == 1 && frameControl.trackCount > 1)
-                    catDuration = (ability.targetFrame - frameControl.tracks[0]) /
+                    trackDuration = (ability.targetFrame - frameControl.tracks[0]) /
                                   (frameControl.trackSpeeds[1] * frameControl.fps);
 
                 ecb.SetComponent(entityInQueryIndex, et, new AttackIndicatorComponent
@@ -527,7 +527,7 @@ namespace NORDEVEX
                     fadeInDuration = 0.15f,
                     fadeOutDuration = 0.05f,
                     useTargetFrame = false,
-                    targetTrackDuration = catDuration,
+                    targetTrackDuration = trackDuration,
                     indicatorType = AttackIndicatorComponent.IndicatorType.Circle
                 });
             }
@@ -558,8 +558,8 @@ namespace NORDEVEX
                 ecb.SetComponent(entityInQueryIndex, et, new LocalToWorld()
                 {Value = new float4x4(math.mul(rot, quaternion.identity), position)});
 
-                var catDuration = 0.0f;
-                catDuration += ability.abilityDuration + spawnInfo.spawnInfo.projectileDelay; 
+                var trackDuration = 0.0f;
+                trackDuration += ability.abilityDuration + spawnInfo.spawnInfo.projectileDelay; 
                 
                 if (ability.targetTrackId == 1 && frameControl.trackCount > 1)
                 {
@@ -569,9 +569,9 @@ namespace NORDEVEX
                         extraTime = ability.abilityDuration + ability.additionalAbilityDuration;
                     }
 
-                    catDuration = ((ability.targetFrame - frameControl.tracks[0] - 30.0f) / frameControl.trackSpeeds[1] + 30.0f * extraTime) /
+                    trackDuration = ((ability.targetFrame - frameControl.tracks[0] - 30.0f) / frameControl.trackSpeeds[1] + 30.0f * extraTime) /
                         frameControl.fps;
-                    catDuration += spawnInfo.spawnInfo.projectileDelay;
+                    trackDuration += spawnInfo.spawnInfo.projectileDelay;
                 }
 
                 var distHeight = math.distance(position, heroPos);
@@ -583,7 +583,7 @@ namespace NORDEVEX
                     fadeInDuration = 0.1f,
                     fadeOutDuration = 0.3f,
                     useTargetFrame = false,
-                    targetTrackDuration = catDuration,
+                    targetTrackDuration = trackDuration,
                     targetLockDuration = ability.additionalAbilityDuration,
                     indicatorType = AttackIndicatorComponent.IndicatorType.Line
                 });
@@ -603,7 +603,7 @@ namespace NORDEVEX
 
                 var distHeight = math.distance(heroPos, trans) / 2f;
 
-                var catDuration = ability.additionalAbilityDuration;
+                var trackDuration = ability.additionalAbilityDuration;
                 var anticipationDuration = 0.3f;
 
                 ecb.SetComponent(entityInQueryIndex, et, new AttackIndicatorComponent
@@ -614,7 +614,7 @@ namespace NORDEVEX
                     fadeInDuration = 0.1f,
                     fadeOutDuration = 0.3f,
                     useTargetFrame = false,
-                    targetTrackDuration = catDuration,
+                    targetTrackDuration = trackDuration,
                     targetLockDuration = anticipationDuration,
                     indicatorType = AttackIndicatorComponent.IndicatorType.Path
                 });
@@ -640,13 +640,13 @@ namespace NORDEVEX
                 ecb.SetComponent(entityInQueryIndex, et, new LocalToWorld()
                     {Value = new float4x4(math.mul(rot, quaternion.identity), position)});
 
-                var catDuration = ability.additionalAbilityDuration;
+                var trackDuration = ability.additionalAbilityDuration;
 
                 ecb.SetComponent(entityInQueryIndex, et, new AttackIndicatorComponent
                 {
                     useTrackingEntity = false,
                     trackingEntity = en,
-                    targetTrackDuration = catDuration,
+                    targetTrackDuration = trackDuration,
                     indicatorType = AttackIndicatorComponent.IndicatorType.Flash
                 });
             }
@@ -664,9 +664,9 @@ namespace NORDEVEX
                 {Value = new float4x4(new quaternion(0, 0, 0, 1), position)});
 
                 var dist = math.distance(position, trans);
-                var catDuration = 0.0f;
+                var trackDuration = 0.0f;
 
-                catDuration += ability.abilityDuration + spawnInfo.spawnInfo.projectileDelay;
+                trackDuration += ability.abilityDuration + spawnInfo.spawnInfo.projectileDelay;
                 
                 if (ability.targetTrackId == 1 && frameControl.trackCount > 1)
                 {
@@ -676,13 +676,13 @@ namespace NORDEVEX
                         extraTime = ability.abilityDuration + ability.additionalAbilityDuration;
                     }
 
-                    catDuration = ((ability.targetFrame - frameControl.tracks[0] - 30.0f) / frameControl.trackSpeeds[1] + 30.0f * extraTime) /
+                    trackDuration = ((ability.targetFrame - frameControl.tracks[0] - 30.0f) / frameControl.trackSpeeds[1] + 30.0f * extraTime) /
                                   frameControl.fps;
-                    catDuration += spawnInfo.spawnInfo.projectileDelay;
+                    trackDuration += spawnInfo.spawnInfo.projectileDelay;
                 }
 
                 if (projectileInfo.speed != 0.0f)
-                    catDuration += dist / projectileInfo.speed;
+                    trackDuration += dist / projectileInfo.speed;
 
                 ecb.SetComponent(entityInQueryIndex, et, new AttackIndicatorComponent
                 {
@@ -691,7 +691,7 @@ namespace NORDEVEX
                     fadeInDuration = 0.1f,
                     fadeOutDuration = 0.3f,
                     useTargetFrame = false,
-                    targetTrackDuration = catDuration,
+                    targetTrackDuration = trackDuration,
                     indicatorType = AttackIndicatorComponent.IndicatorType.Circle
                 });
             }
@@ -1069,8 +1069,8 @@ namespace NORDEVEX
             var speed = chargeComponent.additionalParameters.x * unitMove.levelSpeedMod;
             if (chargeComponent.boolParameter && !chargeComponent.additionalParameters.Equals(float4.zero))
             {
-                var x = rnd.NextFloat(1 + ability.abilityParameter.w, 1 - ability.abilityParameter.w);
-                speed = math.max(chargeComponent.additionalParameters.x * x *
+                var speedScale = rnd.NextFloat(1 + ability.abilityParameter.w, 1 - ability.abilityParameter.w);
+                speed = math.max(chargeComponent.additionalParameters.x * speedScale *
                                  unitMove.levelSpeedMod, 1.0f);
             }
 
@@ -1093,9 +1093,9 @@ namespace NORDEVEX
                 return;
 
             var catTrans = enemyTrans;
-            var catPosition = math.transform(catTrans, ability.indicatedSpawnPos);
+            var indicatorPosition = math.transform(catTrans, ability.indicatedSpawnPos);
 
-            SpawnIndicators(ebIdx, en, itemHashMap, ref ability, ref frameControl, ecb, heroPos, catPosition, rots, projectileHashMap);
+            SpawnIndicators(ebIdx, en, itemHashMap, ref ability, ref frameControl, ecb, heroPos, indicatorPosition, rots, projectileHashMap);
         }
 
         internal static void SwitchAbilityComponent(Entity en, int randomSeed, ref AbilityComponent ability,
@@ -1126,11 +1126,11 @@ namespace NORDEVEX
                     
                     for (var i = 0; i < abilityDynamicCollectionInfo.count; i++)
                     {
-                        var d = abilityDynamicCollectionInfo.dynamicAbilityInfo[i];
+                        var dynamicAbilityItem = abilityDynamicCollectionInfo.dynamicAbilityInfo[i];
 
-                        if (rnd.NextFloat(0, 1) < d.activeChance)
+                        if (rnd.NextFloat(0, 1) < dynamicAbilityItem.activeChance)
                         {
-                            activeAbility = d.ability;
+                            activeAbility = dynamicAbilityItem.ability;
                             break;
                         }
                     }

@@ -189,8 +189,8 @@ namespace NORDEVEX
 
                 if (enemyProjectile.RadiusOverTime)
                 {
-                    var f = enemyProjectile.radiusParameter.w + deltatime / enemyProjectile.radiusParameter.z;
-                    enemyProjectile.radiusParameter.w = f < 1f ? f : 1f;
+                    var radiusProgress = enemyProjectile.radiusParameter.w + deltatime / enemyProjectile.radiusParameter.z;
+                    enemyProjectile.radiusParameter.w = radiusProgress < 1f ? radiusProgress : 1f;
                     enemyProjectile.radius = math.lerp(enemyProjectile.radiusParameter.x, enemyProjectile.radiusParameter.y, enemyProjectile.radiusParameter.w);
 
                     if ((enemyProjectile.radiusParameter.y > enemyProjectile.radiusParameter.x && enemyProjectile.radius >= enemyProjectile.radiusParameter.y)
@@ -262,11 +262,11 @@ namespace NORDEVEX
                         enemyProjectile.homing = false;
                     }
 
-                    var epsilon = math.length(enemyProjectile.direction * enemyProjectile.speed * deltatime);
-                    if (math.isnan(epsilon))
-                        epsilon = 0f;
+                    var stepDistance = math.length(enemyProjectile.direction * enemyProjectile.speed * deltatime);
+                    if (math.isnan(stepDistance))
+                        stepDistance = 0f;
 
-                    enemyProjectile.homingDistance += epsilon;
+                    enemyProjectile.homingDistance += stepDistance;
 
 
                     if (enemyProjectile.homingDistance > checkDistance + enemyProjectile.homingStrength.x)
@@ -598,15 +598,15 @@ namespace NORDEVEX
         public static float3 CalculateCubicBezierPoint(float t, float3 p0, float3 p1, float3 p2, float3 p3)
         {
             float u = 1 - t;
-            float tt = t * t;
-            float uu = u * u;
-            float uuu = uu * u;
-            float ttt = tt * t;
+            float tSquared = t * t;
+            float uSquared = u * u;
+            float uCubed = uSquared * u;
+            float tCubed = tSquared * t;
 
-            float3 p = uuu * p0; //first term
-            p += 3 * uu * t * p1; //second term
-            p += 3 * u * tt * p2; //third term
-            p += ttt * p3; //fourth term
+            float3 p = uCubed * p0; //first term
+            p += 3 * uSquared * t * p1; //second term
+            p += 3 * u * tSquared * p2; //third term
+            p += tCubed * p3; //fourth term
 
             return p;
         }

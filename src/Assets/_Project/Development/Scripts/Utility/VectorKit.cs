@@ -72,9 +72,9 @@ namespace NORDEVEX
                 return false;
             }
 
-            var dxx = math.abs(vectorBlock.center.x - position.x) - radius;
-            var dzz = math.abs(vectorBlock.center.z - position.z) - radius;
-            if (dxx < vectorBlock.size.x / 2 && dzz < vectorBlock.size.z / 2)
+            var distX = math.abs(vectorBlock.center.x - position.x) - radius;
+            var distZ = math.abs(vectorBlock.center.z - position.z) - radius;
+            if (distX < vectorBlock.size.x / 2 && distZ < vectorBlock.size.z / 2)
             {
                 translation = math.normalize(math.normalize(position - vectorBlock.center).toPinnedY() + vectorBlock.vector);
                 return true;

@@ -171,9 +171,9 @@ namespace NORDEVEX
                 for (int i= keys.Length - 1; i >= 0; i--)
                 {
                     var key = keys[i];
-                    var temp = hashMapCastingStamp[key];
-                    temp.lifetimeToNextCasting -= Time.DeltaTime;
-                    hashMapCastingStamp[key] = temp;
+                    var castingStamp = hashMapCastingStamp[key];
+                    castingStamp.lifetimeToNextCasting -= Time.DeltaTime;
+                    hashMapCastingStamp[key] = castingStamp;
                     if (hashMapCastingStamp[key].lifetimeToNextCasting <= 0)
                     {
                         hashMapCastingStamp.Remove(key);
@@ -244,7 +244,7 @@ namespace NORDEVEX
             if (!showDamageNumber) damageNumberDataLength = 0;
             if (damageNumberDataLength > 0)
             {
-                var daLocal = damageNumberDatas;
+                var damageNumbers = damageNumberDatas;
                 var ecb = endSimCmdBufferSystem.CreateCommandBuffer();
                 var settingLocal = damageNumberConfigs.worldNumberSetting;
                 var quatRot = Camera.main.transform.rotation;
@@ -253,11 +253,11 @@ namespace NORDEVEX
                 var dmgNumScale = _gameStateProvider.DamageNumberScale;
                 
                 Dependency =
-                    Job.WithReadOnly(daLocal).WithCode(() =>
+                    Job.WithReadOnly(damageNumbers).WithCode(() =>
                     {
                         for (int i = 0; i < damageNumberDataLength; i++)
                         {
-                            var data = daLocal[i];
+                            var data = damageNumbers[i];
                         
                             var e = ecb.Instantiate(data.damage > 999 ? longDmgEntityCapture : dmgEntityCapture);
                         
@@ -481,8 +481,8 @@ namespace NORDEVEX
                     var atk = AttackGroup[entityAtk];
                     if(!atk.hitEnemies)
                     {
-                        var esUC_ = UnitGroup[entityDef];
-                        if(!esUC_.die && !esUC_.invulnerable) 
+                        var uc = UnitGroup[entityDef];
+                        if(!uc.die && !uc.invulnerable) 
                         {
                             atk.hitEnemies = true;
                             AttackGroup[entityAtk] = atk;
@@ -642,21 +642,21 @@ namespace NORDEVEX
                                 uc.die = true;
                                 if(atk.itemInstanceID > 0 )
                                 {
-                                    int itemIDDead_ = atk.itemInstanceID;
-                                    if(KillMap.ContainsKey(itemIDDead_))
+                                    int itemInstanceID = atk.itemInstanceID;
+                                    if(KillMap.ContainsKey(itemInstanceID))
                                     {
-                                        KillMap[itemIDDead_] =  KillMap[itemIDDead_] + 1;
+                                        KillMap[itemInstanceID] =  KillMap[itemInstanceID] + 1;
                                     }                                    
                                     else
                                     {
-                                        KillMap.Add(itemIDDead_, 1);
+                                        KillMap.Add(itemInstanceID, 1);
                                     } 
                                     
                                     if(atk.killTrack)
                                     {
                                         KillTrack.Add(new EnemyKilledData
                                         {
-                                            instancedID = itemIDDead_,
+                                            instancedID = itemInstanceID,
                                             isElite = uc.isElite,
                                             position = pos,
                                             killTrack = atk.killTrack
@@ -874,36 +874,36 @@ namespace NORDEVEX
                 }
                 else if(aHasAttack && bHasBreakProp || bHasAttack && aHasBreakProp)
                 {
-                    Entity entity_AtkID, entity_PropBreakID;
+                    Entity entityAtk, entityProp;
                     if(aHasAttack && bHasBreakProp)
                     {
-                        entity_AtkID = collisionEventDummy.EntityA;
-                        entity_PropBreakID = collisionEventDummy.EntityB;
+                        entityAtk = collisionEventDummy.EntityA;
+                        entityProp = collisionEventDummy.EntityB;
                     }
                     else
                     {
-                        entity_AtkID = collisionEventDummy.EntityB;
-                        entity_PropBreakID = collisionEventDummy.EntityA;
+                        entityAtk = collisionEventDummy.EntityB;
+                        entityProp = collisionEventDummy.EntityA;
                     }
 
-                    var prop = BreakableGroup[entity_PropBreakID];
+                    var prop = BreakableGroup[entityProp];
                     
                     if(!prop.CanCastAttack)
                         return;
                     
-                    var atk = AttackGroup[entity_AtkID];
+                    var atk = AttackGroup[entityAtk];
 
                     
                     if(atk.delay > 0)
                     {
                         atk.delay = atk.delay - deltaTime;
-                        AttackGroup[entity_AtkID] = atk;
+                        AttackGroup[entityAtk] = atk;
                         return;
                     }
                     if(!atk.hitBreakables)
                     {
                         atk.hitBreakables = true;
-                        AttackGroup[entity_AtkID] = atk;
+                        AttackGroup[entityAtk] = atk;
                     }
                     
                     if(atk.noDamageNoHit && math.abs(atk.damage) < math.EPSILON)
@@ -912,16 +912,16 @@ namespace NORDEVEX
                     if(atk.discardBreakable)
                         return;
 
-                    var multi = AttackGroup[entity_AtkID].multihit;
-                    var duration = AttackGroup[entity_AtkID].duration;
+                    var multi = AttackGroup[entityAtk].multihit;
+                    var duration = AttackGroup[entityAtk].duration;
                     var time = (multi && duration > 0) ? duration : 0.25f;
                     
                     var timeStampOfEntityHit = -1d;
-                    if (CastingSystem.hashmapEntityHit.TryGetFirstValue(entity_AtkID, out var ehit, out var it))
+                    if (CastingSystem.hashmapEntityHit.TryGetFirstValue(entityAtk, out var ehit, out var it))
                     {
                         do
                         {
-                            if (ehit.entity == entity_PropBreakID)
+                            if (ehit.entity == entityProp)
                             {
                                 timeStampOfEntityHit = math.max(ehit.timestamp, timeStampOfEntityHit);
                             }
@@ -930,36 +930,36 @@ namespace NORDEVEX
                     
                     bool notDidYet = currentTimestamp - timeStampOfEntityHit < time;
                     
-                    if(atk.useAtkShared && hashMapCastingStamp.ContainsKey(entity_PropBreakID) && hashMapCastingStamp[entity_PropBreakID].lifetimeToNextCasting > 0 )
+                    if(atk.useAtkShared && hashMapCastingStamp.ContainsKey(entityProp) && hashMapCastingStamp[entityProp].lifetimeToNextCasting > 0 )
                     {
                         notDidYet = true;      
                     }
 
                     if(!notDidYet)
                     {
-                        var newAtk = AttackGroup[entity_AtkID];
-                        CastingSystem.hashmapEntityHit.Add(entity_AtkID, new EntityHit()
+                        var newAtk = AttackGroup[entityAtk];
+                        CastingSystem.hashmapEntityHit.Add(entityAtk, new EntityHit()
                         {
-                            entity = entity_PropBreakID,
+                            entity = entityProp,
                             timestamp = currentTimestamp
                         });
                         
-                        if(newAtk.useAtkShared && !hashMapCastingStamp.ContainsKey(entity_PropBreakID))
+                        if(newAtk.useAtkShared && !hashMapCastingStamp.ContainsKey(entityProp))
                         {
-                            hashMapCastingStamp.Add(entity_PropBreakID, new CastingStamp
+                            hashMapCastingStamp.Add(entityProp, new CastingStamp
                             {
                                 lifetimeToNextCasting = newAtk.duration
                             });
                         }
 
-                        var breakProp = BreakableGroup[entity_PropBreakID];
+                        var breakProp = BreakableGroup[entityProp];
                         
                         if(newAtk.isStartDeactive) return;
                         bool isCrit = random.NextDouble(0, 1) < newAtk.critChance;
                         if(newAtk.passthroughOnCrit & isCrit)
                         {
                             newAtk.alwayPassthrough = true;
-                            AttackGroup[entity_AtkID]= newAtk;
+                            AttackGroup[entityAtk]= newAtk;
                         }
 
                         if (breakProp.invulnerableTimer > 0) return;
@@ -969,7 +969,7 @@ namespace NORDEVEX
                         }
                         if(newAtk.useDiscardAtk)
                         {
-                            if(newAtk.enProc.Equals(entity_PropBreakID)) return;
+                            if(newAtk.enProc.Equals(entityProp)) return;
                             newAtk.useDiscardAtk = false;
                         }
                         breakProp.flashTime = 0.2f;
@@ -987,12 +987,12 @@ namespace NORDEVEX
                         breakProp.hp -= damage;
                         breakProp.forceOrigin = newAtk.forceOrigin;
                         
-                        BreakableGroup[entity_PropBreakID] = breakProp;
+                        BreakableGroup[entityProp] = breakProp;
 
                         float3 directionDammage = new float3(math.NAN, math.NAN, math.NAN);
-                        if(ProjectileGroup.HasComponent(entity_AtkID))
+                        if(ProjectileGroup.HasComponent(entityAtk))
                         {
-                            directionDammage = ProjectileGroup[entity_AtkID].direction;
+                            directionDammage = ProjectileGroup[entityAtk].direction;
                         }
                         
                         var addedProcEventHandler = false;
@@ -1004,24 +1004,24 @@ namespace NORDEVEX
                                 {
                                     if (newAtk.procData.useProcHandler)
                                     {
-                                        var hitPoint = jobSchedule ? collisionEvent.CalculateDetails(ref physicsWorld).AverageContactPointPosition : TransGroup[entity_PropBreakID].Value;
+                                        var hitPoint = jobSchedule ? collisionEvent.CalculateDetails(ref physicsWorld).AverageContactPointPosition : TransGroup[entityProp].Value;
                                         var aPos = hitPoint;
                                         addedProcEventHandler = true;
                                         ProcPoints.Add(new ProcPoint
                                         {
                                             instanceID = newAtk.itemInstanceID,
                                             isCrit = false,
-                                            entityPosition = TransGroup[entity_PropBreakID].Value,
+                                            entityPosition = TransGroup[entityProp].Value,
                                             position = aPos,
-                                            enProc = entity_PropBreakID,
+                                            enProc = entityProp,
                                             atkID = newAtk.id,
                                             cantDoMainProcEventHandler = newAtk.cantDoMainProcEventHandler,
                                             direction = directionDammage,
-                                            atkEn = entity_AtkID,
+                                            atkEn = entityAtk,
                                             pierce = newAtk.alwayPassthrough || newAtk.passthroughCount > 1,
                                         });
                                     }
-                                    else if (StatusEffectGroup.TryGetBuffer(entity_PropBreakID, out var bufferStatus))
+                                    else if (StatusEffectGroup.TryGetBuffer(entityProp, out var bufferStatus))
                                     {
                                         SetProcEffect(newAtk.procData, isEnemy: false, ref bufferStatus, newAtk.itemInstanceID);
                                     }
@@ -1032,18 +1032,18 @@ namespace NORDEVEX
                         
                         if (!addedProcEventHandler && newAtk.forceProcEventHandler)
                         {
-                            var hitPoint = jobSchedule ? collisionEvent.CalculateDetails(ref physicsWorld).AverageContactPointPosition : TransGroup[entity_PropBreakID].Value;
+                            var hitPoint = jobSchedule ? collisionEvent.CalculateDetails(ref physicsWorld).AverageContactPointPosition : TransGroup[entityProp].Value;
                             ProcPoints.Add(new ProcPoint
                             {
                                 instanceID = newAtk.itemInstanceID,
                                 isCrit = false,
-                                entityPosition = TransGroup[entity_PropBreakID].Value,
+                                entityPosition = TransGroup[entityProp].Value,
                                 position = hitPoint,
-                                enProc = entity_PropBreakID,
+                                enProc = entityProp,
                                 atkID = newAtk.id,
                                 cantDoMainProcEventHandler = newAtk.cantDoMainProcEventHandler,
                                 direction = directionDammage,
-                                atkEn = entity_AtkID,
+                                atkEn = entityAtk,
                                 pierce = newAtk.alwayPassthrough || newAtk.passthroughCount > 1,
                             });
                         }
@@ -1052,13 +1052,13 @@ namespace NORDEVEX
                         {
                             newAtk.passthroughCount--;
                             newAtk.isHit = true;
-                            AttackGroup[entity_AtkID] = newAtk;
+                            AttackGroup[entityAtk] = newAtk;
                         }
                         
                         var changeImpact = newAtk.changeImpactOnLastHit && newAtk.passthroughCount == 0 && !newAtk.alwayPassthrough;
                         if(newAtk.impactType != ImpactType.None)
                         {
-                            var hitPoint = jobSchedule ? collisionEvent.CalculateDetails(ref physicsWorld).AverageContactPointPosition : TransGroup[entity_PropBreakID].Value;
+                            var hitPoint = jobSchedule ? collisionEvent.CalculateDetails(ref physicsWorld).AverageContactPointPosition : TransGroup[entityProp].Value;
                             var impactPoint = hitPoint;
                             var pointArc = newAtk.forceOrigin;
                             pointArc.y = 1.2f;
@@ -1074,9 +1074,9 @@ namespace NORDEVEX
                             });
                         }
 
-                        if(ProjectileGroup.HasComponent(entity_AtkID))
+                        if(ProjectileGroup.HasComponent(entityAtk))
                         {
-                            var proj = ProjectileGroup[entity_AtkID];
+                            var proj = ProjectileGroup[entityAtk];
                             
                             if(proj.changeDirOnImpact)
                             {
@@ -1085,17 +1085,17 @@ namespace NORDEVEX
                                         math.radians(proj.reflectAngle)),
                                     0f), (Unity.Mathematics.float3) (proj.direction * -1f)));
                             
-                                ProjectileGroup[entity_AtkID] = proj;
+                                ProjectileGroup[entityAtk] = proj;
                             }
                             
                             if(newAtk.forceCleanDislocating && !newAtk.alwayPassthrough && newAtk.passthroughCount <= 0)
                             {
                                 newAtk.discard = true;
                                 newAtk.discardBreakable = true;
-                                AttackGroup[entity_AtkID] = newAtk;
+                                AttackGroup[entityAtk] = newAtk;
                             
                                 proj.forceCleanDislocating = true;
-                                ProjectileGroup[entity_AtkID] = proj;
+                                ProjectileGroup[entityAtk] = proj;
                                 return;
                             }
                         }
@@ -1207,13 +1207,13 @@ namespace NORDEVEX
                 
                         if (copyData.statusEffectID == StatusEffectID.Possessed)
                         {
-                            var mathVal = copyData.value * us.maxHealth / 100f;
+                            var possessedValue = copyData.value * us.maxHealth / 100f;
                             if (uc.isElite || uc.isBoss)
                             {
-                                mathVal /= 10f;
+                                possessedValue /= 10f;
                             }
 
-                            copyData.value = mathVal;
+                            copyData.value = possessedValue;
                         }
                         if (applyStatusEffect && StatusEffectGroup.TryGetBuffer(defEntity, out var bufferStatus))
                         {

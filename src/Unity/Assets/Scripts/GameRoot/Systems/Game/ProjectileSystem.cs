@@ -972,18 +972,18 @@ namespace NORDEVEX
 
         public static float3 CalculateCubicBezierPoint(float t, float3 p0, float3 p1, float3 p2, float3 p3) {
             float u = 1 - t;
-            float tt = t * t;
-            float uu = u * u;
-            float uuu = uu * u;
-            float ttt = tt * t;
+            float tSquared = t * t;
+            float uSquared = u * u;
+            float uCubed = uSquared * u;
+            float tCubed = tSquared * t;
 
-            float3 p = uuu * p0;  
+            float3 p = uCubed * p0;  
 
-            p += 3 * uu * t * p1;
+            p += 3 * uSquared * t * p1;
 
-            p += 3 * u * tt * p2;
+            p += 3 * u * tSquared * p2;
 
-            p += ttt * p3;
+            p += tCubed * p3;
     
             return p;
         }
