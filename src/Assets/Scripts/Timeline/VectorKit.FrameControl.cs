@@ -22,8 +22,7 @@ namespace NORDEVEX
             };
 
             entityManager.SetComponentData(entity, frameControl);
-            var displayFrameValue = stateInfo.frameStart;
-            entityManager.SetComponentData(entity, new DisplayFrame {Value = displayFrameValue});
+            entityManager.SetComponentData(entity, new DisplayFrame {Value = stateInfo.frameStart});
         }
     }
 }

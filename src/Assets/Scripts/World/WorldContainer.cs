@@ -235,10 +235,9 @@ namespace NORDEVEX
 
             var deathSystem = World.DefaultGameObjectInjectionWorld.GetExistingSystem<UCCleanSystem>();
 
-            AssetService assetService = _assetService;
             foreach (var e in enemyManifest.list)
             {
-                var gameObject = assetService.GetEnemyPrefab(e.enemyID);
+                var gameObject = _assetService.GetEnemyPrefab(e.enemyID);
                 enemiesDataDict[e.enemyID] = e;
 
                 Entity entity = GameObjectConversionUtility.ConvertGameObjectHierarchy(gameObject,

@@ -109,12 +109,10 @@ namespace NORDEVEX
 
             foreach (var item in enemyManifest.list)
             {
-                var b = item.keepDistanceBehavior;
-                var d = item.keepDistance;
                 _enemyAbilityInfoHashMap[(int)item.enemyID] = new EnemyAbilityInfo
                 {
-                    keepDistance = d,
-                    keepDistanceBehavior = b
+                    keepDistance = item.keepDistance,
+                    keepDistanceBehavior = item.keepDistanceBehavior
                 };
             }
 
@@ -1092,8 +1090,7 @@ namespace NORDEVEX
             if (!(itemHashMap[(int) ability.spawnID].spawnInfo.hasIndicator))
                 return;
 
-            var catTrans = enemyTrans;
-            var indicatorPosition = math.transform(catTrans, ability.indicatedSpawnPos);
+            var indicatorPosition = math.transform(enemyTrans, ability.indicatedSpawnPos);
 
             SpawnIndicators(ebIdx, en, itemHashMap, ref ability, ref frameControl, ecb, heroPos, indicatorPosition, rots, projectileHashMap);
         }

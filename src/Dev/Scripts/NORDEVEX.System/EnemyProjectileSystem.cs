@@ -125,7 +125,6 @@ namespace NORDEVEX
             var ecb = _endSimCmdBufferSystem.CreateCommandBuffer().AsParallelWriter();
             float3 targetPos = _positionProvider.TargetPosition3;
             float3 targetForwardPos = _positionProvider.GetTargetForward();
-            var cleanDist = cleanDistance;
 
             bool isHeroDead = _statProvider.IsHeroDead;
 
@@ -288,7 +287,7 @@ namespace NORDEVEX
                     distance = math.distance(trans.Value, targetPos);
                 }
 
-                var projectileCleanDist = cleanDist;
+                var projectileCleanDist = cleanDistance;
                 bool isInHitRange = distance < enemyProjectile.radius;
                 if (enemyProjectile.damageShape == DamageShape.Rectangle)
                 {
@@ -558,14 +557,10 @@ namespace NORDEVEX
                     var eliteMoveComponent = entityManager.GetComponentData<EliteMovementComponent>(entityCmd.additionalEntity);
 
                     var transRot = entityManager.GetComponentData<Rotation>(entityCmd.additionalEntity);
-                    Rotation transRotCopy = new Rotation
-                    {
-                        Value = transRot.Value
-                    };
 
                     movingProj.direction = eliteMoveComponent.moveDirection;
 
-                    entityManager.SetComponentData(entityCmd.entity, transRotCopy);
+                    entityManager.SetComponentData(entityCmd.entity, transRot);
                     entityManager.SetComponentData(entityCmd.entity, trans);
                     entityManager.SetComponentData(entityCmd.entity, movingProj);
                     return;

@@ -580,8 +580,7 @@ namespace NORDEVEX
 
                             if (atk.damageScalingDistance != 0)
                             {
-                                var posA = pos;
-                                var dist = math.distance(heroPosition, posA) / atk.damageScalingDistance;
+                                var dist = math.distance(heroPosition, pos) / atk.damageScalingDistance;
                                 damage = math.lerp(damage, damage * atk.damageScaleAtMaxDistance,
                                     math.clamp(dist,0,1));
                             }
@@ -615,14 +614,13 @@ namespace NORDEVEX
                             
                             UnitStatGroup[entityDef] = us;
                             
-                            int weaponId_ = weaponId;
-                            if(!isNoDamage && DamageMap.ContainsKey(weaponId_))
+                            if(!isNoDamage && DamageMap.ContainsKey(weaponId))
                             {
-                                DamageMap[weaponId_] = DamageMap[weaponId_] + damage;
+                                DamageMap[weaponId] = DamageMap[weaponId] + damage;
                             }
                             else if (!isNoDamage)
                             {
-                                DamageMap.Add(weaponId_, damage); 
+                                DamageMap.Add(weaponId, damage); 
                             }
                             if(math.distance(TransGroup[entityDef].Value.toPinnedY(), atk.forceOrigin) > 0.01f)
                             {
@@ -853,7 +851,7 @@ namespace NORDEVEX
                                     proj.direction = math.normalize(math.rotate(quaternion.Euler(0f,
                                         random.NextFloat(-math.radians(proj.reflectAngle),
                                             math.radians(proj.reflectAngle)),
-                                        0f), (Unity.Mathematics.float3) (proj.direction * -1f)));
+                                        0f), proj.direction * -1f));
                                 
                                     ProjectileGroup[entityAtk] = proj;
                                 }
@@ -1005,14 +1003,13 @@ namespace NORDEVEX
                                     if (newAtk.procData.useProcHandler)
                                     {
                                         var hitPoint = jobSchedule ? collisionEvent.CalculateDetails(ref physicsWorld).AverageContactPointPosition : TransGroup[entityProp].Value;
-                                        var aPos = hitPoint;
                                         addedProcEventHandler = true;
                                         ProcPoints.Add(new ProcPoint
                                         {
                                             instanceID = newAtk.itemInstanceID,
                                             isCrit = false,
                                             entityPosition = TransGroup[entityProp].Value,
-                                            position = aPos,
+                                            position = hitPoint,
                                             enProc = entityProp,
                                             atkID = newAtk.id,
                                             cantDoMainProcEventHandler = newAtk.cantDoMainProcEventHandler,
@@ -1059,7 +1056,6 @@ namespace NORDEVEX
                         if(newAtk.impactType != ImpactType.None)
                         {
                             var hitPoint = jobSchedule ? collisionEvent.CalculateDetails(ref physicsWorld).AverageContactPointPosition : TransGroup[entityProp].Value;
-                            var impactPoint = hitPoint;
                             var pointArc = newAtk.forceOrigin;
                             pointArc.y = 1.2f;
                             if (changeImpact)
@@ -1070,7 +1066,7 @@ namespace NORDEVEX
                             ImpactPoints.Add(new ImpactPoint
                             {
                                 impactType = newAtk.impactType,
-                                location = impactPoint
+                                location = hitPoint
                             });
                         }
 
@@ -1083,7 +1079,7 @@ namespace NORDEVEX
                                 proj.direction = math.normalize(math.rotate(quaternion.Euler(0f,
                                     random.NextFloat(-math.radians(proj.reflectAngle),
                                         math.radians(proj.reflectAngle)),
-                                    0f), (Unity.Mathematics.float3) (proj.direction * -1f)));
+                                    0f), proj.direction * -1f));
                             
                                 ProjectileGroup[entityAtk] = proj;
                             }

@@ -9,8 +9,7 @@ namespace NORDEVEX
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public bool Contains(float3 location)
         {
-            var contains = location.x >= min.x && location.x <= max.x && location.z >= min.y && location.z <= max.y;
-            return contains;
+            return location.x >= min.x && location.x <= max.x && location.z >= min.y && location.z <= max.y;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

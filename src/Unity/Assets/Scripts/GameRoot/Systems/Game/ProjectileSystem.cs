@@ -489,13 +489,12 @@ namespace NORDEVEX
                         var targetPosition = EntityManager.GetComponentData<LocalToWorld>(projComponent.targetEntity).Position;
                         var startY = projComponent.startPosition.y;
                         targetPosition.y                      = math.clamp(targetPosition.y, startY, 1000);
-                        float3 projPostion = (float3) projectileTrigger.position;
+                        float3 projPostion = projectileTrigger.position;
 
                         float3 targetDirection = math.normalizesafe(targetPosition - projPostion);
                         //now we have 'targetDirection' that is normalized direction from point1 to point2 (from projectile to target)
                         //step value define move rotate speed set in prefab.
-                        var dir = UnityEngine.Vector3.Slerp(projComponent.direction, targetDirection, Time.DeltaTime * projComponent.speedHomingRotate);
-                        projComponent.direction = dir;
+                        projComponent.direction = UnityEngine.Vector3.Slerp(projComponent.direction, targetDirection, Time.DeltaTime * projComponent.speedHomingRotate);
                         
                         EntityManager.SetComponentData<ProjectileComponent>(projectileTrigger.entity, projComponent);
                     }
