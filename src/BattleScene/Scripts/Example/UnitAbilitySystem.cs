@@ -420,7 +420,7 @@ namespace NORDEVEX
                     case AbilityCommand.AbilityCommandID.SetHeroInputState:
                     {
                         _characterActor.ClampHeroMovementSpace(command.position, command.value.x, command.value.y);
-                        _characterActor.DebuffManager.AddDebuff(DebuffID.RootWithRange, 2e-1f);
+                        _characterActor.DebuffManager.AddDebuff(DebuffID.RootWithRange, 0.2f);
                     }
                         break;
                     case AbilityCommand.AbilityCommandID.SetEnemyHitDistance:
