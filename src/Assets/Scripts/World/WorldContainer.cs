@@ -90,8 +90,8 @@ namespace NORDEVEX
 
          public  void QueueCleanEntities()
          {
-            var _endSimTaskSystem = World.DefaultGameObjectInjectionWorld.GetExistingSystem<EndSimTaskSystem>();
-            _endSimTaskSystem.AddUpdateCallback(CleanEntities);
+            var endSimTaskSystem = World.DefaultGameObjectInjectionWorld.GetExistingSystem<EndSimTaskSystem>();
+            endSimTaskSystem.AddUpdateCallback(CleanEntities);
          }
 
         private void CleanEntities()
