@@ -125,7 +125,6 @@ namespace NORDEVEX
             var ecb = _endSimCmdBufferSystem.CreateCommandBuffer().AsParallelWriter();
             float3 targetPos = _positionProvider.TargetPosition3;
             float3 targetForwardPos = _positionProvider.GetTargetForward();
-            var cleanDist = cleanDistance;
 
             bool isHeroDead = _statProvider.IsHeroDead;
 
@@ -150,7 +149,7 @@ namespace NORDEVEX
             bool isEndOfLevel = _gameStateProvider.IsEndOfLevelState;
             var commandQueue = _commandQueue.AsParallelWriter();
 
-            Entities.WithName("EnemyProjectileSystem_LambdaJob_0").ForEach((Entity en, int entityInQueryIndex, ref EnemyProjectileComponent enemyProjectile, ref Translation trans, ref Rotation rot)
+            Entities.WithName("MoveEnemyProjectiles").ForEach((Entity en, int entityInQueryIndex, ref EnemyProjectileComponent enemyProjectile, ref Translation trans, ref Rotation rot)
             =>
             {
                 if (enemyProjectile.clampProjectileInBound)
@@ -189,8 +188,8 @@ namespace NORDEVEX
 
                 if (enemyProjectile.RadiusOverTime)
                 {
-                    var f = enemyProjectile.radiusParameter.w + deltatime / enemyProjectile.radiusParameter.z;
-                    enemyProjectile.radiusParameter.w = f < 1f ? f : 1f;
+                    var radiusProgress = enemyProjectile.radiusParameter.w + deltatime / enemyProjectile.radiusParameter.z;
+                    enemyProjectile.radiusParameter.w = radiusProgress < 1f ? radiusProgress : 1f;
                     enemyProjectile.radius = math.lerp(enemyProjectile.radiusParameter.x, enemyProjectile.radiusParameter.y, enemyProjectile.radiusParameter.w);
 
                     if ((enemyProjectile.radiusParameter.y > enemyProjectile.radiusParameter.x && enemyProjectile.radius >= enemyProjectile.radiusParameter.y)
@@ -262,11 +261,11 @@ namespace NORDEVEX
                         enemyProjectile.homing = false;
                     }
 
-                    var epsilon = math.length(enemyProjectile.direction * enemyProjectile.speed * deltatime);
-                    if (math.isnan(epsilon))
-                        epsilon = 0f;
+                    var stepDistance = math.length(enemyProjectile.direction * enemyProjectile.speed * deltatime);
+                    if (math.isnan(stepDistance))
+                        stepDistance = 0f;
 
-                    enemyProjectile.homingDistance += epsilon;
+                    enemyProjectile.homingDistance += stepDistance;
 
 
                     if (enemyProjectile.homingDistance > checkDistance + enemyProjectile.homingStrength.x)
@@ -288,7 +287,7 @@ namespace NORDEVEX
                     distance = math.distance(trans.Value, targetPos);
                 }
 
-                var projectileCleanDist = cleanDist;
+                var projectileCleanDist = cleanDistance;
                 bool isInHitRange = distance < enemyProjectile.radius;
                 if (enemyProjectile.damageShape == DamageShape.Rectangle)
                 {
@@ -558,14 +557,10 @@ namespace NORDEVEX
                     var eliteMoveComponent = entityManager.GetComponentData<EliteMovementComponent>(entityCmd.additionalEntity);
 
                     var transRot = entityManager.GetComponentData<Rotation>(entityCmd.additionalEntity);
-                    Rotation transRotCopy = new Rotation
-                    {
-                        Value = transRot.Value
-                    };
 
                     movingProj.direction = eliteMoveComponent.moveDirection;
 
-                    entityManager.SetComponentData(entityCmd.entity, transRotCopy);
+                    entityManager.SetComponentData(entityCmd.entity, transRot);
                     entityManager.SetComponentData(entityCmd.entity, trans);
                     entityManager.SetComponentData(entityCmd.entity, movingProj);
                     return;
@@ -598,15 +593,15 @@ namespace NORDEVEX
         public static float3 CalculateCubicBezierPoint(float t, float3 p0, float3 p1, float3 p2, float3 p3)
         {
             float u = 1 - t;
-            float tt = t * t;
-            float uu = u * u;
-            float uuu = uu * u;
-            float ttt = tt * t;
+            float tSquared = t * t;
+            float uSquared = u * u;
+            float uCubed = uSquared * u;
+            float tCubed = tSquared * t;
 
-            float3 p = uuu * p0; //first term
-            p += 3 * uu * t * p1; //second term
-            p += 3 * u * tt * p2; //third term
-            p += ttt * p3; //fourth term
+            float3 p = uCubed * p0; //first term
+            p += 3 * uSquared * t * p1; //second term
+            p += 3 * u * tSquared * p2; //third term
+            p += tCubed * p3; //fourth term
 
             return p;
         }

@@ -489,13 +489,12 @@ namespace NORDEVEX
                         var targetPosition = EntityManager.GetComponentData<LocalToWorld>(projComponent.targetEntity).Position;
                         var startY = projComponent.startPosition.y;
                         targetPosition.y                      = math.clamp(targetPosition.y, startY, 1000);
-                        float3 projPostion = (float3) projectileTrigger.position;
+                        float3 projPostion = projectileTrigger.position;
 
                         float3 targetDirection = math.normalizesafe(targetPosition - projPostion);
                         //now we have 'targetDirection' that is normalized direction from point1 to point2 (from projectile to target)
                         //step value define move rotate speed set in prefab.
-                        var dir = UnityEngine.Vector3.Slerp(projComponent.direction, targetDirection, Time.DeltaTime * projComponent.speedHomingRotate);
-                        projComponent.direction = dir;
+                        projComponent.direction = UnityEngine.Vector3.Slerp(projComponent.direction, targetDirection, Time.DeltaTime * projComponent.speedHomingRotate);
                         
                         EntityManager.SetComponentData<ProjectileComponent>(projectileTrigger.entity, projComponent);
                     }
@@ -972,18 +971,18 @@ namespace NORDEVEX
 
         public static float3 CalculateCubicBezierPoint(float t, float3 p0, float3 p1, float3 p2, float3 p3) {
             float u = 1 - t;
-            float tt = t * t;
-            float uu = u * u;
-            float uuu = uu * u;
-            float ttt = tt * t;
+            float tSquared = t * t;
+            float uSquared = u * u;
+            float uCubed = uSquared * u;
+            float tCubed = tSquared * t;
 
-            float3 p = uuu * p0;  
+            float3 p = uCubed * p0;  
 
-            p += 3 * uu * t * p1;
+            p += 3 * uSquared * t * p1;
 
-            p += 3 * u * tt * p2;
+            p += 3 * u * tSquared * p2;
 
-            p += ttt * p3;
+            p += tCubed * p3;
     
             return p;
         }
