@@ -86,7 +86,7 @@ namespace NORDEVEX
             {
                 return;
             }
-            var count = AttractorSystem_LambdaJob_1_Query.CalculateEntityCount();
+            var count = _attractToHeroQuery.CalculateEntityCount();
             if (_attractorCollector.Capacity < count)
             {
                 _attractorCollector.Capacity = count;
@@ -94,8 +94,8 @@ namespace NORDEVEX
             _attractorCollector.Clear();
             var targetPos = _positionProvider!.TargetPosition3;
             var ecb = _endSimCmdBufferSystem.CreateCommandBuffer().AsParallelWriter();
-            AttractorSystem_LambdaJob_0_Execute(ecb);
-            AttractorSystem_LambdaJob_1_Execute(targetPos, targetPos + new float3(0, 0.75f, 0), Time.DeltaTime, 1.5f, 0, _attractorCollector.AsParallelWriter(),
+            ScheduleMarkAttractedJob(ecb);
+            ScheduleAttractToHeroJob(targetPos, targetPos + new float3(0, 0.75f, 0), Time.DeltaTime, 1.5f, 0, _attractorCollector.AsParallelWriter(),
                 !_statProvider!.IsHeroDead, _streamHashMap, _stream3HashMap, ecb, 5, 30);
             _endSimCmdBufferSystem.AddJobHandleForProducer(Dependency);
             _taskMasterSystem.AddJobHandleForProducer(Dependency, HandleJobCompletion);
@@ -332,38 +332,38 @@ namespace NORDEVEX
             _attractorCollector = new NativeList<AttractedData>(100, Allocator.Persistent); //may be middle of loop, or next frame's beginning.
             _endSimCmdBufferSystem = World.GetOrCreateSystem<EndSimulationEntityCommandBufferSystem>();
             _taskMasterSystem = World.GetOrCreateSystem<TaskMasterSystem>();
-            AttractorSystem_LambdaJob_0_Query = GetEntityQuery(new EntityQueryDesc{
+            _markAttractedQuery = GetEntityQuery(new EntityQueryDesc{
                 All = new ComponentType[]{
                     ComponentType.ReadWrite<AttractorComponent>(),
                     ComponentType.ReadWrite<PhysicsMass>(),
                     ComponentType.ReadWrite<PhysicsVelocity>()}});
-            AttractorSystem_LambdaJob_1_Query = GetEntityQuery(new EntityQueryDesc{
+            _attractToHeroQuery = GetEntityQuery(new EntityQueryDesc{
                 All = new ComponentType[]{
                     ComponentType.ReadWrite<AttractorComponent>(),
                     ComponentType.ReadWrite<Translation>(),
                     ComponentType.ReadWrite<CompositeScale>(),
                     ComponentType.ReadWrite<PhysicsMass>(),
                     ComponentType.ReadWrite<PhysicsVelocity>()}});
-            this.__NORDEVEX_AttractorComponent_RW_ComponentTypeHandle = this.GetComponentTypeHandle<AttractorComponent>(false);
-            this.__Unity_Physics_PhysicsMass_RW_ComponentTypeHandle = this.GetComponentTypeHandle<PhysicsMass>(false);
-            this.__Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle = this.GetComponentTypeHandle<PhysicsVelocity>(false);
-            this.__Unity_Transforms_Translation_RW_ComponentTypeHandle = this.GetComponentTypeHandle<Translation>(false);
-            this.__Unity_Transforms_CompositeScale_RW_ComponentTypeHandle = this.GetComponentTypeHandle<CompositeScale>(false);
+            this._attractorTypeHandle = this.GetComponentTypeHandle<AttractorComponent>(false);
+            this._physicsMassTypeHandle = this.GetComponentTypeHandle<PhysicsMass>(false);
+            this._physicsVelocityTypeHandle = this.GetComponentTypeHandle<PhysicsVelocity>(false);
+            this._translationTypeHandle = this.GetComponentTypeHandle<Translation>(false);
+            this._compositeScaleTypeHandle = this.GetComponentTypeHandle<CompositeScale>(false);
         }
 
         static readonly SharedStatic<int> MagnetField = SharedStatic<int>.GetOrCreateUnsafe(0, 2940484078285371859L, -8855960261167295402L);
         class IntFieldKey {}
         [NoAlias]
         [BurstCompile(FloatMode = FloatMode.Default, FloatPrecision = FloatPrecision.Standard, CompileSynchronously = false)]
-        private struct AttractorSystem_LambdaJob_0_Job : IJobEntityBatchWithIndex
+        private struct MarkAttractedJob : IJobEntityBatchWithIndex
         {
             public EntityCommandBuffer.ParallelWriter ecb;
-            [ReadOnly] public EntityTypeHandle __enTypeHandle;
-            public ComponentTypeHandle<AttractorComponent> __aeTypeHandle;
-            public ComponentTypeHandle<PhysicsMass> __physicMassTypeHandle;
-            public ComponentTypeHandle<PhysicsVelocity> __velTypeHandle;
+            [ReadOnly] public EntityTypeHandle entityTypeHandle;
+            public ComponentTypeHandle<AttractorComponent> attractorTypeHandle;
+            public ComponentTypeHandle<PhysicsMass> physicsMassTypeHandle;
+            public ComponentTypeHandle<PhysicsVelocity> physicsVelocityTypeHandle;
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            private void OriginalLambdaBody(Entity en, int entityInQueryIndex, [NoAlias] ref AttractorComponent ae, [NoAlias] ref PhysicsMass physicMass, [NoAlias] ref PhysicsVelocity vel)
+            private void MarkAttracted(Entity en, int entityInQueryIndex, [NoAlias] ref AttractorComponent ae, [NoAlias] ref PhysicsMass physicMass, [NoAlias] ref PhysicsVelocity vel)
             {
                 if (!ae.attracted)
                 {
@@ -411,21 +411,21 @@ namespace NORDEVEX
 
             public void Execute(ArchetypeChunk chunk, int batchIndex, int indexOfFirstEntityInQuery)
             {
-                var __en_ptr = InternalCompilerInterface.UnsafeGetChunkEntityArrayIntPtr(chunk, __enTypeHandle);
-                var __ae_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<AttractorComponent>(chunk, __aeTypeHandle);
-                var __physicMass_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsMass>(chunk, __physicMassTypeHandle);
-                var __vel_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsVelocity>(chunk, __velTypeHandle);
+                var entityPtr = InternalCompilerInterface.UnsafeGetChunkEntityArrayIntPtr(chunk, entityTypeHandle);
+                var attractorPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<AttractorComponent>(chunk, attractorTypeHandle);
+                var physicsMassPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsMass>(chunk, physicsMassTypeHandle);
+                var physicsVelocityPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsVelocity>(chunk, physicsVelocityTypeHandle);
                 int count = chunk.Count;
                 for (int i = 0; i != count; ++i)
                 {
                     int entityInQueryIndex = indexOfFirstEntityInQuery + i;
-                    OriginalLambdaBody(InternalCompilerInterface.UnsafeGetCopyOfNativeArrayPtrElement<Entity>(__en_ptr, i), entityInQueryIndex, ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<AttractorComponent>(__ae_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsMass>(__physicMass_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsVelocity>(__vel_ptr, i));
+                    MarkAttracted(InternalCompilerInterface.UnsafeGetCopyOfNativeArrayPtrElement<Entity>(entityPtr, i), entityInQueryIndex, ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<AttractorComponent>(attractorPtr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsMass>(physicsMassPtr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsVelocity>(physicsVelocityPtr, i));
                 }
             }
         }
         [NoAlias]
         [BurstCompile(FloatMode = FloatMode.Default, FloatPrecision = FloatPrecision.Standard, CompileSynchronously = false)]
-        private partial struct AttractorSystem_LambdaJob_1_Job : IJobEntityBatchWithIndex
+        private partial struct AttractToHeroJob : IJobEntityBatchWithIndex
         {
             public float3 targetPos;
             public float3 targetPosMiddle;
@@ -442,15 +442,15 @@ namespace NORDEVEX
             public float currentSpeedIncrease;
             public float maxSpeed;
             
-            [ReadOnly] public EntityTypeHandle __enTypeHandle;
-            public ComponentTypeHandle<AttractorComponent> __aeTypeHandle;
-            public ComponentTypeHandle<Translation> __transTypeHandle;
-            public ComponentTypeHandle<CompositeScale> __compScaleTypeHandle;
-            public ComponentTypeHandle<PhysicsMass> __physicMassTypeHandle;
-            public ComponentTypeHandle<PhysicsVelocity> __velTypeHandle;
+            [ReadOnly] public EntityTypeHandle entityTypeHandle;
+            public ComponentTypeHandle<AttractorComponent> attractorTypeHandle;
+            public ComponentTypeHandle<Translation> translationTypeHandle;
+            public ComponentTypeHandle<CompositeScale> compositeScaleTypeHandle;
+            public ComponentTypeHandle<PhysicsMass> physicsMassTypeHandle;
+            public ComponentTypeHandle<PhysicsVelocity> physicsVelocityTypeHandle;
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            private void OriginalLambdaBody(Entity en, int entityInQueryIndex, [NoAlias] ref AttractorComponent ae, [NoAlias] ref Translation trans, [NoAlias] ref CompositeScale scale, [NoAlias] ref PhysicsMass physicMass, [NoAlias] ref PhysicsVelocity vel)
+            private void AttractToHero(Entity en, int entityInQueryIndex, [NoAlias] ref AttractorComponent ae, [NoAlias] ref Translation trans, [NoAlias] ref CompositeScale scale, [NoAlias] ref PhysicsMass physicMass, [NoAlias] ref PhysicsVelocity vel)
             {
                 if (ae.appearAnimationType != StreamAnimationType.None)
                 {
@@ -486,50 +486,50 @@ namespace NORDEVEX
 
             public void Execute(ArchetypeChunk chunk, int batchIndex, int indexOfFirstEntityInQuery)
             {
-                var __en_ptr = InternalCompilerInterface.UnsafeGetChunkEntityArrayIntPtr(chunk, __enTypeHandle);
-                var __ae_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<AttractorComponent>(chunk, __aeTypeHandle);
-                var __trans_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Translation>(chunk, __transTypeHandle);
-                var __compScale_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<CompositeScale>(chunk, __compScaleTypeHandle);
-                var __physicMass_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsMass>(chunk, __physicMassTypeHandle);
-                var __vel_ptr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsVelocity>(chunk, __velTypeHandle);
+                var entityPtr = InternalCompilerInterface.UnsafeGetChunkEntityArrayIntPtr(chunk, entityTypeHandle);
+                var attractorPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<AttractorComponent>(chunk, attractorTypeHandle);
+                var translationPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Translation>(chunk, translationTypeHandle);
+                var compositeScalePtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<CompositeScale>(chunk, compositeScaleTypeHandle);
+                var physicsMassPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsMass>(chunk, physicsMassTypeHandle);
+                var physicsVelocityPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<PhysicsVelocity>(chunk, physicsVelocityTypeHandle);
                 int count = chunk.Count;
                 for (int i = 0; i != count; ++i)
                 {
                     int entityInQueryIndex = indexOfFirstEntityInQuery + i;
-                    OriginalLambdaBody(InternalCompilerInterface.UnsafeGetCopyOfNativeArrayPtrElement<Entity>(__en_ptr, i), entityInQueryIndex, ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<AttractorComponent>(__ae_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Translation>(__trans_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<CompositeScale>(__compScale_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsMass>(__physicMass_ptr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsVelocity>(__vel_ptr, i));
+                    AttractToHero(InternalCompilerInterface.UnsafeGetCopyOfNativeArrayPtrElement<Entity>(entityPtr, i), entityInQueryIndex, ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<AttractorComponent>(attractorPtr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Translation>(translationPtr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<CompositeScale>(compositeScalePtr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsMass>(physicsMassPtr, i), ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<PhysicsVelocity>(physicsVelocityPtr, i));
                 }
             }
         }
-        private EntityQuery AttractorSystem_LambdaJob_0_Query;
-        private EntityQuery AttractorSystem_LambdaJob_1_Query;
-        private ComponentTypeHandle<AttractorComponent> __NORDEVEX_AttractorComponent_RW_ComponentTypeHandle;
-        private ComponentTypeHandle<PhysicsMass> __Unity_Physics_PhysicsMass_RW_ComponentTypeHandle;
-        private ComponentTypeHandle<PhysicsVelocity> __Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle;
-        private ComponentTypeHandle<Translation> __Unity_Transforms_Translation_RW_ComponentTypeHandle;
-        private ComponentTypeHandle<CompositeScale> __Unity_Transforms_CompositeScale_RW_ComponentTypeHandle;
+        private EntityQuery _markAttractedQuery;
+        private EntityQuery _attractToHeroQuery;
+        private ComponentTypeHandle<AttractorComponent> _attractorTypeHandle;
+        private ComponentTypeHandle<PhysicsMass> _physicsMassTypeHandle;
+        private ComponentTypeHandle<PhysicsVelocity> _physicsVelocityTypeHandle;
+        private ComponentTypeHandle<Translation> _translationTypeHandle;
+        private ComponentTypeHandle<CompositeScale> _compositeScaleTypeHandle;
         
-        void AttractorSystem_LambdaJob_0_Execute(EntityCommandBuffer.ParallelWriter ecb)
+        void ScheduleMarkAttractedJob(EntityCommandBuffer.ParallelWriter ecb)
         {
-            this.__NORDEVEX_AttractorComponent_RW_ComponentTypeHandle.Update(this);
-            this.__Unity_Physics_PhysicsMass_RW_ComponentTypeHandle.Update(this);
-            this.__Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle.Update(this);
-            AttractorSystem_LambdaJob_0_Job processJob = new AttractorSystem_LambdaJob_0_Job();
+            this._attractorTypeHandle.Update(this);
+            this._physicsMassTypeHandle.Update(this);
+            this._physicsVelocityTypeHandle.Update(this);
+            MarkAttractedJob processJob = new MarkAttractedJob();
             processJob.ecb = ecb;
-            processJob.__enTypeHandle = this.GetEntityTypeHandle();
-            processJob.__aeTypeHandle = __NORDEVEX_AttractorComponent_RW_ComponentTypeHandle;
-            processJob.__physicMassTypeHandle = __Unity_Physics_PhysicsMass_RW_ComponentTypeHandle;
-            processJob.__velTypeHandle = __Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle;
-            this.Dependency = processJob.ScheduleParallel(AttractorSystem_LambdaJob_0_Query, this.Dependency);
+            processJob.entityTypeHandle = this.GetEntityTypeHandle();
+            processJob.attractorTypeHandle = _attractorTypeHandle;
+            processJob.physicsMassTypeHandle = _physicsMassTypeHandle;
+            processJob.physicsVelocityTypeHandle = _physicsVelocityTypeHandle;
+            this.Dependency = processJob.ScheduleParallel(_markAttractedQuery, this.Dependency);
         }
         
-        void AttractorSystem_LambdaJob_1_Execute(float3 targetPos, float3 targetPosMiddle, float deltatime, float attractDist, float bonusAttractDist, NativeList<AttractedData>.ParallelWriter expCollector, bool canAttract, NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap, NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStream3Desc>> stream3HashMap, EntityCommandBuffer.ParallelWriter ecb, float currentSpeedIncrease, float maxSpeed)
+        void ScheduleAttractToHeroJob(float3 targetPos, float3 targetPosMiddle, float deltatime, float attractDist, float bonusAttractDist, NativeList<AttractedData>.ParallelWriter expCollector, bool canAttract, NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap, NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStream3Desc>> stream3HashMap, EntityCommandBuffer.ParallelWriter ecb, float currentSpeedIncrease, float maxSpeed)
         {
-            this.__NORDEVEX_AttractorComponent_RW_ComponentTypeHandle.Update(this);
-            this.__Unity_Transforms_Translation_RW_ComponentTypeHandle.Update(this);
-            this.__Unity_Transforms_CompositeScale_RW_ComponentTypeHandle.Update(this);
-            this.__Unity_Physics_PhysicsMass_RW_ComponentTypeHandle.Update(this);
-            this.__Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle.Update(this);
-            AttractorSystem_LambdaJob_1_Job job = new AttractorSystem_LambdaJob_1_Job();
+            this._attractorTypeHandle.Update(this);
+            this._translationTypeHandle.Update(this);
+            this._compositeScaleTypeHandle.Update(this);
+            this._physicsMassTypeHandle.Update(this);
+            this._physicsVelocityTypeHandle.Update(this);
+            AttractToHeroJob job = new AttractToHeroJob();
 			job.targetPos = targetPos;
 			job.targetPosMiddle = targetPosMiddle;
 			job.deltatime = deltatime;
@@ -542,13 +542,13 @@ namespace NORDEVEX
 			job.ecb = ecb;
             job.currentSpeedIncrease = currentSpeedIncrease;
             job.maxSpeed = maxSpeed;
-            job.__enTypeHandle = this.GetEntityTypeHandle();
-            job.__aeTypeHandle = __NORDEVEX_AttractorComponent_RW_ComponentTypeHandle;
-            job.__transTypeHandle = __Unity_Transforms_Translation_RW_ComponentTypeHandle;
-            job.__compScaleTypeHandle = __Unity_Transforms_CompositeScale_RW_ComponentTypeHandle;
-            job.__physicMassTypeHandle = __Unity_Physics_PhysicsMass_RW_ComponentTypeHandle;
-            job.__velTypeHandle = __Unity_Physics_PhysicsVelocity_RW_ComponentTypeHandle;
-            this.Dependency = job.ScheduleParallel(AttractorSystem_LambdaJob_1_Query, this.Dependency);
+            job.entityTypeHandle = this.GetEntityTypeHandle();
+            job.attractorTypeHandle = _attractorTypeHandle;
+            job.translationTypeHandle = _translationTypeHandle;
+            job.compositeScaleTypeHandle = _compositeScaleTypeHandle;
+            job.physicsMassTypeHandle = _physicsMassTypeHandle;
+            job.physicsVelocityTypeHandle = _physicsVelocityTypeHandle;
+            this.Dependency = job.ScheduleParallel(_attractToHeroQuery, this.Dependency);
         }
     }
 }
