@@ -35,7 +35,7 @@ namespace NORDEVEX
 
         protected override void OnUpdate()
         {
-            var count = BreakablePropSystem_LambdaJob_0_Query.CalculateEntityCount();
+            var count = _breakPropsQuery.CalculateEntityCount();
             if (_internalPropBuffer.Capacity < count)
             {
                 _internalPropBuffer.Capacity = count;
@@ -45,7 +45,7 @@ namespace NORDEVEX
                 _brokenPropBuffer.Capacity = count;
             }
             var ecb = _endSimCmdBufferSystem.CreateCommandBuffer().AsParallelWriter();
-            BreakablePropSystem_LambdaJob_0_Execute(Time.DeltaTime, _internalPropBuffer.AsParallelWriter(), _brokenPropBuffer.AsParallelWriter(), ecb, _gameStateProvider.IsStageClearing);
+            ScheduleBreakPropsJob(Time.DeltaTime, _internalPropBuffer.AsParallelWriter(), _brokenPropBuffer.AsParallelWriter(), ecb, _gameStateProvider.IsStageClearing);
             _endSimCmdBufferSystem.AddJobHandleForProducer(Dependency);
             _taskMasterSystem.AddJobHandleForProducer(Dependency, HandleJobComplete);
         }
@@ -62,7 +62,7 @@ namespace NORDEVEX
         protected override void OnCreateForCompiler()
         {
             base.OnCreateForCompiler();
-            BreakablePropSystem_LambdaJob_0_Query = GetEntityQuery(new EntityQueryDesc
+            _breakPropsQuery = GetEntityQuery(new EntityQueryDesc
             {
                 All = new ComponentType[]
                 {
@@ -76,18 +76,18 @@ namespace NORDEVEX
                 None = new ComponentType[0],
                 Options = EntityQueryOptions.Default
             });
-            __NORDEVEX_BreakablePropComponent_RW_ComponentTypeHandle = GetComponentTypeHandle<BreakablePropComponent>(false);
-            __NORDEVEX_Flash_RW_ComponentTypeHandle = GetComponentTypeHandle<Flash>(false);
-            __Unity_Transforms_Translation_RW_ComponentTypeHandle = GetComponentTypeHandle<Translation>(false);
-            __Unity_Transforms_Rotation_RW_ComponentTypeHandle = GetComponentTypeHandle<Rotation>(false);
-            __Unity_Transforms_LocalToWorld_RW_ComponentTypeHandle = GetComponentTypeHandle<LocalToWorld>(false);
+            _breakablePropTypeHandle = GetComponentTypeHandle<BreakablePropComponent>(false);
+            _flashTypeHandle = GetComponentTypeHandle<Flash>(false);
+            _translationTypeHandle = GetComponentTypeHandle<Translation>(false);
+            _rotationTypeHandle = GetComponentTypeHandle<Rotation>(false);
+            _localToWorldTypeHandle = GetComponentTypeHandle<LocalToWorld>(false);
         }
 
         private static readonly SharedStatic<int> IntField = SharedStatic<int>.GetOrCreate<IntFieldKey>();
 
         [BurstCompile(FloatPrecision.Standard, FloatMode.Default, CompileSynchronously = false)]
         [NoAlias]
-        private partial struct BreakablePropSystem_LambdaJob_0_Job : IJobEntityBatchWithIndex
+        private partial struct BreakPropsJob : IJobEntityBatchWithIndex
         {
             public float delta;
             public NativeList<SpawnPropInfo>.ParallelWriter propBuffer;
@@ -95,14 +95,14 @@ namespace NORDEVEX
             public EntityCommandBuffer.ParallelWriter ecb;
             public bool isStageClearing;
             [ReadOnly]
-            public EntityTypeHandle __enTypeHandle;
-            public ComponentTypeHandle<BreakablePropComponent> __bpTypeHandle;
-            public ComponentTypeHandle<Flash> __flashTypeHandle;
-            public ComponentTypeHandle<Translation> __transTypeHandle;
-            public ComponentTypeHandle<Rotation> __rotTypeHandle;
-            public ComponentTypeHandle<LocalToWorld> __ltwTypeHandle;
+            public EntityTypeHandle entityTypeHandle;
+            public ComponentTypeHandle<BreakablePropComponent> breakablePropTypeHandle;
+            public ComponentTypeHandle<Flash> flashTypeHandle;
+            public ComponentTypeHandle<Translation> translationTypeHandle;
+            public ComponentTypeHandle<Rotation> rotationTypeHandle;
+            public ComponentTypeHandle<LocalToWorld> localToWorldTypeHandle;
 
-            private void OriginalLambdaBody(Entity entity, int entityInQueryIndex, ref BreakablePropComponent breakableProp, ref Flash flash, ref Translation translation, ref Rotation rotation, ref LocalToWorld ltw)
+            private void BreakProp(Entity entity, int entityInQueryIndex, ref BreakablePropComponent breakableProp, ref Flash flash, ref Translation translation, ref Rotation rotation, ref LocalToWorld ltw)
             {
                 if (breakableProp.flashTime > 0)
                 {
@@ -135,61 +135,61 @@ namespace NORDEVEX
 
             public void Execute(ArchetypeChunk chunk, int batchIndex, int indexOfFirstEntityInQuery)
             {
-                var __chunkEntityArray = InternalCompilerInterface.UnsafeGetChunkEntityArrayIntPtr(chunk, __enTypeHandle);
-                var __chunkNativeArray = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<BreakablePropComponent>(chunk, __bpTypeHandle);
-                var __chunkNativeArray2 = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Flash>(chunk, __flashTypeHandle);
-                var __chunkNativeArray3 = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Translation>(chunk, __transTypeHandle);
-                var __chunkNativeArray4 = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Rotation>(chunk, __rotTypeHandle);
-                var __chunkNativeArray5 = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<LocalToWorld>(chunk, __ltwTypeHandle);
-                int __unfilteredChunkCount = chunk.Count;
-                for(int __j=0; __j != (__unfilteredChunkCount); ++__j)
+                var entityPtr = InternalCompilerInterface.UnsafeGetChunkEntityArrayIntPtr(chunk, entityTypeHandle);
+                var breakablePropPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<BreakablePropComponent>(chunk, breakablePropTypeHandle);
+                var flashPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Flash>(chunk, flashTypeHandle);
+                var translationPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Translation>(chunk, translationTypeHandle);
+                var rotationPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<Rotation>(chunk, rotationTypeHandle);
+                var localToWorldPtr = InternalCompilerInterface.UnsafeGetChunkNativeArrayIntPtr<LocalToWorld>(chunk, localToWorldTypeHandle);
+                int count = chunk.Count;
+                for (int i = 0; i != count; ++i)
                 {
-                    int __unfilteredEntityIndexInQuery = indexOfFirstEntityInQuery + __j;
-                    Unity.Entities.Entity entity = InternalCompilerInterface.UnsafeGetCopyOfNativeArrayPtrElement<Unity.Entities.Entity>(__chunkEntityArray, __j);
-                    ref BreakablePropComponent breakableProp = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<BreakablePropComponent>(__chunkNativeArray, __j);
-                    ref Flash flash = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Flash>(__chunkNativeArray2, __j);
-                    ref Translation translation = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Translation>(__chunkNativeArray3, __j);
-                    ref Rotation rotation = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Rotation>(__chunkNativeArray4, __j);
-                    ref LocalToWorld ltw = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<LocalToWorld>(__chunkNativeArray5, __j);
+                    int entityInQueryIndex = indexOfFirstEntityInQuery + i;
+                    Unity.Entities.Entity entity = InternalCompilerInterface.UnsafeGetCopyOfNativeArrayPtrElement<Unity.Entities.Entity>(entityPtr, i);
+                    ref BreakablePropComponent breakableProp = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<BreakablePropComponent>(breakablePropPtr, i);
+                    ref Flash flash = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Flash>(flashPtr, i);
+                    ref Translation translation = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Translation>(translationPtr, i);
+                    ref Rotation rotation = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<Rotation>(rotationPtr, i);
+                    ref LocalToWorld ltw = ref InternalCompilerInterface.UnsafeGetRefToNativeArrayPtrElement<LocalToWorld>(localToWorldPtr, i);
 
                     {
-                        OriginalLambdaBody(entity, __unfilteredEntityIndexInQuery, ref breakableProp, ref flash, ref translation, ref rotation, ref ltw);
+                        BreakProp(entity, entityInQueryIndex, ref breakableProp, ref flash, ref translation, ref rotation, ref ltw);
                     }
                 }
             }
         }
 
-        Unity.Entities.EntityQuery BreakablePropSystem_LambdaJob_0_Query;
-        private ComponentTypeHandle<BreakablePropComponent> __NORDEVEX_BreakablePropComponent_RW_ComponentTypeHandle;
-        private ComponentTypeHandle<Flash> __NORDEVEX_Flash_RW_ComponentTypeHandle;
-        private ComponentTypeHandle<Translation> __Unity_Transforms_Translation_RW_ComponentTypeHandle;
-        private ComponentTypeHandle<Rotation> __Unity_Transforms_Rotation_RW_ComponentTypeHandle;
-        private ComponentTypeHandle<LocalToWorld> __Unity_Transforms_LocalToWorld_RW_ComponentTypeHandle;
+        Unity.Entities.EntityQuery _breakPropsQuery;
+        private ComponentTypeHandle<BreakablePropComponent> _breakablePropTypeHandle;
+        private ComponentTypeHandle<Flash> _flashTypeHandle;
+        private ComponentTypeHandle<Translation> _translationTypeHandle;
+        private ComponentTypeHandle<Rotation> _rotationTypeHandle;
+        private ComponentTypeHandle<LocalToWorld> _localToWorldTypeHandle;
 
-        private void BreakablePropSystem_LambdaJob_0_Execute(float delta, NativeList<SpawnPropInfo>.ParallelWriter propBuffer,
+        private void ScheduleBreakPropsJob(float delta, NativeList<SpawnPropInfo>.ParallelWriter propBuffer,
             NativeList<Unity.Entities.Entity>.ParallelWriter brokenPropBuffer, EntityCommandBuffer.ParallelWriter ecb, bool isStageClearing)
         {
-            __NORDEVEX_BreakablePropComponent_RW_ComponentTypeHandle.Update(this);
-            __NORDEVEX_Flash_RW_ComponentTypeHandle.Update(this);
-            __Unity_Transforms_Translation_RW_ComponentTypeHandle.Update(this);
-            __Unity_Transforms_Rotation_RW_ComponentTypeHandle.Update(this);
-            __Unity_Transforms_LocalToWorld_RW_ComponentTypeHandle.Update(this);
+            _breakablePropTypeHandle.Update(this);
+            _flashTypeHandle.Update(this);
+            _translationTypeHandle.Update(this);
+            _rotationTypeHandle.Update(this);
+            _localToWorldTypeHandle.Update(this);
 
-            var job = new BreakablePropSystem_LambdaJob_0_Job
+            var job = new BreakPropsJob
             {
                 delta = delta,
                 propBuffer = propBuffer,
                 brokenPropBuffer = brokenPropBuffer,
                 ecb = ecb,
                 isStageClearing = isStageClearing,
-                __enTypeHandle = GetEntityTypeHandle(),
-                __bpTypeHandle = __NORDEVEX_BreakablePropComponent_RW_ComponentTypeHandle,
-                __flashTypeHandle = __NORDEVEX_Flash_RW_ComponentTypeHandle,
-                __transTypeHandle = __Unity_Transforms_Translation_RW_ComponentTypeHandle,
-                __rotTypeHandle = __Unity_Transforms_Rotation_RW_ComponentTypeHandle,
-                __ltwTypeHandle = __Unity_Transforms_LocalToWorld_RW_ComponentTypeHandle
+                entityTypeHandle = GetEntityTypeHandle(),
+                breakablePropTypeHandle = _breakablePropTypeHandle,
+                flashTypeHandle = _flashTypeHandle,
+                translationTypeHandle = _translationTypeHandle,
+                rotationTypeHandle = _rotationTypeHandle,
+                localToWorldTypeHandle = _localToWorldTypeHandle
             };
-            Dependency = job.ScheduleParallel(BreakablePropSystem_LambdaJob_0_Query, Dependency);
+            Dependency = job.ScheduleParallel(_breakPropsQuery, Dependency);
         }
 
         private void HandleJobComplete()
