@@ -310,7 +310,7 @@ namespace NORDEVEX
             entityMgr.SetComponentData(entity,
                 new Translation { Value = spawnInfo.position + new float3(0f, yPos, 0f) });
             
-            var rot = (quaternion)_breakableEntityProvider.
+            var rot = _breakableEntityProvider.
                 GetBreakableEntityTypeData(breakableEntityType).rotation;
 
             if (_breakableEntityProvider.

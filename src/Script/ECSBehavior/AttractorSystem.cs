@@ -134,7 +134,7 @@ namespace NORDEVEX
         static void InspectStream(ref NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap, StreamAnimationType animType)
         {
             ref var stream = ref streamHashMap[(int)animType].Value;
-            var t = (float)0;
+            var t = 0f;
             for (int i = 0; i < stream.frameCount; ++i)
             {
                 t += 1;
@@ -283,7 +283,7 @@ namespace NORDEVEX
                             expAmount += attractedData.value;
                             break;
                         case AttractorType.Healthpoint:
-                            var healthpoint =  attractedData.value * (float)_charStatProvider!.MaxHealth;
+                            var healthpoint =  attractedData.value * _charStatProvider!.MaxHealth;
                             restoreHPAmount += healthpoint;
                             goldAttractCount++;
                             healthpointAttractCount++;

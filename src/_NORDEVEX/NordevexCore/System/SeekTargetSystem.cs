@@ -470,10 +470,10 @@ namespace NORDEVEX
                                 {
                                     target.currentDirection = math.rotate(
                                         quaternion.RotateY(target.directionOffsetAngle),
-                                        math.normalize(uc.erraticDirection - (float3) trans.Value));
+                                        math.normalize(uc.erraticDirection - trans.Value));
                                 }
 
-                                if (math.length(targetTrans - (float3) trans.Value) > normalizeSafetyDist)
+                                if (math.length(targetTrans - trans.Value) > normalizeSafetyDist)
                                 {
                                     trans.Value += target.currentDirection * (_speed * deltatime) *
                                                    frameControl.speed;
@@ -487,7 +487,7 @@ namespace NORDEVEX
                                 {
                                     float clampedDamping = math.clamp(uc.knockbackDamping / 250f, 0f, 1f);
                                     float dampenedSuckForce = math.lerp(uc.suckForce, -1f, clampedDamping);
-                                    float3 dirToOrigin = uc.suckForceOrigin - (float3)trans.Value;
+                                    float3 dirToOrigin = uc.suckForceOrigin - trans.Value;
                                     float3 normalizedDir = math.normalize(dirToOrigin);
 
                                     if (!math.any(math.isnan(normalizedDir)))
@@ -574,7 +574,7 @@ namespace NORDEVEX
                                 if (!moved)
                                 {
                                     trans.Value +=
-                                        math.normalize(targetTrans - (float3) trans.Value) *
+                                        math.normalize(targetTrans - trans.Value) *
                                         (_speed * deltatime * regularCollideSpeedModifier) *
                                         frameControl.speed;
                                 }
@@ -668,7 +668,7 @@ namespace NORDEVEX
                             {
                                 rots.Value = math.nlerp(
                                     rots.Value,
-                                    quaternion.LookRotation(math.normalize(targetPos - (float3) trans.Value), math.up()),
+                                    quaternion.LookRotation(math.normalize(targetPos - trans.Value), math.up()),
                                     deltatime * target.rotationSpeed);
                             }
                             else
@@ -679,7 +679,7 @@ namespace NORDEVEX
                                     rots.Value = math.nlerp(
                                         rots.Value,
                                         quaternion.LookRotation(
-                                            math.normalize(targetPos - (float3) trans.Value),
+                                            math.normalize(targetPos - trans.Value),
                                             math.up()
                                         ),
                                         deltatime * _speedRotation
@@ -705,7 +705,7 @@ namespace NORDEVEX
                                 rots.Value = math.nlerp(
                                     rots.Value,
                                     quaternion.LookRotation(
-                                        math.normalize(uc.chargeDirection - (float3) trans.Value),
+                                        math.normalize(uc.chargeDirection - trans.Value),
                                         math.up()
                                     ),
                                     deltatime * speedRotation
