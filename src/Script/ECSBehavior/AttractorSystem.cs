@@ -152,7 +152,7 @@ namespace NORDEVEX
             ref AttractorComponent ae, ref Translation trans, ref CompositeScale scale, float delta,
             float3 targetPos)
         {
-            ref var stream = ref stream3HashMap[3].Value;
+            ref var stream = ref stream3HashMap[(int)StreamAnimationType.BouncingAttractor].Value;
             var frame = delta * stream.speed * ae.animationParams.z;
             ae.displayFrame += frame;
             if(ae.displayFrame > stream.frameCount-1)
@@ -374,8 +374,8 @@ namespace NORDEVEX
                     {
                         ae.attracted = true;
                         physicMass.InverseMass = 0;
-                        physicMass.InverseInertia = (float3)0;
-                        vel.Linear = (float3)0;
+                        physicMass.InverseInertia = float3.zero;
+                        vel.Linear = float3.zero;
                     }
                     else if(ae.attractorType == AttractorType.Invulnerable)
                     {
