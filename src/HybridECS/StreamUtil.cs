@@ -19,8 +19,7 @@ namespace NORDEVEX
 			var frame0 = math.max(0, (int)math.floor(clampedDisplayFrame));
 			var frame1 = math.min(frameCount - 1, frame0 + 1);
 			var t = frame0 == frame1 ? 0.0f : math.unlerp(frame0, frame1, clampedDisplayFrame);
-			var sample = math.lerp(scaleStream[frame0], scaleStream[frame1], t);
-			return sample;
+			return math.lerp(scaleStream[frame0], scaleStream[frame1], t);
 		}
 
 	}
@@ -37,8 +36,7 @@ namespace NORDEVEX
 			var frame0 = math.max(0, (int)math.floor(clampedDisplayFrame));
 			var frame1 = math.min(frameCount - 1, frame0 + 1);
 			var t = frame0 == frame1 ? 0.0f : math.unlerp(frame0, frame1, clampedDisplayFrame);
-			var sample = math.lerp(stream3[frame0], stream3[frame1], t);
-			return sample;
+			return math.lerp(stream3[frame0], stream3[frame1], t);
 		}
 	}
 
