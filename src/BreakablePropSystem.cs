@@ -217,28 +217,28 @@ namespace NORDEVEX
                 breakableEntityType == BreakableEntityType.CRYSTAL ||
                 breakableEntityType == BreakableEntityType.BERRY)
             {
-                var entity1 = entityMgr.Instantiate(pickupPrefabs[(int)breakableEntityType]);
+                var pickup = entityMgr.Instantiate(pickupPrefabs[(int)breakableEntityType]);
                 yPos = .1f;
-                var random = VectorKit.GetRandom(entity1, spawnInfo.position);
-                entityMgr.SetComponentData(entity1, new Rotation
+                var random = VectorKit.GetRandom(pickup, spawnInfo.position);
+                entityMgr.SetComponentData(pickup, new Rotation
                 {
                     Value = quaternion.Euler(0, random.NextFloat(-math.PI, math.PI), 0, math.RotationOrder.ZXY)
                 });
-                entityMgr.SetComponentData(entity1,
+                entityMgr.SetComponentData(pickup,
                     new Translation { Value = spawnInfo.position + new float3(0f, yPos, 0f) });
                 
-                entityMgr.SetComponentData(entity1, new LocalToWorld
+                entityMgr.SetComponentData(pickup, new LocalToWorld
                 {
                     Value = float4x4.TRS(spawnInfo.position, spawnInfo.rotation, pickupPrefabScales[(int)breakableEntityType])
                 });
                 
                 if (attractDistance > 0)
                 {
-                    if (entityMgr.HasComponent<AttractorComponent>(entity1))
+                    if (entityMgr.HasComponent<AttractorComponent>(pickup))
                     {
-                        var attractorComponent = entityMgr.GetComponentData<AttractorComponent>(entity1);
+                        var attractorComponent = entityMgr.GetComponentData<AttractorComponent>(pickup);
                         attractorComponent.attractDistance = attractDistance;
-                        entityMgr.SetComponentData(entity1, attractorComponent);
+                        entityMgr.SetComponentData(pickup, attractorComponent);
                     }
                 }
 
@@ -252,27 +252,27 @@ namespace NORDEVEX
                 for (var i = 0; i < numb; i++)
                 {
                     yPos = .1f * i;
-                    var entity2 = entityMgr.Instantiate(pickupPrefabs[(int)breakableEntityType]);
-                    var random = VectorKit.GetRandom(entity2, spawnInfo.position);
-                    entityMgr.SetComponentData(entity2, new Rotation
+                    var pickup = entityMgr.Instantiate(pickupPrefabs[(int)breakableEntityType]);
+                    var random = VectorKit.GetRandom(pickup, spawnInfo.position);
+                    entityMgr.SetComponentData(pickup, new Rotation
                     {
                         Value = quaternion.Euler(0, random.NextFloat(-math.PI, math.PI), 0, math.RotationOrder.ZXY)
                     });
-                    entityMgr.SetComponentData(entity2,
+                    entityMgr.SetComponentData(pickup,
                         new Translation { Value = spawnInfo.position + new float3(0, yPos, 0) });
                     
-                    entityMgr.SetComponentData(entity2, new LocalToWorld
+                    entityMgr.SetComponentData(pickup, new LocalToWorld
                     {
                         Value = float4x4.TRS(spawnInfo.position, spawnInfo.rotation, pickupPrefabScales[(int)breakableEntityType])
                     });
                     
                     if (attractDistance > 0)
                     {
-                        if (entityMgr.HasComponent<AttractorComponent>(entity2))
+                        if (entityMgr.HasComponent<AttractorComponent>(pickup))
                         {
-                            var attractorComponent = entityMgr.GetComponentData<AttractorComponent>(entity2);
+                            var attractorComponent = entityMgr.GetComponentData<AttractorComponent>(pickup);
                             attractorComponent.attractDistance = attractDistance;
-                            entityMgr.SetComponentData(entity2, attractorComponent);
+                            entityMgr.SetComponentData(pickup, attractorComponent);
                         }
                     }
                 }
@@ -282,26 +282,26 @@ namespace NORDEVEX
 
             if (breakableEntityType == BreakableEntityType.RING)
             {
-                var entity3 = entityMgr.Instantiate(pickupPrefabs[(int)breakableEntityType]);
+                var pickup = entityMgr.Instantiate(pickupPrefabs[(int)breakableEntityType]);
                 yPos = 1f;
-                var random = VectorKit.GetRandom(entity3, spawnInfo.position);
-                entityMgr.SetComponentData(entity3, new Rotation
+                var random = VectorKit.GetRandom(pickup, spawnInfo.position);
+                entityMgr.SetComponentData(pickup, new Rotation
                 {
                     Value = quaternion.Euler(0, random.NextFloat(-math.PI, math.PI), 0, math.RotationOrder.ZXY)
                 });
-                entityMgr.SetComponentData(entity3,
+                entityMgr.SetComponentData(pickup,
                     new Translation { Value = spawnInfo.position + new float3(0, yPos, 0) });
-                entityMgr.AddComponentData(entity3, new NonUniformScale
+                entityMgr.AddComponentData(pickup, new NonUniformScale
                 {
                     Value = pickupPrefabScales[(int)breakableEntityType]
                 });
                 
-                entityMgr.SetComponentData(entity3, new LocalToWorld
+                entityMgr.SetComponentData(pickup, new LocalToWorld
                 {
                     Value = float4x4.TRS(spawnInfo.position, spawnInfo.rotation, pickupPrefabScales[(int)breakableEntityType])
                 });
                 
-                _breakablePropManager.SpawnLootRay(entity3, spawnInfo.position, breakableEntityType);
+                _breakablePropManager.SpawnLootRay(pickup, spawnInfo.position, breakableEntityType);
                 return;
             }
 

@@ -553,15 +553,15 @@ namespace NORDEVEX
 
                     break;
                 case UnitAbilityMoveBehaviour.PerformAbilityState:
-                    float distanceAndTimer = math.length(emc.moveDirection * speed * deltaTime);
+                    float multipliedDistance = math.length(emc.moveDirection * speed * deltaTime);
                     emc.clampTimer += deltaTime;
 
-                    if (math.isnan(distanceAndTimer))
+                    if (math.isnan(multipliedDistance))
                     {
-                        distanceAndTimer = 0;
+                        multipliedDistance = 0;
                     }
 
-                    emc.clampTravelDistance += distanceAndTimer;
+                    emc.clampTravelDistance += multipliedDistance;
 
                     if (emc.clampTravelDistance < emc.moveDistance && emc.clampTimer < emc.moveDistance / speed)
                     {

@@ -172,13 +172,13 @@ namespace NORDEVEX
             int prevDf = math.max(0, (int)math.floor(df));
             int nextDf = math.min(stream.frameCount - 1, prevDf + 1);
             var t = prevDf == nextDf ? 0 : math.unlerp(prevDf, nextDf, df);
-            var _x = math.lerp(stream.stream3[prevDf], stream.stream3[nextDf], t) * new float3(1, ae.animationParams.x, ae.animationParams.z);
-            var scaleFactor = _x.x;
-            _x.x = 0;
-            var _pos = math.rotate(ae.rotation, _x);
+            var sample = math.lerp(stream.stream3[prevDf], stream.stream3[nextDf], t) * new float3(1, ae.animationParams.x, ae.animationParams.z);
+            var scaleFactor = sample.x;
+            sample.x = 0;
+            var animDirection = math.rotate(ae.rotation, sample);
             targetPos.y = 0.75f; //hero's center
             var d = math.distance(trans.Value, targetPos);
-            var animStep = math.lerp(math.normalize(targetPos - trans.Value)*(ae.speed * delta), _pos * ae.speed * delta, scaleFactor);
+            var animStep = math.lerp(math.normalize(targetPos - trans.Value)*(ae.speed * delta), animDirection * ae.speed * delta, scaleFactor);
             if (math.length(animStep) > d)
             {
                 trans.Value = targetPos;
@@ -225,8 +225,8 @@ namespace NORDEVEX
             int prevDf = math.max(0, (int)math.floor(df));
             int nextDf = math.min(stream.frameCount - 1, prevDf + 1);
             var t = prevDf == nextDf ? 0 : math.unlerp(prevDf, nextDf, df);
-            var _x = math.lerp(stream.stream3[prevDf], stream.stream3[nextDf], t) * new float3(1, ae.animationParams.x, ae.animationParams.y);
-            trans.Value = ae.origin + math.rotate(ae.rotation, _x);
+            var sample = math.lerp(stream.stream3[prevDf], stream.stream3[nextDf], t) * new float3(1, ae.animationParams.x, ae.animationParams.y);
+            trans.Value = ae.origin + math.rotate(ae.rotation, sample);
         }
 
         static void PlayAnimationStream(ref NativeParallelHashMap<int, BlobAssetReference<NativeAnimationStreamDesc>> streamHashMap, 

@@ -44,9 +44,9 @@ namespace NORDEVEX
                         {
                             // 判断是不是需要loop回来。
                             var start = math.abs(frameControl.trackPolicies[0]);
-                            var newdf = math.max(df.Value - start, 0f);
+                            var offsetFromStart = math.max(df.Value - start, 0f);
                             var range = frameControl.tracks[0] - start; // 重新计算最大值
-                            df.Value = start + math.fmod(newdf, range); // 重新计算当前值
+                            df.Value = start + math.fmod(offsetFromStart, range); // 重新计算当前值
                         }
                         else if (df.Value >= frameControl.tracks[0])
                         {
