@@ -25,8 +25,8 @@ namespace NORDEVEX.Tests
             var status = go.AddComponent<StatusEffectComponentAuthoring>();
             status.Values = new[]
             {
-                new StatusEffectComponentAuthoring.___StatusEffectComponentGeneratedStruct___ { statusID = StatusEffectID.Slow, duration = 2f },
-                new StatusEffectComponentAuthoring.___StatusEffectComponentGeneratedStruct___ { statusID = StatusEffectID.burn, value = 5f },
+                new StatusEffectComponentAuthoring.StatusEffectElement { statusID = StatusEffectID.Slow, duration = 2f },
+                new StatusEffectComponentAuthoring.StatusEffectElement { statusID = StatusEffectID.burn, value = 5f },
             };
 
             var prefab = Game.Convert(world, go);

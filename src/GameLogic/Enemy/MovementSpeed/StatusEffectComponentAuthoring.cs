@@ -8,7 +8,7 @@ namespace NORDEVEX {
     [DisallowMultipleComponent]
     public class StatusEffectComponentAuthoring : MonoBehaviour, IConvertGameObjectToEntity
     {
-        [Serializable] public struct ___StatusEffectComponentGeneratedStruct___
+        [Serializable] public struct StatusEffectElement
         {
             public StatusEffectID statusID;
             public float duration;
@@ -22,7 +22,7 @@ namespace NORDEVEX {
             public int currentInstancedItemID;
             public int previousInstancedItemID;
         }
-        public StatusEffectComponentAuthoring.___StatusEffectComponentGeneratedStruct___[] Values;
+        public StatusEffectComponentAuthoring.StatusEffectElement[] Values;
 
         public void Convert(Entity __entity, EntityManager __dstManager, global::GameObjectConversionSystem __conversionSystem)
         {
