@@ -92,40 +92,40 @@ namespace NORDEVEX
 		[RegisterBinding(typeof(AdvanceChakramComponent), nameof(AdvanceChakramComponent.totalCircleAngle))]
 		public float totalCircleAngle;
 
-		public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
-			AdvanceChakramComponent __component = new AdvanceChakramComponent();
-						__component.followCharacter = followCharacter;
-			__component.forwardMove = forwardMove;
-			__component.curveMove = curveMove;
-			__component.circleMove = circleMove;
-			__component.endingMove = endingMove;
-			__component.posStartProjectilingOrigin = posStartProjectilingOrigin;
-			__component.posStartProjectiling = posStartProjectiling;
-			__component.nextPosProjectiling = nextPosProjectiling;
-			__component.lastPosProjectiling = lastPosProjectiling;
-			__component.forwardDirection = forwardDirection;
-			__component.speedBeginForwardMove = speedBeginForwardMove;
-			__component.speedForwardMove = speedForwardMove;
-			__component.virtualDistanceCurve = virtualDistanceCurve;
-			__component.p0 = p0;
-			__component.p1 = p1;
-			__component.p2 = p2;
-			__component.scaleP0curve = scaleP0curve;
-			__component.scaleP1curve = scaleP1curve;
-			__component.scaleP2curve = scaleP2curve;
-			__component.angleCurve = angleCurve;
-			__component.posCharacterAtStartCurving = posCharacterAtStartCurving;
-			__component.curveDirection = curveDirection;
-			__component.timerMoveCurve = timerMoveCurve;
-			__component.durationMoveCurve = durationMoveCurve;
-			__component.speedCurving = speedCurving;
-			__component.increaseSpeedCurveFactor = increaseSpeedCurveFactor;
-			__component.posCharacterAtCircling = posCharacterAtCircling;
-			__component.posChakramCircling = posChakramCircling;
-			__component.angleCircleMove = angleCircleMove;
-			__component.totalCircleAngle = totalCircleAngle;
-			__dstManager.AddComponentData(__entity, __component);
+			AdvanceChakramComponent component = new AdvanceChakramComponent();
+			component.followCharacter = followCharacter;
+			component.forwardMove = forwardMove;
+			component.curveMove = curveMove;
+			component.circleMove = circleMove;
+			component.endingMove = endingMove;
+			component.posStartProjectilingOrigin = posStartProjectilingOrigin;
+			component.posStartProjectiling = posStartProjectiling;
+			component.nextPosProjectiling = nextPosProjectiling;
+			component.lastPosProjectiling = lastPosProjectiling;
+			component.forwardDirection = forwardDirection;
+			component.speedBeginForwardMove = speedBeginForwardMove;
+			component.speedForwardMove = speedForwardMove;
+			component.virtualDistanceCurve = virtualDistanceCurve;
+			component.p0 = p0;
+			component.p1 = p1;
+			component.p2 = p2;
+			component.scaleP0curve = scaleP0curve;
+			component.scaleP1curve = scaleP1curve;
+			component.scaleP2curve = scaleP2curve;
+			component.angleCurve = angleCurve;
+			component.posCharacterAtStartCurving = posCharacterAtStartCurving;
+			component.curveDirection = curveDirection;
+			component.timerMoveCurve = timerMoveCurve;
+			component.durationMoveCurve = durationMoveCurve;
+			component.speedCurving = speedCurving;
+			component.increaseSpeedCurveFactor = increaseSpeedCurveFactor;
+			component.posCharacterAtCircling = posCharacterAtCircling;
+			component.posChakramCircling = posChakramCircling;
+			component.angleCircleMove = angleCircleMove;
+			component.totalCircleAngle = totalCircleAngle;
+			dstManager.AddComponentData(entity, component);
 		}
 	}
 }

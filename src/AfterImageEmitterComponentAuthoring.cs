@@ -35,21 +35,21 @@ namespace NORDEVEX
 		[RegisterBinding(typeof(AfterImageEmitterComponent), nameof(AfterImageEmitterComponent.colorOverride) + ".w", true)]
 		public float4 colorOverride;
 
-		public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
-			AfterImageEmitterComponent __component = new AfterImageEmitterComponent();
-						__component.lifetime = lifetime;
-			__component.interval = interval;
-			__component.timer = timer;
-			__component.propID = propID;
-			__component.offset = offset;
-			__component.changeScale = changeScale;
-			__component.scaleValue = scaleValue;
-			__component.useOffsetRotation = useOffsetRotation;
-			__component.eulerOffsetRotation = eulerOffsetRotation;
-			__component.useGradient = useGradient;
-			__component.colorOverride = colorOverride;
-			__dstManager.AddComponentData(__entity, __component);
+			AfterImageEmitterComponent component = new AfterImageEmitterComponent();
+			component.lifetime = lifetime;
+			component.interval = interval;
+			component.timer = timer;
+			component.propID = propID;
+			component.offset = offset;
+			component.changeScale = changeScale;
+			component.scaleValue = scaleValue;
+			component.useOffsetRotation = useOffsetRotation;
+			component.eulerOffsetRotation = eulerOffsetRotation;
+			component.useGradient = useGradient;
+			component.colorOverride = colorOverride;
+			dstManager.AddComponentData(entity, component);
 		}
 	}
 }

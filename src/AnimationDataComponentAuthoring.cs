@@ -9,11 +9,11 @@ namespace NORDEVEX
 				[RegisterBinding(typeof(AnimationDataComponent), nameof(AnimationDataComponent.animationDataRef))]
 		public BlobAssetReference<AnimationDataDesc> animationDataRef;
 
-		public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
-			AnimationDataComponent __component = new AnimationDataComponent();
-						__component.animationDataRef = animationDataRef;
-			__dstManager.AddComponentData(__entity, __component);
+			AnimationDataComponent component = new AnimationDataComponent();
+			component.animationDataRef = animationDataRef;
+			dstManager.AddComponentData(entity, component);
 		}
 	}
 }

@@ -25,19 +25,19 @@ namespace NORDEVEX
 		[RegisterBinding(typeof(AnimatorComponent), nameof(AnimatorComponent.initialState))]
 		public AnimStateID initialState;
 
-		public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
-			AnimatorComponent __component = new AnimatorComponent();
-						__component.discard = discard;
-			__component.init = init;
-			__component.isTriggering = isTriggering;
-			__component.triggerState = triggerState;
-			__component.currentState = currentState;
-			__component.seekFrame = seekFrame;
-			__component.nextState = nextState;
-			__component.overrideInitialState = overrideInitialState;
-			__component.initialState = initialState;
-			__dstManager.AddComponentData(__entity, __component);
+			AnimatorComponent component = new AnimatorComponent();
+			component.discard = discard;
+			component.init = init;
+			component.isTriggering = isTriggering;
+			component.triggerState = triggerState;
+			component.currentState = currentState;
+			component.seekFrame = seekFrame;
+			component.nextState = nextState;
+			component.overrideInitialState = overrideInitialState;
+			component.initialState = initialState;
+			dstManager.AddComponentData(entity, component);
 		}
 	}
 }

@@ -9,11 +9,11 @@ namespace NORDEVEX
 				[RegisterBinding(typeof(ArrowProjectileComponent), nameof(ArrowProjectileComponent.hasEmitted))]
 		public bool hasEmitted;
 
-		public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
-			ArrowProjectileComponent __component = new ArrowProjectileComponent();
-						__component.hasEmitted = hasEmitted;
-			__dstManager.AddComponentData(__entity, __component);
+			ArrowProjectileComponent component = new ArrowProjectileComponent();
+			component.hasEmitted = hasEmitted;
+			dstManager.AddComponentData(entity, component);
 		}
 	}
 }

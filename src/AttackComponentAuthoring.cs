@@ -111,63 +111,63 @@ namespace NORDEVEX
 		[RegisterBinding(typeof(AttackComponent), nameof(AttackComponent.secondImpact))]
 		public ImpactType secondImpact;
 
-		public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
-			AttackComponent __component = new AttackComponent();
-						__component.useDamageRange = useDamageRange;
-			__component.damage = damage;
-			__component.damageRange = damageRange;
-			__component.weapon = weapon;
-			__component.itemInstanceID = itemInstanceID;
-			__component.shakeType = shakeType;
-			__component.discard = discard;
-			__component.force = force;
-			__component.forceOrigin = forceOrigin;
-			__component.impactType = impactType;
-			__component.alwayPassthrough = alwayPassthrough;
-			__component.passthroughCount = passthroughCount;
-			__component.ratioDamagePassThrough = ratioDamagePassThrough;
-			__component.numberPassThrough = numberPassThrough;
-			__component.critChance = critChance;
-			__component.critModifier = critModifier;
-			__component.passthroughOnCrit = passthroughOnCrit;
-			__component.critProc = critProc;
-			__component.multihit = multihit;
-			__component.isHit = isHit;
-			__component.lifesteal = lifesteal;
-			__component.extraLifeStealOnKill = extraLifeStealOnKill;
-			__component.id = id;
-			__component.duration = duration;
-			__component.isStartDeactive = isStartDeactive;
-			__component.hasProc = hasProc;
-			__component.procData = procData;
-			__component.damageScaleAtMaxDistance = damageScaleAtMaxDistance;
-			__component.damageScalingDistance = damageScalingDistance;
-			__component.manually = manually;
-			__component.delay = delay;
-			__component.hitEnemies = hitEnemies;
-			__component.hitBreakables = hitBreakables;
-			__component.discardBreakable = discardBreakable;
-			__component.stampReset = stampReset;
-			__component.noDamageNoHit = noDamageNoHit;
-			__component.changeLogicPassthrough = changeLogicPassthrough;
-			__component.useDiscardAtk = useDiscardAtk;
-			__component.enProc = __conversionSystem.GetPrimaryEntity(enProc);
-			__component.cleanByDislocating = cleanByDislocating;
-			__component.forceCleanDislocating = forceCleanDislocating;
-			__component.useAtkShared = useAtkShared;
-			__component.cantDoMainProcEventHandler = cantDoMainProcEventHandler;
-			__component.forceProcEventHandler = forceProcEventHandler;
-			__component.chanceGiveItemOnHit = chanceGiveItemOnHit;
-			__component.killTrack = killTrack;
-			__component.procData2 = procData2;
-			__component.changeImpactOnLastHit = changeImpactOnLastHit;
-			__component.secondImpact = secondImpact;
-			__dstManager.AddComponentData(__entity, __component);
+			AttackComponent component = new AttackComponent();
+			component.useDamageRange = useDamageRange;
+			component.damage = damage;
+			component.damageRange = damageRange;
+			component.weapon = weapon;
+			component.itemInstanceID = itemInstanceID;
+			component.shakeType = shakeType;
+			component.discard = discard;
+			component.force = force;
+			component.forceOrigin = forceOrigin;
+			component.impactType = impactType;
+			component.alwayPassthrough = alwayPassthrough;
+			component.passthroughCount = passthroughCount;
+			component.ratioDamagePassThrough = ratioDamagePassThrough;
+			component.numberPassThrough = numberPassThrough;
+			component.critChance = critChance;
+			component.critModifier = critModifier;
+			component.passthroughOnCrit = passthroughOnCrit;
+			component.critProc = critProc;
+			component.multihit = multihit;
+			component.isHit = isHit;
+			component.lifesteal = lifesteal;
+			component.extraLifeStealOnKill = extraLifeStealOnKill;
+			component.id = id;
+			component.duration = duration;
+			component.isStartDeactive = isStartDeactive;
+			component.hasProc = hasProc;
+			component.procData = procData;
+			component.damageScaleAtMaxDistance = damageScaleAtMaxDistance;
+			component.damageScalingDistance = damageScalingDistance;
+			component.manually = manually;
+			component.delay = delay;
+			component.hitEnemies = hitEnemies;
+			component.hitBreakables = hitBreakables;
+			component.discardBreakable = discardBreakable;
+			component.stampReset = stampReset;
+			component.noDamageNoHit = noDamageNoHit;
+			component.changeLogicPassthrough = changeLogicPassthrough;
+			component.useDiscardAtk = useDiscardAtk;
+			component.enProc = conversionSystem.GetPrimaryEntity(enProc);
+			component.cleanByDislocating = cleanByDislocating;
+			component.forceCleanDislocating = forceCleanDislocating;
+			component.useAtkShared = useAtkShared;
+			component.cantDoMainProcEventHandler = cantDoMainProcEventHandler;
+			component.forceProcEventHandler = forceProcEventHandler;
+			component.chanceGiveItemOnHit = chanceGiveItemOnHit;
+			component.killTrack = killTrack;
+			component.procData2 = procData2;
+			component.changeImpactOnLastHit = changeImpactOnLastHit;
+			component.secondImpact = secondImpact;
+			dstManager.AddComponentData(entity, component);
 		}
-		public void DeclareReferencedPrefabs(List<GameObject> __referencedPrefabs)
+		public void DeclareReferencedPrefabs(List<GameObject> referencedPrefabs)
 		{
-			GeneratedAuthoringComponentImplementation.AddReferencedPrefab(__referencedPrefabs, enProc);
+			GeneratedAuthoringComponentImplementation.AddReferencedPrefab(referencedPrefabs, enProc);
 		}
 	}
 }

@@ -38,28 +38,28 @@ namespace NORDEVEX
 		[RegisterBinding(typeof(AttackIndicatorComponent), nameof(AttackIndicatorComponent.indicatorType))]
 		public AttackIndicatorComponent.IndicatorType indicatorType;
 
-		public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
-			AttackIndicatorComponent __component = new AttackIndicatorComponent();
-						__component.radius = radius;
-			__component.size = size;
-			__component.useTrackingEntity = useTrackingEntity;
-			__component.trackingEntity = __conversionSystem.GetPrimaryEntity(trackingEntity);
-			__component.fadeInDuration = fadeInDuration;
-			__component.fadeOutDuration = fadeOutDuration;
-			__component.useTargetFrame = useTargetFrame;
-			__component.targetFrame = targetFrame;
-			__component.targetTrackDuration = targetTrackDuration;
-			__component.targetLockDuration = targetLockDuration;
-			__component.timer = timer;
-			__component.fadeTimer = fadeTimer;
-			__component.clean = clean;
-			__component.indicatorType = indicatorType;
-			__dstManager.AddComponentData(__entity, __component);
+			AttackIndicatorComponent component = new AttackIndicatorComponent();
+			component.radius = radius;
+			component.size = size;
+			component.useTrackingEntity = useTrackingEntity;
+			component.trackingEntity = conversionSystem.GetPrimaryEntity(trackingEntity);
+			component.fadeInDuration = fadeInDuration;
+			component.fadeOutDuration = fadeOutDuration;
+			component.useTargetFrame = useTargetFrame;
+			component.targetFrame = targetFrame;
+			component.targetTrackDuration = targetTrackDuration;
+			component.targetLockDuration = targetLockDuration;
+			component.timer = timer;
+			component.fadeTimer = fadeTimer;
+			component.clean = clean;
+			component.indicatorType = indicatorType;
+			dstManager.AddComponentData(entity, component);
 		}
-		public void DeclareReferencedPrefabs(List<GameObject> __referencedPrefabs)
+		public void DeclareReferencedPrefabs(List<GameObject> referencedPrefabs)
 		{
-			GeneratedAuthoringComponentImplementation.AddReferencedPrefab(__referencedPrefabs, trackingEntity);
+			GeneratedAuthoringComponentImplementation.AddReferencedPrefab(referencedPrefabs, trackingEntity);
 		}
 	}
 }

@@ -12,12 +12,12 @@ namespace NORDEVEX
 		[Unity.Entities.RegisterBindingAttribute(typeof(NORDEVEX.HybridScaleVector), "Value.z", true)]
 		public Unity.Mathematics.float4 Value;
 
-		public void Convert(Unity.Entities.Entity __entity, Unity.Entities.EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Unity.Entities.Entity entity, Unity.Entities.EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
 			NORDEVEX.HybridScaleVector componentData = default(NORDEVEX.HybridScaleVector);
 			componentData.Value = Value;
 
-			__dstManager.AddComponentData(__entity, componentData);
+			dstManager.AddComponentData(entity, componentData);
 		}
     }
 }

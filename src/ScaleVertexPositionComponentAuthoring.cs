@@ -10,12 +10,12 @@ namespace NORDEVEX
 		[Unity.Entities.RegisterBindingAttribute(typeof(NORDEVEX.ScaleVertexPositionComponent), "Value.y", true)]
 		public Unity.Mathematics.float2 Value;
 
-		public void Convert(Unity.Entities.Entity __entity, Unity.Entities.EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Unity.Entities.Entity entity, Unity.Entities.EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
 			NORDEVEX.ScaleVertexPositionComponent componentData = default(NORDEVEX.ScaleVertexPositionComponent);
 			componentData.Value = Value;
 
-			__dstManager.AddComponentData(__entity, componentData);
+			dstManager.AddComponentData(entity, componentData);
 		}
     }
 }

@@ -9,12 +9,12 @@ namespace NORDEVEX
 		[Unity.Entities.RegisterBindingAttribute(typeof(NORDEVEX.ThicknessScale), "Value")]
 		public float Value;
 
-		public void Convert(Unity.Entities.Entity __entity, Unity.Entities.EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Unity.Entities.Entity entity, Unity.Entities.EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
 			NORDEVEX.ThicknessScale componentData = default(NORDEVEX.ThicknessScale);
 			componentData.Value = Value;
 
-			__dstManager.AddComponentData(__entity, componentData);
+			dstManager.AddComponentData(entity, componentData);
 		}
     }
 }

@@ -9,12 +9,12 @@ namespace NORDEVEX.Rendering
 		[Unity.Entities.RegisterBindingAttribute(typeof(NORDEVEX.Rendering.Progress), "Value")]
 		public float Value;
 
-		public void Convert(Unity.Entities.Entity __entity, Unity.Entities.EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+		public void Convert(Unity.Entities.Entity entity, Unity.Entities.EntityManager dstManager, GameObjectConversionSystem conversionSystem)
 		{
 			NORDEVEX.Rendering.Progress componentData = default(NORDEVEX.Rendering.Progress);
 			componentData.Value = Value;
 
-			__dstManager.AddComponentData(__entity, componentData);
+			dstManager.AddComponentData(entity, componentData);
 		}
     }
 }

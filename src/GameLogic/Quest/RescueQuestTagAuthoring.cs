@@ -9,10 +9,10 @@ namespace NORDEVEX {
     public class RescueQuestTagAuthoring : MonoBehaviour, IConvertGameObjectToEntity
     {
 
-        public void Convert(Entity __entity, EntityManager __dstManager, global::GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, global::GameObjectConversionSystem conversionSystem)
         {
-            var __data = new RescueQuestTag();
-            __dstManager.AddComponentData(__entity, __data);
+            var data = new RescueQuestTag();
+            dstManager.AddComponentData(entity, data);
         }
     }
 }

@@ -22,14 +22,14 @@ namespace NORDEVEX {
         [RegisterBinding(typeof(MovementSpeedFollowHeroComponent), "direction.z", true)]
         public float3 direction;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, global::GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, global::GameObjectConversionSystem conversionSystem)
         {
-            var __data = new MovementSpeedFollowHeroComponent();
-            __data.speed = speed;
-            __data.start = start;
-            __data.end = end;
-            __data.direction = direction;
-            __dstManager.AddComponentData(__entity, __data);
+            var data = new MovementSpeedFollowHeroComponent();
+            data.speed = speed;
+            data.start = start;
+            data.end = end;
+            data.direction = direction;
+            dstManager.AddComponentData(entity, data);
         }
     }
 }

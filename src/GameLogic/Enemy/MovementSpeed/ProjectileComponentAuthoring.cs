@@ -90,50 +90,50 @@ namespace NORDEVEX {
         [RegisterBinding(typeof(ProjectileComponent), "previousHomingDirection.z", true)]
         public float3 previousHomingDirection;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, global::GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, global::GameObjectConversionSystem conversionSystem)
         {
-            var __data = new ProjectileComponent();
-            __data.projectileOrbitType = projectileOrbitType;
-            __data.impactType = impactType;
-            __data.direction = direction;
-            __data.speed = speed;
-            __data.speedIncreaseOverTime = speedIncreaseOverTime;
-            __data.lockMovement = lockMovement;
-            __data.lockAtGroundLevel = lockAtGroundLevel;
-            __data.lockAtGroundLevelHandle = lockAtGroundLevelHandle;
-            __data.changeDirOnImpact = changeDirOnImpact;
-            __data.reflectAngle = reflectAngle;
-            __data.bounces = bounces;
-            __data.bouncing = bouncing;
-            __data.bounceDamageReduction = bounceDamageReduction;
-            __data.destroyManual = destroyManual;
-            __data.changeCleanDistance = changeCleanDistance;
-            __data.cleanDistance = cleanDistance;
-            __data.cleanMode = cleanMode;
-            __data.particleKeepTrail = particleKeepTrail;
-            __data.t = t;
-            __data.startPosition = startPosition;
-            __data.p2 = p2;
-            __data.p3 = p3;
-            __data.targetPosition = targetPosition;
-            __data.offsetRotate = offsetRotate;
-            __data.orientAlongCurve = orientAlongCurve;
-            __data.forceCleanDislocating = forceCleanDislocating;
-            __data.maxDistance = maxDistance;
-            __data.tweenTime = tweenTime;
-            __data.appearEase = appearEase;
-            __data.vibrate = vibrate;
-            __data.homing = homing;
-            __data.delayHoming = delayHoming;
-            __data.targetEntity = __conversionSystem.GetPrimaryEntity(targetEntity);
-            __data.speedHomingRotate = speedHomingRotate;
-            __data.previousHomingDirection = previousHomingDirection;
-            __dstManager.AddComponentData(__entity, __data);
+            var data = new ProjectileComponent();
+            data.projectileOrbitType = projectileOrbitType;
+            data.impactType = impactType;
+            data.direction = direction;
+            data.speed = speed;
+            data.speedIncreaseOverTime = speedIncreaseOverTime;
+            data.lockMovement = lockMovement;
+            data.lockAtGroundLevel = lockAtGroundLevel;
+            data.lockAtGroundLevelHandle = lockAtGroundLevelHandle;
+            data.changeDirOnImpact = changeDirOnImpact;
+            data.reflectAngle = reflectAngle;
+            data.bounces = bounces;
+            data.bouncing = bouncing;
+            data.bounceDamageReduction = bounceDamageReduction;
+            data.destroyManual = destroyManual;
+            data.changeCleanDistance = changeCleanDistance;
+            data.cleanDistance = cleanDistance;
+            data.cleanMode = cleanMode;
+            data.particleKeepTrail = particleKeepTrail;
+            data.t = t;
+            data.startPosition = startPosition;
+            data.p2 = p2;
+            data.p3 = p3;
+            data.targetPosition = targetPosition;
+            data.offsetRotate = offsetRotate;
+            data.orientAlongCurve = orientAlongCurve;
+            data.forceCleanDislocating = forceCleanDislocating;
+            data.maxDistance = maxDistance;
+            data.tweenTime = tweenTime;
+            data.appearEase = appearEase;
+            data.vibrate = vibrate;
+            data.homing = homing;
+            data.delayHoming = delayHoming;
+            data.targetEntity = conversionSystem.GetPrimaryEntity(targetEntity);
+            data.speedHomingRotate = speedHomingRotate;
+            data.previousHomingDirection = previousHomingDirection;
+            dstManager.AddComponentData(entity, data);
         }
 
-        public void DeclareReferencedPrefabs(List<GameObject> __referencedPrefabs)
+        public void DeclareReferencedPrefabs(List<GameObject> referencedPrefabs)
         {
-            Unity.Entities.Hybrid.Internal.GeneratedAuthoringComponentImplementation.AddReferencedPrefab(__referencedPrefabs, targetEntity);
+            Unity.Entities.Hybrid.Internal.GeneratedAuthoringComponentImplementation.AddReferencedPrefab(referencedPrefabs, targetEntity);
         }
     }
 }

@@ -10,11 +10,11 @@ namespace NORDEVEX {
         [RegisterBinding(typeof(ProjectileLifetimeComponent), "discardAttackAtLifetime")]
         public float discardAttackAtLifetime;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, global::GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, global::GameObjectConversionSystem conversionSystem)
         {
-            var __data = new ProjectileLifetimeComponent();
-            __data.discardAttackAtLifetime = discardAttackAtLifetime;
-            __dstManager.AddComponentData(__entity, __data);
+            var data = new ProjectileLifetimeComponent();
+            data.discardAttackAtLifetime = discardAttackAtLifetime;
+            dstManager.AddComponentData(entity, data);
         }
     }
 }

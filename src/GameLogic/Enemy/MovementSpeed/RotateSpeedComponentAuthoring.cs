@@ -18,15 +18,15 @@ namespace NORDEVEX {
         [RegisterBinding(typeof(RotateSpeedComponent), "rotStart")]
         public quaternion rotStart;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, global::GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, global::GameObjectConversionSystem conversionSystem)
         {
-            var __data = new RotateSpeedComponent();
-            __data.speed = speed;
-            __data.current = current;
-            __data.duration = duration;
-            __data.rotEnd = rotEnd;
-            __data.rotStart = rotStart;
-            __dstManager.AddComponentData(__entity, __data);
+            var data = new RotateSpeedComponent();
+            data.speed = speed;
+            data.current = current;
+            data.duration = duration;
+            data.rotEnd = rotEnd;
+            data.rotStart = rotStart;
+            dstManager.AddComponentData(entity, data);
         }
     }
 }

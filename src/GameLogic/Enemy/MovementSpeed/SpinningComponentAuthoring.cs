@@ -28,19 +28,19 @@ namespace NORDEVEX {
         [RegisterBinding(typeof(SpinningComponent), "fixedSpinAxis")]
         public bool fixedSpinAxis;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, global::GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, global::GameObjectConversionSystem conversionSystem)
         {
-            var __data = new SpinningComponent();
-            __data.spinPattern = spinPattern;
-            __data.angle = angle;
-            __data.speed = speed;
-            __data.axis = axis;
-            __data.timer = timer;
-            __data.spinLeft = spinLeft;
-            __data.spinRight = spinRight;
-            __data.startRots = startRots;
-            __data.fixedSpinAxis = fixedSpinAxis;
-            __dstManager.AddComponentData(__entity, __data);
+            var data = new SpinningComponent();
+            data.spinPattern = spinPattern;
+            data.angle = angle;
+            data.speed = speed;
+            data.axis = axis;
+            data.timer = timer;
+            data.spinLeft = spinLeft;
+            data.spinRight = spinRight;
+            data.startRots = startRots;
+            data.fixedSpinAxis = fixedSpinAxis;
+            dstManager.AddComponentData(entity, data);
         }
     }
 }

@@ -12,12 +12,12 @@ namespace NORDEVEX {
         [RegisterBinding(typeof(SpinningYComponent), "speed")]
         public float speed;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, global::GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, global::GameObjectConversionSystem conversionSystem)
         {
-            var __data = new SpinningYComponent();
-            __data.y = y;
-            __data.speed = speed;
-            __dstManager.AddComponentData(__entity, __data);
+            var data = new SpinningYComponent();
+            data.y = y;
+            data.speed = speed;
+            dstManager.AddComponentData(entity, data);
         }
     }
 }

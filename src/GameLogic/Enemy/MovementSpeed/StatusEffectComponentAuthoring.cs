@@ -24,25 +24,25 @@ namespace NORDEVEX {
         }
         public StatusEffectComponentAuthoring.StatusEffectElement[] Values;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, global::GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, global::GameObjectConversionSystem conversionSystem)
         {
-            var __buffer = __dstManager.AddBuffer<StatusEffectComponent>(__entity);
-            __buffer.ResizeUninitialized(Values.Length);
-            for (var i = 0; i < __buffer.Length; ++i)
+            var buffer = dstManager.AddBuffer<StatusEffectComponent>(entity);
+            buffer.ResizeUninitialized(Values.Length);
+            for (var i = 0; i < buffer.Length; ++i)
             {
-                var __data = new StatusEffectComponent();
-                __data.statusID = Values[i].statusID;
-                __data.duration = Values[i].duration;
-                __data.value = Values[i].value;
-                __data.accumulatedValue = Values[i].accumulatedValue;
-                __data.indicatorInitialized = Values[i].indicatorInitialized;
-                __data.indicatorEntity = Values[i].indicatorEntity;
-                __data.indicatorId = Values[i].indicatorId;
-                __data.vfxEntity = Values[i].vfxEntity;
-                __data.isEnemy = Values[i].isEnemy;
-                __data.currentInstancedItemID = Values[i].currentInstancedItemID;
-                __data.previousInstancedItemID = Values[i].previousInstancedItemID;
-                __buffer[i] = __data;
+                var data = new StatusEffectComponent();
+                data.statusID = Values[i].statusID;
+                data.duration = Values[i].duration;
+                data.value = Values[i].value;
+                data.accumulatedValue = Values[i].accumulatedValue;
+                data.indicatorInitialized = Values[i].indicatorInitialized;
+                data.indicatorEntity = Values[i].indicatorEntity;
+                data.indicatorId = Values[i].indicatorId;
+                data.vfxEntity = Values[i].vfxEntity;
+                data.isEnemy = Values[i].isEnemy;
+                data.currentInstancedItemID = Values[i].currentInstancedItemID;
+                data.previousInstancedItemID = Values[i].previousInstancedItemID;
+                buffer[i] = data;
             }
         }
     }

@@ -12,12 +12,12 @@ namespace NORDEVEX
         [RegisterBinding(typeof(AlbedoColorComponent), "Value.z", true)]
         [RegisterBinding(typeof(AlbedoColorComponent), "Value.w", true)] public float4 Value;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new AlbedoColorComponent();
             itemData.Value = Value;
 
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
     }
 }

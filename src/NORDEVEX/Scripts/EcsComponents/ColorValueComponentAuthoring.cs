@@ -12,12 +12,12 @@ namespace NORDEVEX
         [RegisterBinding(typeof(ColorValueComponent), "Value.z", true)]
         [RegisterBinding(typeof(ColorValueComponent), "Value.w", true)] public float4 Value;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new ColorValueComponent();
             itemData.Value = Value;
 
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
     }
 }

@@ -9,12 +9,12 @@ namespace NORDEVEX
     {
         [RegisterBinding(typeof(Flash), "Value")] public float Value;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new Flash();
             itemData.Value = Value;
 
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
     }
 }

@@ -13,14 +13,14 @@ namespace NORDEVEX
         [RegisterBinding(typeof(StatusIndicatorComponent), "timer")]
         public float timer;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new StatusIndicatorComponent();
 
             itemData.isCleaning = isCleaning;
             itemData.timer = timer;
 
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
     }
 }

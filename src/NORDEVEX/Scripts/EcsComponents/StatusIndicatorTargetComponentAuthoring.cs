@@ -14,23 +14,23 @@ namespace NORDEVEX
         [RegisterBinding(typeof(StatusIndicatorTargetComponent), "statusEffectID")] public StatusEffectID statusEffectID;
         [RegisterBinding(typeof(StatusIndicatorTargetComponent), "clearFlag")] public bool clearFlag;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new StatusIndicatorTargetComponent();
 
-            itemData.hostEntity = __conversionSystem.GetPrimaryEntity(hostEntity);
+            itemData.hostEntity = conversionSystem.GetPrimaryEntity(hostEntity);
             itemData.isEnemy = isEnemy;
             itemData.isBreakle = isBreakle;
             itemData.accumulatedValue = accumulatedValue;
             itemData.instancedItemID = instancedItemID;
             itemData.statusEffectID = statusEffectID;
             itemData.clearFlag = clearFlag;
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
 
-        public void DeclareReferencedPrefabs(System.Collections.Generic.List<GameObject> __referencedPrefabs)
+        public void DeclareReferencedPrefabs(System.Collections.Generic.List<GameObject> referencedPrefabs)
         {
-            global::Unity.Entities.Hybrid.Internal.GeneratedAuthoringComponentImplementation.AddReferencedPrefab(__referencedPrefabs, hostEntity);
+            global::Unity.Entities.Hybrid.Internal.GeneratedAuthoringComponentImplementation.AddReferencedPrefab(referencedPrefabs, hostEntity);
         }
     }
 }

@@ -10,13 +10,13 @@ namespace NORDEVEX
         [RegisterBinding(typeof(ThrowComponent), "Value")]
         public float Value;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new ThrowComponent();
 
             itemData.Value = Value;
 
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace NORDEVEX
         public float3 prevPosition;
 
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new TrailComponent();
 
@@ -31,7 +31,7 @@ namespace NORDEVEX
             itemData.progressMaximum = progressMaximum;
             itemData.initialized = initialized;
             itemData.prevPosition = prevPosition;
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
     }
 }

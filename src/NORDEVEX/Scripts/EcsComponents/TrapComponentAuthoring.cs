@@ -21,7 +21,7 @@ namespace NORDEVEX
         [RegisterBinding(typeof(TrapComponent), "activedOnFloor")] public bool activedOnFloor;
         [RegisterBinding(typeof(TrapComponent), "randomTimeStart")] public float randomTimeStart;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new TrapComponent();
             itemData.appearAnimationType = appearAnimationType;
@@ -38,7 +38,7 @@ namespace NORDEVEX
             itemData.activedOnFloor = activedOnFloor;
             itemData.randomTimeStart = randomTimeStart;
 
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
     }
 }

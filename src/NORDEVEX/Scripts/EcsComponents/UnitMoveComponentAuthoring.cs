@@ -157,7 +157,7 @@ namespace NORDEVEX
         public bool cold;
 
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new UnitMoveComponent();
 
@@ -208,7 +208,7 @@ namespace NORDEVEX
             itemData.buffDamage = buffDamage;
             itemData.cold = cold;
 
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
     }
 }

@@ -71,7 +71,7 @@ namespace NORDEVEX
         [RegisterBinding(typeof(UnitStatComponent), "parameters.w", true)]
         public float4 parameters;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new UnitStatComponent();
 
@@ -95,7 +95,7 @@ namespace NORDEVEX
             itemData.variantScale = variantScale;
             itemData.hasLoot = hasLoot;
             itemData.parameters = parameters;
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace NORDEVEX
         public StreamAnimationType movementStreamXZ;
 
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var itemData = new WorldNumberComponent();
 
@@ -68,7 +68,7 @@ namespace NORDEVEX
             itemData.movementStreamY = movementStreamY;
             itemData.movementStreamXZ = movementStreamXZ;
 
-            __dstManager.AddComponentData(__entity, itemData);
+            dstManager.AddComponentData(entity, itemData);
         }
     }
 }
