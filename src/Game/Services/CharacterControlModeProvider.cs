@@ -1,4 +1,4 @@
-// Whether the hero is controlled in twin-stick mode: never in this part.
+// Whether the hero is controlled in twin-stick mode: never.
 namespace NORDEVEX
 {
     public class CharacterControlModeProvider : ICharacterControlModeProvider

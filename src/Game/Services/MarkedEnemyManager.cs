@@ -1,4 +1,4 @@
-// No member of IMarkedEnemyManager is called in this part.
+// No member of IMarkedEnemyManager is called.
 namespace NORDEVEX
 {
     public class MarkedEnemyManager : IMarkedEnemyManager

@@ -1,4 +1,4 @@
-// No member of ISharedLinkManager is called in this part.
+// No member of ISharedLinkManager is called.
 namespace NORDEVEX
 {
     public class SharedLinkManager : ISharedLinkManager

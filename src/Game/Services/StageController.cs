@@ -1,4 +1,4 @@
-// Whether the stage (its elevator) is ready: always in this part.
+// Whether the stage (its elevator) is ready: always.
 namespace NORDEVEX
 {
     public class StageController : IStageController
