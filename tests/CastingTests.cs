@@ -10,7 +10,7 @@ using Material = Unity.Physics.Material;
 
 namespace NORDEVEX.Tests
 {
-    // Jobs 14 (hits through physics), 18 (status effects), 17 (attack clean-up).
+    // Hits through physics, status effects, attack clean-up.
     public class CastingTests
     {
         static World world;

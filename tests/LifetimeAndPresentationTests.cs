@@ -14,7 +14,7 @@ using SphereCollider = Unity.Physics.SphereCollider;
 
 namespace NORDEVEX.Tests
 {
-    // Jobs 23, 25, 30, 11, 12, 33: lifetimes, scale tweens, world numbers, corpses, stage clean, collider rescaling.
+    // Lifetimes, scale tweens, world numbers, corpses, stage clean, collider rescaling.
     public class LifetimeAndPresentationTests
     {
         static (World, EntityManager) Start()

@@ -8,7 +8,7 @@ using static NORDEVEX.Tests.Game;
 
 namespace NORDEVEX.Tests
 {
-    // Jobs 10, 20, 21, 22: enemy deaths and loot, pickups, breakable props, spike traps.
+    // Enemy deaths and loot, pickups, breakable props, spike traps.
     public class PropsAndLootTests
     {
         static CharacterActor Actor => Service<CharacterActor>();

@@ -47,7 +47,7 @@ namespace NORDEVEX.Tests
             Assert.Equal(5f, buffer[1].value);
         }
 
-        // Job 2, for every authoring class: its number fields reach the component of its name.
+        // For every authoring class: its number fields reach the component of its name.
         [Fact]
         public void EveryAuthoringClassBakesItsNumberFieldsIntoItsComponent()
         {

@@ -8,7 +8,7 @@ using static NORDEVEX.Tests.Game;
 
 namespace NORDEVEX.Tests
 {
-    // Enemy movement, targeting and projectiles: SeekTargetSystem (job 3), ProximitySystem (16), ProjectileSystem (15), EnemyProjectileSystem (13).
+    // Enemy movement, targeting and projectiles: SeekTargetSystem, ProximitySystem, ProjectileSystem, EnemyProjectileSystem.
     public class TargetingProjectileTests
     {
         static void Frames(World world, int n) => Game.Frames(world, n, 0.1f);
@@ -60,7 +60,6 @@ namespace NORDEVEX.Tests
             return ps;
         }
 
-        // Job 3
         [Fact]
         public void EnemiesSeekAndFaceTheHeroAndTheirContactDamageReachesItsHealth()
         {
@@ -137,7 +136,6 @@ namespace NORDEVEX.Tests
             Assert.True(math.length(Pos(world, near)) > 2.5f);
         }
 
-        // Job 16
         [Fact]
         public void TheHerosTargetsAreIndexedAndTheStaticQueriesReturnThem()
         {
@@ -194,7 +192,6 @@ namespace NORDEVEX.Tests
             Assert.Equal(2, ProximitySystem.NearestTargets(0f, 10f).Length);
         }
 
-        // Job 15
         [Fact]
         public void PlayerProjectilesFlyAndAreCleanedPastTheirDistanceWithParticlesFaded()
         {
@@ -318,7 +315,6 @@ namespace NORDEVEX.Tests
             Assert.Equal(5f, Pos(world, trailChild).z, 3);
         }
 
-        // Job 13
         [Fact]
         public void EnemyProjectilesThatReachTheHeroDamageAndDebuffIt()
         {
