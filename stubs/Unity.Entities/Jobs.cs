@@ -245,7 +245,7 @@ namespace Unity.Entities
             BatchRunner.Run(jobData, query, (c, b, f) => jobData.Execute(c, b, f));
     }
 
-    // The pointer helpers that the decompiled (code-generated) jobs call.
+    // The pointer helpers that the code-generated jobs call.
     public static unsafe class InternalCompilerInterface
     {
         public static IntPtr UnsafeGetChunkEntityArrayIntPtr(ArchetypeChunk chunk, EntityTypeHandle typeHandle) =>
