@@ -205,7 +205,7 @@ namespace NORDEVEX
             
             var isStageClearing =  _gameStateProvider.IsStageClearing; 
             Entities
-                .WithName("UCCleanSystem_LambdaJob_0")
+                .WithName("CleanUnits")
                 .WithAll<UnitStatComponent, UnitMoveComponent, Translation, Rotation, SeekTarget, AbilityComponent>() //unit
                 .WithReadOnly(entityMap)
                 .WithReadOnly(entityTurnMap)

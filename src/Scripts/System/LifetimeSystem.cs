@@ -100,7 +100,7 @@ namespace NORDEVEX {
 
 
             Entities
-                .WithName("LifetimeSystem_LambdaJob")
+                .WithName("CountDownLifetimes")
                 .ForEach(
                     (Entity en, int entityInQueryIndex, ref LifeTimeComponent lt, ref Translation trans, ref Rotation rot)
                         => {
