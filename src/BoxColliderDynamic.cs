@@ -113,9 +113,9 @@ namespace NORDEVEX
 
                 if (cacheData == null)
                 {
-                    var unityEditorColliders = CompoundCollider.Create(colliderBlobList);
-                    physicsCol.Value = unityEditorColliders;
-                    caches.Add(new ColliderCacheData(scaleSize, unityEditorColliders, compoundCache, null, id));
+                    var compoundCollider = CompoundCollider.Create(colliderBlobList);
+                    physicsCol.Value = compoundCollider;
+                    caches.Add(new ColliderCacheData(scaleSize, compoundCollider, compoundCache, null, id));
                     Debug.Log($"No found {nameof(BlobAssetReference<Collider>)} with scale :{scaleSize} and id :{id} from cache, create an new instance and add it to cache");
                 }
                 else
@@ -273,9 +273,9 @@ namespace NORDEVEX
 
                 if (cacheData == null)
                 {
-                    var unityEditorColliders = CompoundCollider.Create(colliderBlobList);
-                    physicsCol.Value = unityEditorColliders;
-                    caches.Add(new ColliderCacheData(scaleSize, unityEditorColliders, compoundCache, null, null));
+                    var compoundCollider = CompoundCollider.Create(colliderBlobList);
+                    physicsCol.Value = compoundCollider;
+                    caches.Add(new ColliderCacheData(scaleSize, compoundCollider, compoundCache, null, null));
                     Debug.Log($"No found {nameof(BlobAssetReference<Collider>)} with scale :{scaleSize} from cache, create an new instance and add it to cache");
                 }
                 else
@@ -389,8 +389,8 @@ namespace NORDEVEX
 
                 if (cacheData == null)
                 {
-                    var unityEditorColliders = CompoundCollider.Create(colliderBlobList);
-                    physicsCol.Value = unityEditorColliders;
+                    var compoundCollider = CompoundCollider.Create(colliderBlobList);
+                    physicsCol.Value = compoundCollider;
                     if (cachedWithCoEfficientResolution)
                     {
                         switch (cacheMode)
@@ -411,7 +411,7 @@ namespace NORDEVEX
                                 break;
                         }
                     }
-                    caches.Add(new ColliderCacheData(scale, unityEditorColliders, compoundCache, null, id));
+                    caches.Add(new ColliderCacheData(scale, compoundCollider, compoundCache, null, id));
                     Debug.Log($"No found {nameof(BlobAssetReference<Collider>)} with scale :{scale} and id :{id} from cache, create an new instance and add it to cache");
                 }
                 else

@@ -81,31 +81,31 @@ namespace NORDEVEX
             _deathCollector = new NativeList<EnemyDeathData>(256, Allocator.Persistent);
             _extraItemBuffer = new NativeList<ExtraItem>(256, Allocator.Persistent);
             
-            var xMan = Resources.Load<EntityPropManifest>("Manifests/EntityPropManifest");
+            var entityPropManifest = Resources.Load<EntityPropManifest>("Manifests/EntityPropManifest");
             _currencyEntitySelectors = new NativeList<EntitySelector>(8, Allocator.Persistent);
-            var lsGoldMan = xMan.currenciesProps.OrderBy(x => x.min).ToList();
-            if (lsGoldMan.Count < 2)
+            var currencyProps = entityPropManifest.currenciesProps.OrderBy(x => x.min).ToList();
+            if (currencyProps.Count < 2)
             {
                 Debug.LogError("CurrentMapping not configured");
             }
-            for (var i = 0; i < lsGoldMan.Count; i++)
+            for (var i = 0; i < currencyProps.Count; i++)
             {
-                var goldPrefab = xMan.GetPrefab(lsGoldMan[i].propID);
+                var goldPrefab = entityPropManifest.GetPrefab(currencyProps[i].propID);
                 if (goldPrefab == null)
                 {
-                    Debug.LogError("Prefab not configured for " + lsGoldMan[i].propID);
+                    Debug.LogError("Prefab not configured for " + currencyProps[i].propID);
                     return;
                 }
 
                 EntitySelector entitySelector;
-                if (i == lsGoldMan.Count - 1)
+                if (i == currencyProps.Count - 1)
                 {
                     entitySelector = new EntitySelector()
                     {
-                        min = lsGoldMan[i].min,
+                        min = currencyProps[i].min,
                         max = int.MaxValue,
-                        propID = lsGoldMan[i].propID,
-                        entity = _entityPropProvider.GetConvertedEntityProp(lsGoldMan[i].propID),
+                        propID = currencyProps[i].propID,
+                        entity = _entityPropProvider.GetConvertedEntityProp(currencyProps[i].propID),
                         scale = goldPrefab.transform.localScale.x
                     };
                     _currencyEntitySelectors.Add(entitySelector);
@@ -114,10 +114,10 @@ namespace NORDEVEX
                 {
                     entitySelector = new EntitySelector()
                     {
-                        min = lsGoldMan[i].min,
-                        max = lsGoldMan[i + 1].min - 1,
-                        propID = lsGoldMan[i].propID,
-                        entity = _entityPropProvider.GetConvertedEntityProp(lsGoldMan[i].propID),
+                        min = currencyProps[i].min,
+                        max = currencyProps[i + 1].min - 1,
+                        propID = currencyProps[i].propID,
+                        entity = _entityPropProvider.GetConvertedEntityProp(currencyProps[i].propID),
                         scale = goldPrefab.transform.localScale.x
                     };
                     _currencyEntitySelectors.Add(entitySelector);

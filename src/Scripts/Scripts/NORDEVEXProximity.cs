@@ -168,8 +168,8 @@ namespace NORDEVEX
             var        distanceSetLocal            = distanceHashSet;
             var        coordHashSetLocal           = coordHashSet;
             var        coordHashMapLocal           = coordHashMap;
-            var        cmd                         = coordSystemMaxDistance;
-            var        cres                        = coordResolution;
+            var        coordSystemMaxDistanceLocal = coordSystemMaxDistance;
+            var        coordResolutionLocal        = coordResolution;
             var        distanceResolutionVar       = distanceResolution;
 
             Entities
@@ -193,9 +193,9 @@ namespace NORDEVEX
                             }
                             distanceMapLocal.Add(key, new CachedTarget {position = trans.Value, entity = en, priority = priority});
                         }
-                        if (math.max(math.abs(targetPos.x - trans.Value.x), math.abs(targetPos.z - trans.Value.z)) < cmd)
+                        if (math.max(math.abs(targetPos.x - trans.Value.x), math.abs(targetPos.z - trans.Value.z)) < coordSystemMaxDistanceLocal)
                         {
-                            var searchKey = new int2((int)math.floor(trans.Value.x / cres), (int)math.floor(trans.Value.z / cres));
+                            var searchKey = new int2((int)math.floor(trans.Value.x / coordResolutionLocal), (int)math.floor(trans.Value.z / coordResolutionLocal));
                             coordHashSetLocal.Add(searchKey);
                             coordHashMapLocal.Add(searchKey, new Target {position = trans.Value, entity = en});
                         }
@@ -216,9 +216,9 @@ namespace NORDEVEX
                         distanceSetLocal.Add(key);
                         distanceMapLocal.Add(key, new CachedTarget {position = trans.Value, entity = en, priority = bp.isChest ? EntityPriority.Chest : EntityPriority.Prop});
                     }
-                    if (math.max(math.abs(targetPos.x - trans.Value.x), math.abs(targetPos.z - trans.Value.z)) < cmd)
+                    if (math.max(math.abs(targetPos.x - trans.Value.x), math.abs(targetPos.z - trans.Value.z)) < coordSystemMaxDistanceLocal)
                     {
-                        var searchKey = new int2((int)math.floor(trans.Value.x / cres), (int)math.floor(trans.Value.z / cres));
+                        var searchKey = new int2((int)math.floor(trans.Value.x / coordResolutionLocal), (int)math.floor(trans.Value.z / coordResolutionLocal));
                         coordHashSetLocal.Add(searchKey);
                         coordHashMapLocal.Add(searchKey, new Target {position = trans.Value, entity = en});
                     }
@@ -268,7 +268,7 @@ namespace NORDEVEX
                 nativeKeys.Add(key);
             }
 
-            var temp = new NativeList<float3>(0, Allocator.Temp);
+            var candidates = new NativeList<float3>(0, Allocator.Temp);
 
             
             var rand = new Unity.Mathematics.Random(seed);
@@ -278,7 +278,7 @@ namespace NORDEVEX
                 {
                     var selectRange = rand.NextInt(0, nativeKeys.Length);
                     var key         = nativeKeys[selectRange];
-                    temp.Clear();
+                    candidates.Clear();
 
                     if (distanceMap.TryGetFirstValue(key, out var target, out var iterator))
                     {
@@ -288,23 +288,23 @@ namespace NORDEVEX
                             var deltaZ = math.abs(target.position.z - sourcePosition.z);
                             if (deltaX <= withinR && deltaZ <= withinR)
                             {
-                                temp.Add(target.position);
+                                candidates.Add(target.position);
                             }
                         } while (distanceMap.TryGetNextValue(out target, ref iterator));
                     }
 
-                    if (temp.Length <= 0)
+                    if (candidates.Length <= 0)
                     {
                         continue;
                     }
 
-                    var selectTarget = rand.NextInt(0, temp.Length); 
-                    var position     = temp[selectTarget];
+                    var selectTarget = rand.NextInt(0, candidates.Length); 
+                    var position     = candidates[selectTarget];
                     ret.Add(position);
                 }
             }
 
-            temp.Dispose();
+            candidates.Dispose();
             nativeKeys.Dispose();
             set.Dispose();
 
@@ -326,7 +326,7 @@ namespace NORDEVEX
                 nativeKeys.Add(key);
             }
 
-            var temp = new NativeList<float3>(0, Allocator.Temp);
+            var candidates = new NativeList<float3>(0, Allocator.Temp);
 
             
             var rand = new Unity.Mathematics.Random(seed);
@@ -336,7 +336,7 @@ namespace NORDEVEX
                 {
                     var selectRange = rand.NextInt(0, nativeKeys.Length);
                     var key         = nativeKeys[selectRange];
-                    temp.Clear();
+                    candidates.Clear();
 
                     if (distanceMap.TryGetFirstValue(key, out var target, out var iterator))
                     {
@@ -346,23 +346,23 @@ namespace NORDEVEX
                             var deltaZ = math.abs(target.position.z - sourcePosition.z);
                             if (deltaX <= withinR && deltaZ <= withinR)
                             {
-                                temp.Add(target.position);
+                                candidates.Add(target.position);
                             }
                         } while (distanceMap.TryGetNextValue(out target, ref iterator));
                     }
 
-                    if (temp.Length <= 0)
+                    if (candidates.Length <= 0)
                     {
                         continue;
                     }
 
-                    var selectTarget = rand.NextInt(0, temp.Length); 
-                    var position     = temp[selectTarget];
+                    var selectTarget = rand.NextInt(0, candidates.Length); 
+                    var position     = candidates[selectTarget];
                     ret.Add(position);
                 }
             }
 
-            temp.Dispose();
+            candidates.Dispose();
             nativeKeys.Dispose();
             set.Dispose();
 
@@ -415,8 +415,8 @@ namespace NORDEVEX
                 else
                 {
                     count = math.min(count, ret.Count);
-                    var temp = RGUtility.RandomPick(rand, ret, count);
-                    return temp.OrderBy(target => math.distance(pos, target)).ToList();
+                    var picked = RGUtility.RandomPick(rand, ret, count);
+                    return picked.OrderBy(target => math.distance(pos, target)).ToList();
                 }
             }
             else
@@ -448,7 +448,7 @@ namespace NORDEVEX
             var len = rad * 2;
             var ret = new NativeList<Target>(len * len, Allocator.Temp);
 
-            var temp = new NativeList<Target>(Allocator.Temp);
+            var candidates = new NativeList<Target>(Allocator.Temp);
             var targets = new NativeList<Target>(targetCount, Allocator.Temp);
             if (!ready)
             {
@@ -460,7 +460,7 @@ namespace NORDEVEX
             {
                 for (int j = -rad; j < rad; j++)
                 {
-                    temp.Clear();
+                    candidates.Clear();
                     // loop given area
                     var searchKey = new int2((int)math.floor((fromLocation.x + i*res) / coordResolution), (int)math.floor((fromLocation.z + j*res) / coordResolution));
 
@@ -471,26 +471,26 @@ namespace NORDEVEX
                             var distance = math.distance(target.position, fromLocation);
                             if (distance <= radius && distance >= minRadius)
                             {
-                                temp.Add(new Target(target.position, target.entity));
+                                candidates.Add(new Target(target.position, target.entity));
                             }
                         } while (coordHashMap.TryGetNextValue(out target, ref iterator));
                     }
 
-                    if (temp.Length > 0)
+                    if (candidates.Length > 0)
                     {
                         if (onePerKey)
                         {
-                            ret.Add(temp[rand.NextInt(0, temp.Length)]);
+                            ret.Add(candidates[rand.NextInt(0, candidates.Length)]);
                         }
                         else
                         {
-                            ret.AddRange(temp.AsArray());
+                            ret.AddRange(candidates.AsArray());
                         }
                     }
                 }
             }
 
-            temp.Dispose();
+            candidates.Dispose();
             if (ret.Length > 0)
             {
                 var count = math.min(targetCount, ret.Length);
@@ -579,7 +579,7 @@ namespace NORDEVEX
             var r1 = (int)(math.ceil(radiusFirst) / hashMapResolution1);
             var l1 = r1 * 2;
             
-            var temp = new NativeList<float3>(Allocator.Temp);
+            var candidates = new NativeList<float3>(Allocator.Temp);
             var selected = new NativeList<float3>(targetCount, Allocator.Temp);
             var discarded = new NativeParallelMultiHashMap<int2, float3>(coordHashMap.Capacity, Allocator.Temp);
             var ret = new List<float3x2>();
@@ -590,7 +590,7 @@ namespace NORDEVEX
             {
                 selected.Dispose();
                 discarded.Dispose();
-                temp.Dispose();
+                candidates.Dispose();
                 return ret;
             }
             
@@ -598,7 +598,7 @@ namespace NORDEVEX
             {
                 selected.Dispose();
                 discarded.Dispose();
-                temp.Dispose();
+                candidates.Dispose();
                 return ret;
             }
             
@@ -607,8 +607,8 @@ namespace NORDEVEX
             {
                 for (int j = -r1; j < r1; j++)
                 {
-                    // Clear temp List
-                    temp.Clear();
+                    // Clear candidate list
+                    candidates.Clear();
 
                     // Calculate Location Index
                     var searchKey = new int2((int)math.floor((sourcePos.x + i * hashMapResolution1) / coordResolution), (int)math.floor((sourcePos.z + j * hashMapResolution1) / coordResolution));
@@ -628,15 +628,15 @@ namespace NORDEVEX
 	                            continue;
                             }
 
-                            temp.Add(target.position);
+                            candidates.Add(target.position);
                         } while (coordHashMap.TryGetNextValue(out target, ref iterator));
                     }
 
-                    if (temp.Length > 0)
+                    if (candidates.Length > 0)
                     {
                         // Pick one enemy
-                        var k      = rand.NextInt(0, temp.Length);
-                        var result = temp[k];
+                        var k      = rand.NextInt(0, candidates.Length);
+                        var result = candidates[k];
                         primTargets.Add((searchKey, result));
                     }
                 }
@@ -727,14 +727,14 @@ namespace NORDEVEX
 
                 selected.Dispose();
                 discarded.Dispose();
-                temp.Dispose();
+                candidates.Dispose();
                 return ret;
             }
             else
             {
                 selected.Dispose();
                 discarded.Dispose();
-                temp.Dispose();
+                candidates.Dispose();
                 return ret;
             }
         }
@@ -744,7 +744,7 @@ namespace NORDEVEX
             // get required tiles count to cover dist
             var rad = (int)(math.ceil(radius) / hashMapResolution);
             var ret = new List<float3>();
-            var temp = new List<float3>();
+            var candidates = new List<float3>();
 
             var targets = new List<float3>();
             if (!ready)
@@ -757,7 +757,7 @@ namespace NORDEVEX
             {
                 for (int j = -rad; j < rad; j++)
                 {
-                    temp.Clear();
+                    candidates.Clear();
                     // loop given area
                     var searchKey = new int2((int)math.floor((fromLocation.x + i * hashMapResolution) / coordResolution), (int)math.floor((fromLocation.z + j * hashMapResolution) / coordResolution));
                     
@@ -767,14 +767,14 @@ namespace NORDEVEX
                         {
                             if (math.distance(target.position, fromLocation) <= radius)
                             {
-                                temp.Add(target.position);
+                                candidates.Add(target.position);
                             }
                         } while (coordHashMap.TryGetNextValue(out target, ref iterator));
                     }
 
-                    if (temp.Count > 0)
+                    if (candidates.Count > 0)
                     {
-                        ret.Add(temp[rand.NextInt(0, temp.Count)]);
+                        ret.Add(candidates[rand.NextInt(0, candidates.Count)]);
                         
                     }
                 }

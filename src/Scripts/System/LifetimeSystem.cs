@@ -140,28 +140,28 @@ namespace NORDEVEX {
                                 {
                                     var prefab = entityPropMapLambda[(int)lt.birthPropID];
 
-                                    var enPos = ecb.Instantiate(entityInQueryIndex, prefab);
+                                    var birthPropEntity = ecb.Instantiate(entityInQueryIndex, prefab);
 
-                                    ecb.SetComponent(entityInQueryIndex, enPos
+                                    ecb.SetComponent(entityInQueryIndex, birthPropEntity
                                             , new Translation { Value = trans.Value });
 
-                                    ecb.SetComponent(entityInQueryIndex, enPos
+                                    ecb.SetComponent(entityInQueryIndex, birthPropEntity
                                             , new Rotation { Value = rot.Value });
 
                                     if (lt.scale != 0f)
                                     {
-                                        ecb.SetComponent(entityInQueryIndex, enPos
+                                        ecb.SetComponent(entityInQueryIndex, birthPropEntity
                                                 , new NonUniformScale { Value = lt.scale });
                                     }
 
                                     if (lt.changeColor)
                                     {
-                                        ecb.SetComponent(entityInQueryIndex, enPos
+                                        ecb.SetComponent(entityInQueryIndex, birthPropEntity
                                                 , new AlbedoColorComponent { Value = lt.color});
 
                                     }
 
-                                    ecb.SetComponent(entityInQueryIndex, enPos
+                                    ecb.SetComponent(entityInQueryIndex, birthPropEntity
                                             , new LocalToWorld {
                                                 Value = float4x4.TRS(trans.Value, rot.Value,
                                                         lt.scale != 0 ? lt.scale : 1.0f)
@@ -261,20 +261,20 @@ namespace NORDEVEX {
                         var pos = em.GetComponentData<Translation>(item.entity).Value;
                         var rot = em.GetComponentData<Rotation>(item.entity).Value;
 
-                        var enPos = em.Instantiate(prefab);
+                        var explosionEntity = em.Instantiate(prefab);
 
-                        em.SetComponentData(enPos
+                        em.SetComponentData(explosionEntity
                                 , new Translation { Value = pos });
 
-                        em.SetComponentData(enPos
+                        em.SetComponentData(explosionEntity
                                 , new Rotation { Value = rot });
 
-                        em.SetComponentData(enPos
+                        em.SetComponentData(explosionEntity
                                 , new LocalToWorld {
                                     Value = new float4x4(rot, pos),
                                     });
 
-                        _breakablePropManager.SetupItemBombExplosion(enPos);
+                        _breakablePropManager.SetupItemBombExplosion(explosionEntity);
 
                         _breakablePropManager.SpawnBombExplosionVFX(pos);
                         em.DestroyEntity(item.entity);

@@ -229,7 +229,7 @@ namespace NORDEVEX
             }
 
 
-            AnimationStreamDesc(ref tc, ref trans, ref nativeAnimDesc);
+            ApplyAppearStreamHeight(ref tc, ref trans, ref nativeAnimDesc);
 
             #endregion
         }
@@ -259,12 +259,12 @@ namespace NORDEVEX
                 tc.activedOnFloor = false;
             }
 
-            AnimationStreamDesc2(ref tc, ref trans, ref nativeAnimDesc);
+            ApplySpikesDownStreamHeight(ref tc, ref trans, ref nativeAnimDesc);
 
             #endregion
         }
 
-        private static void AnimationStreamDesc(ref TrapComponent tc, ref Translation trans, ref NativeAnimationStreamDesc desc)
+        private static void ApplyAppearStreamHeight(ref TrapComponent tc, ref Translation trans, ref NativeAnimationStreamDesc desc)
         {
             #region work
             
@@ -286,7 +286,7 @@ namespace NORDEVEX
             #endregion
         }
 
-        private static void AnimationStreamDesc2(ref TrapComponent tc, ref Translation trans, ref NativeAnimationStreamDesc desc)
+        private static void ApplySpikesDownStreamHeight(ref TrapComponent tc, ref Translation trans, ref NativeAnimationStreamDesc desc)
         {
             #region work
 

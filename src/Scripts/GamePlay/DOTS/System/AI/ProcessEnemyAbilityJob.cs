@@ -563,12 +563,12 @@ namespace NORDEVEX
                                             target.y = 0f;
                                         }
 
-                                        var rotationComp1 = quaternion.RotateY(angle);
+                                        var indicatorRotation = quaternion.RotateY(angle);
                                         ecb.SetComponent(index, spawnedEntity, new Translation { Value = target });
                                         ecb.SetComponent(index, spawnedEntity,
-                                            new Rotation { Value = rotationComp1 });
+                                            new Rotation { Value = indicatorRotation });
                                         ecb.SetComponent(index, spawnedEntity,
-                                            new LocalToWorld { Value = new float4x4(rotationComp1, target) });
+                                            new LocalToWorld { Value = new float4x4(indicatorRotation, target) });
                                     }
                                     else if (itemInfo.spawnInfo.spawnMode == AbilitySpawnMode.Unit)
                                     {
@@ -627,8 +627,8 @@ namespace NORDEVEX
                                         if (comboAttackInfoHashMap.ContainsKey(key))
                                         {
                                             var spawnedEntity = Entity.Null;
-                                            var dic = comboAttackInfoHashMap[key];
-                                            ref ComboAttackInfo comboAttackInfo = ref dic.Value;
+                                            var comboAttackInfoRef = comboAttackInfoHashMap[key];
+                                            ref ComboAttackInfo comboAttackInfo = ref comboAttackInfoRef.Value;
 
                                             var count = 0;
                                             var amountInArceExtend = 0f;
@@ -1445,8 +1445,8 @@ namespace NORDEVEX
 
                                                             if (comboAttackInfoHashMap.ContainsKey(key))
                                                             {
-                                                                var dic = comboAttackInfoHashMap[key];
-                                                                ref ComboAttackInfo comboAttackInfo = ref dic.Value;
+                                                                var comboAttackInfoRef = comboAttackInfoHashMap[key];
+                                                                ref ComboAttackInfo comboAttackInfo = ref comboAttackInfoRef.Value;
 
                                                                 abilityComp.targetFrame =
                                                                     comboAttackInfo.comboAttackProjectileInfo[0].frame;

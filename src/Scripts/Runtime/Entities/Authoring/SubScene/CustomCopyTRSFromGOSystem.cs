@@ -86,13 +86,13 @@ namespace Unity.Transforms
         {
             var transformAccessArray = m_TransformGroup.GetTransformAccessArray();
 
-            var transformHandles = new NativeArray<TransformStash>(transformAccessArray.length, Allocator.TempJob);
+            var transformStashes = new NativeArray<TransformStash>(transformAccessArray.length, Allocator.TempJob);
 
             // Schedule jobs and create a dependency chain between them to ensure they run in the correct order. See comments on jobs for further explanation.
-            var stashTransforms = new StashTransforms { transformStashes = transformHandles };
+            var stashTransforms = new StashTransforms { transformStashes = transformStashes };
             Dependency = stashTransforms.Schedule(transformAccessArray, Dependency);
 
-            Dependency = new CopyTransforms { transformStashes = transformHandles }.Schedule(m_TransformGroup, Dependency);
+            Dependency = new CopyTransforms { transformStashes = transformStashes }.Schedule(m_TransformGroup, Dependency);
         }
     }
 }
