@@ -51,25 +51,25 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(AttractorComponent);
-            temp.attractorType = attractorType;
-            temp.appearAnimationType = appearAnimationType;
-            temp.idleAnimationType = idleAnimationType;
-            temp.subID = subID;
-            temp.attracted = attracted;
-            temp.attractDistance = attractDistance;
-            temp.useComponentDistance = useComponentDistance;
-            temp.speed = speed;
-            temp.bonus = bonus;
-            temp.origin = origin;
-            temp.rotation = rotation;
-            temp.streamId = streamId;
-            temp.animationParams = animationParams;
-            temp.displayFrame = displayFrame;
-            temp.attractAnimation = attractAnimation;
-            temp.targetScale = targetScale;
-            temp.additionParameters = additionParameters;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(AttractorComponent);
+            component.attractorType = attractorType;
+            component.appearAnimationType = appearAnimationType;
+            component.idleAnimationType = idleAnimationType;
+            component.subID = subID;
+            component.attracted = attracted;
+            component.attractDistance = attractDistance;
+            component.useComponentDistance = useComponentDistance;
+            component.speed = speed;
+            component.bonus = bonus;
+            component.origin = origin;
+            component.rotation = rotation;
+            component.streamId = streamId;
+            component.animationParams = animationParams;
+            component.displayFrame = displayFrame;
+            component.attractAnimation = attractAnimation;
+            component.targetScale = targetScale;
+            component.additionParameters = additionParameters;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }

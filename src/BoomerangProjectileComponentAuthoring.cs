@@ -23,13 +23,13 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(BoomerangProjectileComponent);
-            temp.direction = direction;
-            temp.speed = speed;
-            temp.backwardPhrase = backwardPhrase;
-            temp.forwardDuration = forwardDuration;
-            temp.time = time;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(BoomerangProjectileComponent);
+            component.direction = direction;
+            component.speed = speed;
+            component.backwardPhrase = backwardPhrase;
+            component.forwardDuration = forwardDuration;
+            component.time = time;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }

@@ -57,28 +57,28 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(BreakablePropComponent);
-            temp.isChest = isChest;
-            temp.isBreakableEntity = isBreakableEntity;
-            temp.isBroken = isBroken;
-            temp.isCleared = isCleared;
-            temp.isBreakProp = isBreakProp;
-            temp.canDistortion = canDistortion;
-            temp.isGround = isGround;
-            temp.canSpawnDust = canSpawnDust;
-            temp.intervalTimeSpawnDust = intervalTimeSpawnDust;
-            temp.timer = timer;
-            temp.canAffectEffect = canAffectEffect;
-            temp.breakPropID = breakPropID;
-            temp.type = type;
-            temp.hp = hp;
-            temp.flashTime = flashTime;
-            temp.invulnerableTimer = invulnerableTimer;
-            temp.force = force;
-            temp.forceOrigin = forceOrigin;
-            temp.coordinate = coordinate;
-            temp.parameters = parameters;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(BreakablePropComponent);
+            component.isChest = isChest;
+            component.isBreakableEntity = isBreakableEntity;
+            component.isBroken = isBroken;
+            component.isCleared = isCleared;
+            component.isBreakProp = isBreakProp;
+            component.canDistortion = canDistortion;
+            component.isGround = isGround;
+            component.canSpawnDust = canSpawnDust;
+            component.intervalTimeSpawnDust = intervalTimeSpawnDust;
+            component.timer = timer;
+            component.canAffectEffect = canAffectEffect;
+            component.breakPropID = breakPropID;
+            component.type = type;
+            component.hp = hp;
+            component.flashTime = flashTime;
+            component.invulnerableTimer = invulnerableTimer;
+            component.force = force;
+            component.forceOrigin = forceOrigin;
+            component.coordinate = coordinate;
+            component.parameters = parameters;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }

@@ -13,10 +13,10 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(BuffDomainComponent);
-            temp.buffType = buffType;
-            temp.radius = radius;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(BuffDomainComponent);
+            component.buffType = buffType;
+            component.radius = radius;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }

@@ -56,24 +56,24 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(ChargeComponent);
-            temp.chargePattern = chargePattern;
-            temp.chargeBehaviour = chargeBehaviour;
-            temp.chargeLineID = chargeLineID;
-            temp.chargeSourcePosition = chargeSourcePosition;
-            temp.chargeTarget = chargeTarget;
-            temp.chargeDirection = chargeDirection;
-            temp.delay = delay;
-            temp.currentQuaternion = currentQuaternion;
-            temp.chargeDistance = chargeDistance;
-            temp.contractDistance = contractDistance;
-            temp.parameters = parameters;
-            temp.additionalParameters = additionalParameters;
-            temp.boolParameter = boolParameter;
-            temp.isPredictHero = isPredictHero;
-            temp.state = state;
-            temp.timer = timer;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(ChargeComponent);
+            component.chargePattern = chargePattern;
+            component.chargeBehaviour = chargeBehaviour;
+            component.chargeLineID = chargeLineID;
+            component.chargeSourcePosition = chargeSourcePosition;
+            component.chargeTarget = chargeTarget;
+            component.chargeDirection = chargeDirection;
+            component.delay = delay;
+            component.currentQuaternion = currentQuaternion;
+            component.chargeDistance = chargeDistance;
+            component.contractDistance = contractDistance;
+            component.parameters = parameters;
+            component.additionalParameters = additionalParameters;
+            component.boolParameter = boolParameter;
+            component.isPredictHero = isPredictHero;
+            component.state = state;
+            component.timer = timer;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }

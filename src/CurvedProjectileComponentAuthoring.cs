@@ -31,16 +31,16 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(CurvedProjectileComponent);
-            temp.speed = speed;
-            temp.area = area;
-            temp.t = t;
-            temp.rotation = rotation;
-            temp.direction = direction;
-            temp.side = side;
-            temp.curvedPattern = curvedPattern;
-            temp.startPos = startPos;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(CurvedProjectileComponent);
+            component.speed = speed;
+            component.area = area;
+            component.t = t;
+            component.rotation = rotation;
+            component.direction = direction;
+            component.side = side;
+            component.curvedPattern = curvedPattern;
+            component.startPos = startPos;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }

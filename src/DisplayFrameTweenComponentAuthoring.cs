@@ -20,13 +20,13 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(DisplayFrameTweenComponent);
-            temp.from = from;
-            temp.to = to;
-            temp.duration = duration;
-            temp.time = time;
-            temp.isDisplayFrame = isDisplayFrame;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(DisplayFrameTweenComponent);
+            component.from = from;
+            component.to = to;
+            component.duration = duration;
+            component.time = time;
+            component.isDisplayFrame = isDisplayFrame;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }

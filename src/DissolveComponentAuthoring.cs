@@ -11,9 +11,9 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(DissolveComponent);
-            temp.Value = Value;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(DissolveComponent);
+            component.Value = Value;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }

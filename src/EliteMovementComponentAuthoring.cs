@@ -79,37 +79,37 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(EliteMovementComponent);
-            temp.movementType = movementType;
-            temp.abilityBehaviour = abilityBehaviour;
-            temp.activateAbilityQueue = activateAbilityQueue;
-            temp.cooldown = cooldown;
-            temp.movementRadiusCondition = movementRadiusCondition;
-            temp.moveDirection = moveDirection;
-            temp.moveTargetPosition = moveTargetPosition;
-            temp.moveSourcePosition = moveSourcePosition;
-            temp.moveDistance = moveDistance;
-            temp.moveDuration = moveDuration;
-            temp.abilityCastingDuration = abilityCastingDuration;
-            temp.isAbilityAfterMovement = isAbilityAfterMovement;
-            temp.trailSpawnEntityID = trailSpawnEntityID;
-            temp.abilitySpawnEntityID = abilitySpawnEntityID;
-            temp.additionalSpawnEntityID = additionalSpawnEntityID;
-            temp.sourceAnimState = sourceAnimState;
-            temp.targetAnimState = targetAnimState;
-            temp.additionalAnimState = additionalAnimState;
-            temp.parameter = parameter;
-            temp.jitter = jitter;
-            temp.frameParameter = frameParameter;
-            temp.isMoving = isMoving;
-            temp.isHitboxWhenDash = isHitboxWhenDash;
-            temp.timer = timer;
-            temp.clampTimer = clampTimer;
-            temp.isTrailActivating = isTrailActivating;
-            temp.isAbilityActivating = isAbilityActivating;
-            temp.clampTravelDistance = clampTravelDistance;
-            temp.lastAbilityQueue = lastAbilityQueue;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(EliteMovementComponent);
+            component.movementType = movementType;
+            component.abilityBehaviour = abilityBehaviour;
+            component.activateAbilityQueue = activateAbilityQueue;
+            component.cooldown = cooldown;
+            component.movementRadiusCondition = movementRadiusCondition;
+            component.moveDirection = moveDirection;
+            component.moveTargetPosition = moveTargetPosition;
+            component.moveSourcePosition = moveSourcePosition;
+            component.moveDistance = moveDistance;
+            component.moveDuration = moveDuration;
+            component.abilityCastingDuration = abilityCastingDuration;
+            component.isAbilityAfterMovement = isAbilityAfterMovement;
+            component.trailSpawnEntityID = trailSpawnEntityID;
+            component.abilitySpawnEntityID = abilitySpawnEntityID;
+            component.additionalSpawnEntityID = additionalSpawnEntityID;
+            component.sourceAnimState = sourceAnimState;
+            component.targetAnimState = targetAnimState;
+            component.additionalAnimState = additionalAnimState;
+            component.parameter = parameter;
+            component.jitter = jitter;
+            component.frameParameter = frameParameter;
+            component.isMoving = isMoving;
+            component.isHitboxWhenDash = isHitboxWhenDash;
+            component.timer = timer;
+            component.clampTimer = clampTimer;
+            component.isTrailActivating = isTrailActivating;
+            component.isAbilityActivating = isAbilityActivating;
+            component.clampTravelDistance = clampTravelDistance;
+            component.lastAbilityQueue = lastAbilityQueue;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }

@@ -21,13 +21,13 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(EmissionEnemyControlComponent);
-            temp.defaultValue = defaultValue;
-            temp.targetValue = targetValue;
-            temp.currentTime = currentTime;
-            temp.startFrame = startFrame;
-            temp.endFrame = endFrame;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(EmissionEnemyControlComponent);
+            component.defaultValue = defaultValue;
+            component.targetValue = targetValue;
+            component.currentTime = currentTime;
+            component.startFrame = startFrame;
+            component.endFrame = endFrame;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }

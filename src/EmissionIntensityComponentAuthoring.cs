@@ -12,9 +12,9 @@ namespace NORDEVEX
 
         public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
         {
-            var temp = default(EmissionIntensityComponent);
-            temp.Value = Value;
-            __dstManager.AddComponentData(__entity, temp);
+            var component = default(EmissionIntensityComponent);
+            component.Value = Value;
+            __dstManager.AddComponentData(__entity, component);
         }
     }
 }
