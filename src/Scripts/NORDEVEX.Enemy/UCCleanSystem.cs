@@ -304,7 +304,7 @@ namespace NORDEVEX
                                 spawnCurrDrop = false;
                                 var numberMetaEliteDrop = 0;
 
-                                if ((int)uc.enemyID == (int)EnemyID.Boss_10001) // nếu là final boss
+                                if (uc.enemyID == EnemyID.Boss_10001) // nếu là final boss
                                 {
                                     numberMetaEliteDrop = GetRandomNumberMetaCurrencyDrop(en, ref trans, numberMetaCurrencyFinalBossDrop.x, numberMetaCurrencyFinalBossDrop.y);
                                 }

@@ -286,8 +286,6 @@ namespace NORDEVEX {
         }
 
         private void HandleItemBombPulsating () {
-            var em = EntityManager;
-
             if (itemBombPulsatingBuffer.Length > 0) {
                 foreach (var entity in itemBombPulsatingBuffer) {
                     _breakablePropManager.SetupItemBombPulsating(entity);

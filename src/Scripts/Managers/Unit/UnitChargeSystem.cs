@@ -438,10 +438,8 @@ namespace NORDEVEX
                     {
                         uc.isKnockbackResist = true;
 
-                        float3 trackSpeed = SyncAnimationTrackSpeeds(chargeUpFrameData.y,
+                        frameControl.trackSpeeds = SyncAnimationTrackSpeeds(chargeUpFrameData.y,
                             chargeUpFrameData.x, charge.parameters.y, 30f); //y 는 duration
-
-                        frameControl.trackSpeeds = trackSpeed;
                         break;
                     }
 
@@ -457,10 +455,8 @@ namespace NORDEVEX
 
                             trans.Value += seekTarget.speed * charge.chargeDirection * deltaTime;
 
-                            float3 trackSpeed = SyncAnimationTrackSpeeds(chargeForwardFrameData.y,
+                            frameControl.trackSpeeds = SyncAnimationTrackSpeeds(chargeForwardFrameData.y,
                                 chargeForwardFrameData.x, charge.parameters.x, 30f); //x 는 duration
-
-                            frameControl.trackSpeeds = trackSpeed;
                         }
 
                         break;
@@ -516,10 +512,8 @@ namespace NORDEVEX
                         uc.isKnockbackResist = true;
                         uc.isStationary = true;
 
-                        float3 trackSpeed = SyncAnimationTrackSpeeds(chargeUpFrameData.y,
+                        frameControl.trackSpeeds = SyncAnimationTrackSpeeds(chargeUpFrameData.y,
                             chargeUpFrameData.x, charge.delay, 30f);
-
-                        frameControl.trackSpeeds = trackSpeed;
 
                         break;
                     }
@@ -539,9 +533,7 @@ namespace NORDEVEX
                             trans.Value += seekTarget.speed * charge.chargeDirection * deltaTime;
                             trans.Value.y = curvePos.y * pathHeight;
 
-                            float3 trackSpeed = SyncAnimationTrackSpeeds(chargeForwardFrameData.y, chargeForwardFrameData.x, distance / seekTarget.speed, 30f);
-
-                            frameControl.trackSpeeds = trackSpeed;
+                            frameControl.trackSpeeds = SyncAnimationTrackSpeeds(chargeForwardFrameData.y, chargeForwardFrameData.x, distance / seekTarget.speed, 30f);
                         }
 
                         break;
@@ -624,10 +616,7 @@ namespace NORDEVEX
             float3 finishFrameData = new float3(finishAnimInfo.frameStart,
                 finishAnimInfo.frameEnd, finishAnimInfo.playbackSpeed);
 
-            float3x3 animationData =
-                new float3x3(forwardFrameData, backwardFrameData, finishFrameData);
-
-            return animationData;
+            return new float3x3(forwardFrameData, backwardFrameData, finishFrameData);
         }
 
         private static float3x3 GetChargeAnimationData(ref NativeParallelHashMap<int, BlobAssetReference<AnimationDataDesc>> animationHashMap,
@@ -656,10 +645,7 @@ namespace NORDEVEX
             float3 finishFrameData = new float3(finishAnimInfo.frameStart,
                 finishAnimInfo.frameEnd, finishAnimInfo.playbackSpeed);
 
-            float3x3 animationData =
-                new float3x3(chargeUpFrameData, chargeFrameData, finishFrameData);
-
-            return animationData;
+            return new float3x3(chargeUpFrameData, chargeFrameData, finishFrameData);
         }
     }
 }

@@ -43,8 +43,7 @@ namespace NORDEVEX
                     unsafe
                     {
                         var boxCollider = (BoxCollider*) physicsCollider.ColliderPtr;
-                        var orgGeo = boxCollider->Geometry;
-                        var boxGeo = orgGeo;
+                        var boxGeo = boxCollider->Geometry;
                         boxGeo.Size *= scale;
                         var newColliderBlob = BoxCollider.Create(boxGeo, boxCollider->Filter, boxCollider->Material);
                         physicsCollider.Value = newColliderBlob;
@@ -72,8 +71,7 @@ namespace NORDEVEX
                     unsafe
                     {   
                         var cylinderCollider = (CylinderCollider*)physicsCollider.ColliderPtr;
-                        var orgGeo = cylinderCollider->Geometry;
-                        var cylinderGeometry = orgGeo;
+                        var cylinderGeometry = cylinderCollider->Geometry;
                         cylinderGeometry.Radius = radius;
                         var newColliderBlob = CylinderCollider.Create(cylinderGeometry, cylinderCollider->Filter, cylinderCollider->Material);
                         physicsCollider.Value = newColliderBlob;
@@ -99,8 +97,7 @@ namespace NORDEVEX
                 if (exist == null)
                 {
                     var sphere = (SphereCollider*)physicsCollider.ColliderPtr;
-                    var orgGeo = sphere->Geometry;
-                    var sphereGeometry = orgGeo;
+                    var sphereGeometry = sphere->Geometry;
                     sphereGeometry.Radius = radius;
                     sphereGeometry.Center = center;
                     var newColliderBlob = SphereCollider.Create(sphereGeometry, sphere->Filter, sphere->Material);
