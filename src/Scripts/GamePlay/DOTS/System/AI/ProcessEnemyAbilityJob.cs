@@ -539,8 +539,8 @@ namespace NORDEVEX
                                     {
                                         var spawnedEntity = ecb.Instantiate(index, itemInfo.entity);
 
-                                        var random2 = VectorKit.GetRandom(entity, translationComp.Value);
-                                        var angle = random2.NextFloat(0f, 2 * math.PI);
+                                        var indicatorRandom = VectorKit.GetRandom(entity, translationComp.Value);
+                                        var angle = indicatorRandom.NextFloat(0f, 2 * math.PI);
 
                                         var jitterRadius = itemInfo.spawnInfo.jitterRadius;
 
@@ -552,9 +552,9 @@ namespace NORDEVEX
                                         }
 
                                         var target = heroPos + new float3(
-                                                         random2.NextFloat(-jitterRadius, jitterRadius),
+                                                         indicatorRandom.NextFloat(-jitterRadius, jitterRadius),
                                                          0f,
-                                                         random2.NextFloat(-jitterRadius, jitterRadius));
+                                                         indicatorRandom.NextFloat(-jitterRadius, jitterRadius));
 
 
                                         if (itemInfo.spawnInfo.hasIndicator)
