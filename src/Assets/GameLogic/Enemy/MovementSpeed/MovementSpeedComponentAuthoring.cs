@@ -20,14 +20,14 @@ namespace NORDEVEX {
         [RegisterBinding(typeof(MovementSpeedComponent), "autoDestroy")]
         public bool autoDestroy;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, global::GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, global::GameObjectConversionSystem conversionSystem)
         {
-            var __data = new MovementSpeedComponent();
-            __data.speed = speed;
-            __data.direction = direction;
-            __data.end = end;
-            __data.autoDestroy = autoDestroy;
-            __dstManager.AddComponentData(__entity, __data);
+            var data = new MovementSpeedComponent();
+            data.speed = speed;
+            data.direction = direction;
+            data.end = end;
+            data.autoDestroy = autoDestroy;
+            dstManager.AddComponentData(entity, data);
         }
     }
 }

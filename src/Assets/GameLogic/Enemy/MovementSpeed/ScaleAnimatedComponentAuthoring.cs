@@ -22,16 +22,16 @@ namespace NORDEVEX
         [Unity.Entities.RegisterBinding(typeof(ScaleAnimatedComponent), "beginningScale")]
         public float beginningScale;
 
-        public void Convert(Unity.Entities.Entity __entity, Unity.Entities.EntityManager __dstManager, GameObjectConversionSystem __conversionSystem) {
-            var __data = new NORDEVEX.ScaleAnimatedComponent();
-            __data.durationScaleUp = durationScaleUp;
-            __data.timerScaleUp = timerScaleUp;
-            __data.targetScale = targetScale;
-            __data.startScaleDown = startScaleDown;
-            __data.durationScaleDown = durationScaleDown;
-            __data.timerScaleDown = timerScaleDown;
-            __data.beginningScale = beginningScale;
-            __dstManager.AddComponentData(__entity, __data);
+        public void Convert(Unity.Entities.Entity entity, Unity.Entities.EntityManager dstManager, GameObjectConversionSystem conversionSystem) {
+            var data = new NORDEVEX.ScaleAnimatedComponent();
+            data.durationScaleUp = durationScaleUp;
+            data.timerScaleUp = timerScaleUp;
+            data.targetScale = targetScale;
+            data.startScaleDown = startScaleDown;
+            data.durationScaleDown = durationScaleDown;
+            data.timerScaleDown = timerScaleDown;
+            data.beginningScale = beginningScale;
+            dstManager.AddComponentData(entity, data);
         }
     }
 }

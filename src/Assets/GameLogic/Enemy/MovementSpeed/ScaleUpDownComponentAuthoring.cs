@@ -44,23 +44,23 @@ namespace NORDEVEX
         [Unity.Entities.RegisterBinding(typeof(ScaleUpDownComponent), "boolParameter")]
         public bool boolParameter;
 
-        public void Convert(Unity.Entities.Entity __entity, Unity.Entities.EntityManager __dstManager, GameObjectConversionSystem __conversionSystem) {
-            var __data = new NORDEVEX.ScaleUpDownComponent();
-            __data.canScale = canScale;
-            __data.scalePattern = scalePattern;
-            __data.loop = loop;
-            __data.currentTime = currentTime;
-            __data.duration = duration;
-            __data.scaleUp = scaleUp;
-            __data.durationScaleUp = durationScaleUp;
-            __data.scaleDown = scaleDown;
-            __data.durationScaleDown = durationScaleDown;
-            __data.startScaleValue = startScaleValue;
-            __data.targetScaleValue = targetScaleValue;
-            __data.scaleValueTemp = scaleValueTemp;
-            __data.additionParameter = additionParameter;
-            __data.boolParameter = boolParameter;
-            __dstManager.AddComponentData(__entity, __data);
+        public void Convert(Unity.Entities.Entity entity, Unity.Entities.EntityManager dstManager, GameObjectConversionSystem conversionSystem) {
+            var data = new NORDEVEX.ScaleUpDownComponent();
+            data.canScale = canScale;
+            data.scalePattern = scalePattern;
+            data.loop = loop;
+            data.currentTime = currentTime;
+            data.duration = duration;
+            data.scaleUp = scaleUp;
+            data.durationScaleUp = durationScaleUp;
+            data.scaleDown = scaleDown;
+            data.durationScaleDown = durationScaleDown;
+            data.startScaleValue = startScaleValue;
+            data.targetScaleValue = targetScaleValue;
+            data.scaleValueTemp = scaleValueTemp;
+            data.additionParameter = additionParameter;
+            data.boolParameter = boolParameter;
+            dstManager.AddComponentData(entity, data);
         }
     }
 }

@@ -45,27 +45,27 @@ namespace NORDEVEX
         [Unity.Entities.RegisterBinding(typeof(SeekTarget), "distToHero")]
         public float distToHero;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
-            var __data = new SeekTarget();
-            __data.speed = speed;
-            __data.defaultSpeed = defaultSpeed;
-            __data.rotationSpeed = rotationSpeed;
-            __data.keepDistance = keepDistance;
-            __data.wanderingBehavior = wanderingBehavior;
-            __data.wanderingActivationDistance = wanderingActivationDistance;
-            __data.wanderingBreakDistance = wanderingBreakDistance;
-            __data.wanderingRadius = wanderingRadius;
-            __data.keepDistanceBehavior = keepDistanceBehavior;
-            __data.wanderingTimer = wanderingTimer;
-            __data.seekOtherTarget = seekOtherTarget;
-            __data.directionOffsetAngle = directionOffsetAngle;
-            __data.directionOffsetDampingDistance = directionOffsetDampingDistance;
-            __data.seekLocation = seekLocation;
-            __data.seekOtherTargetTimeout = seekOtherTargetTimeout;
-            __data.currentDirection = currentDirection;
-            __data.distToHero = distToHero;
-            __dstManager.AddComponentData(__entity, __data);
+            var data = new SeekTarget();
+            data.speed = speed;
+            data.defaultSpeed = defaultSpeed;
+            data.rotationSpeed = rotationSpeed;
+            data.keepDistance = keepDistance;
+            data.wanderingBehavior = wanderingBehavior;
+            data.wanderingActivationDistance = wanderingActivationDistance;
+            data.wanderingBreakDistance = wanderingBreakDistance;
+            data.wanderingRadius = wanderingRadius;
+            data.keepDistanceBehavior = keepDistanceBehavior;
+            data.wanderingTimer = wanderingTimer;
+            data.seekOtherTarget = seekOtherTarget;
+            data.directionOffsetAngle = directionOffsetAngle;
+            data.directionOffsetDampingDistance = directionOffsetDampingDistance;
+            data.seekLocation = seekLocation;
+            data.seekOtherTargetTimeout = seekOtherTargetTimeout;
+            data.currentDirection = currentDirection;
+            data.distToHero = distToHero;
+            dstManager.AddComponentData(entity, data);
         }
     }
 }
