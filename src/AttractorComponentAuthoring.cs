@@ -49,7 +49,7 @@ namespace NORDEVEX
         [RegisterBinding(typeof(AttractorComponent), "additionParameters.z", true)]
         public float3 additionParameters;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(AttractorComponent);
             component.attractorType = attractorType;
@@ -69,7 +69,7 @@ namespace NORDEVEX
             component.attractAnimation = attractAnimation;
             component.targetScale = targetScale;
             component.additionParameters = additionParameters;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

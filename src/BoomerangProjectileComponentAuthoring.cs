@@ -21,7 +21,7 @@ namespace NORDEVEX
         [RegisterBinding(typeof(BoomerangProjectileComponent), "time")]
         public float time;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(BoomerangProjectileComponent);
             component.direction = direction;
@@ -29,7 +29,7 @@ namespace NORDEVEX
             component.backwardPhrase = backwardPhrase;
             component.forwardDuration = forwardDuration;
             component.time = time;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace NORDEVEX
         [RegisterBinding(typeof(BreakablePropComponent), "parameters.w", true)]
         public float4 parameters;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(BreakablePropComponent);
             component.isChest = isChest;
@@ -78,7 +78,7 @@ namespace NORDEVEX
             component.forceOrigin = forceOrigin;
             component.coordinate = coordinate;
             component.parameters = parameters;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

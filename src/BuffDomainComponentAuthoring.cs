@@ -11,12 +11,12 @@ namespace NORDEVEX
         [RegisterBinding(typeof(BuffDomainComponent), "radius")]
         public float radius;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(BuffDomainComponent);
             component.buffType = buffType;
             component.radius = radius;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

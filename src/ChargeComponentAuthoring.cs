@@ -54,7 +54,7 @@ namespace NORDEVEX
         [RegisterBinding(typeof(ChargeComponent), "timer")]
         public float timer;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(ChargeComponent);
             component.chargePattern = chargePattern;
@@ -73,7 +73,7 @@ namespace NORDEVEX
             component.isPredictHero = isPredictHero;
             component.state = state;
             component.timer = timer;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace NORDEVEX
         [RegisterBinding(typeof(CurvedProjectileComponent), "startPos.x", true)]
         public float3 startPos;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(CurvedProjectileComponent);
             component.speed = speed;
@@ -40,7 +40,7 @@ namespace NORDEVEX
             component.side = side;
             component.curvedPattern = curvedPattern;
             component.startPos = startPos;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

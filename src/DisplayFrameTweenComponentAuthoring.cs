@@ -18,7 +18,7 @@ namespace NORDEVEX
         [RegisterBinding(typeof(DisplayFrameTweenComponent), "isDisplayFrame")]
         public bool isDisplayFrame;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(DisplayFrameTweenComponent);
             component.from = from;
@@ -26,7 +26,7 @@ namespace NORDEVEX
             component.duration = duration;
             component.time = time;
             component.isDisplayFrame = isDisplayFrame;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

@@ -9,11 +9,11 @@ namespace NORDEVEX
         [RegisterBinding(typeof(DissolveComponent), "Value")]
         public float Value;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(DissolveComponent);
             component.Value = Value;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

@@ -77,7 +77,7 @@ namespace NORDEVEX
         [RegisterBinding(typeof(EliteMovementComponent), "lastAbilityQueue")]
         public UnitActivationAbilityType lastAbilityQueue;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(EliteMovementComponent);
             component.movementType = movementType;
@@ -109,7 +109,7 @@ namespace NORDEVEX
             component.isAbilityActivating = isAbilityActivating;
             component.clampTravelDistance = clampTravelDistance;
             component.lastAbilityQueue = lastAbilityQueue;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

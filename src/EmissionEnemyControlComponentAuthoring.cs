@@ -19,7 +19,7 @@ namespace NORDEVEX
         [RegisterBinding(typeof(EmissionEnemyControlComponent), "endFrame")]
         public float endFrame;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(EmissionEnemyControlComponent);
             component.defaultValue = defaultValue;
@@ -27,7 +27,7 @@ namespace NORDEVEX
             component.currentTime = currentTime;
             component.startFrame = startFrame;
             component.endFrame = endFrame;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

@@ -10,11 +10,11 @@ namespace NORDEVEX
         [RegisterBinding(typeof(EmissionIntensityComponent), "Value")]
         public float Value;
 
-        public void Convert(Entity __entity, EntityManager __dstManager, GameObjectConversionSystem __conversionSystem)
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
         {
             var component = default(EmissionIntensityComponent);
             component.Value = Value;
-            __dstManager.AddComponentData(__entity, component);
+            dstManager.AddComponentData(entity, component);
         }
     }
 }

@@ -150,9 +150,9 @@ namespace NORDEVEX
             };
             dstManager.AddComponentData(entity, component);
         }
-        public void DeclareReferencedPrefabs(List<GameObject> __referencedPrefabs)
+        public void DeclareReferencedPrefabs(List<GameObject> referencedPrefabs)
         {
-            Unity.Entities.Hybrid.Internal.GeneratedAuthoringComponentImplementation.AddReferencedPrefab(__referencedPrefabs, hostEntity);
+            Unity.Entities.Hybrid.Internal.GeneratedAuthoringComponentImplementation.AddReferencedPrefab(referencedPrefabs, hostEntity);
         }
     }
 }
